@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using Volo.Abp.Data;
+using Volo.Abp.Domain.Entities.Auditing;
+using Volo.Abp.MultiTenancy;
+using MideMex.MidaLia.Conditions;
+using MideMex.MidaLia.Operators;
+using MideMex.MidaLia.SystemDictionaries.Notifications;
+
+namespace MideMex.MidaLia.BusinessDefinitions.Notifications;
+
+/// <summary>
+/// 通知引擎
+/// </summary>
+public class NotificationTemplate : AuditedAggregateRoot<Guid>, IMultiTenant
+{//通知定义
+    public required string Name { get; set; }
+    public required string TitleFormula { get; set; }
+    public string SubTitleFormula { get; set; }
+    public required string ContentFormula { get; set; }
+    public List<DefinitionParameter> Parameters { get; set; } = new List<DefinitionParameter>();
+    public Guid? TenantId { get; set; }
+}
+
+/// <summary>
+/// 扩展属性
+/// </summary>
+public static class NotificationTemplateExtensions
+{
+    public const string EnabledProviderPropertyName = "EnabledProvider";
+
+    public static void SetEnabledProvider(this NotificationTemplate notificationConfig, Dictionary<NotificationProviderType, bool> notificationTypes)
+    {
+        notificationConfig.SetProperty(EnabledProviderPropertyName, notificationTypes);
+    }
+
+    public static Dictionary<NotificationProviderType, bool> GetEnabledProvider(this NotificationTemplate notificationConfig)
+    {
+        return notificationConfig.GetProperty(EnabledProviderPropertyName) as Dictionary<NotificationProviderType, bool> ?? [];
+    }
+
+    const string ReceiverPropertyName = "Receiver";
+    public static void SetReceiver(this NotificationTemplate notificationConfig, FullSysOperator fullSysOperator)
+    {
+        notificationConfig.SetProperty(ReceiverPropertyName, fullSysOperator);
+    }
+
+    public static FullSysOperator GetReceiver(this NotificationTemplate notificationConfig)
+    {
+        return notificationConfig.GetProperty<FullSysOperator>(ReceiverPropertyName) ?? new FullSysOperator();
+    }
+}

@@ -1,0 +1,119 @@
+using MideMex.MidaLia.SystemDictionaries.DataSourceDefinitions;
+using MideMex.MidaLia.SystemDictionaries.PageDefinitions;
+using MideMex.MidaLia.SystemDictionaries.WorkFlows;
+
+namespace MideMex.MidaLia.BusinessDefinitions.WorkFlows;
+
+/// <summary>
+/// 工作流条件
+/// </summary>
+public class WorkFlowCondition: Volo.Abp.Domain.Entities.Entity<Guid>
+{
+    /// <summary>
+    /// 左括号
+    /// </summary>
+    public string? LeftBracket { get; set; }
+
+    /// <summary>
+    /// 数据源类型
+    /// </summary>
+    public WorkFlowDataSource WorkFlowDataSource { get; set; }
+
+    /// <summary>
+    /// 标识 所比对的字段
+    /// </summary>
+    public required string Key { get; set; }
+
+    /// <summary>
+    /// 判断方式
+    /// </summary>
+    public JudgmentMethod JudgmentMethod { get; set; }
+
+    /// <summary>
+    /// 字段类型
+    /// </summary>
+    public TableFieldType TableFieldType { get; set; }
+
+    /// <summary>
+    /// 值
+    /// </summary>
+    public required string Value { get; set; }
+
+    /// <summary>
+    /// 右括号
+    /// </summary>
+    public string? RightBracket { get; set; }
+
+    /// <summary>
+    /// 联系条件
+    /// </summary>
+    public LinkCondition LinkCondition { get; set; }
+
+    /// <summary>
+    /// 序号
+    /// </summary>
+    public int SortNo { get; set; }
+
+
+    /// <summary>
+    /// 获取公式
+    /// </summary>
+    /// <param name="conditions"></param>
+    /// <returns></returns>
+    public static string GetFormula(List<WorkFlowCondition> conditions)
+    {
+        var str = string.Empty;
+        var sortedConditions = conditions.OrderBy(a => a.SortNo).ToList();
+        sortedConditions.ForEach(a =>
+        {
+            
+            str += $"{a.LeftBracket} {a.Key} {a.GetJudgmentMethod()} {a.Value} {a.RightBracket}";
+            if (sortedConditions.IndexOf(a) != sortedConditions.Count - 1) //最后一个后面不拼接逻辑词
+            {
+                str += a.LinkCondition.ToString(); //And 或 Or
+            }
+        });
+
+        return "CASE WHEN " + str + " THEN 1 ELSE 0 END";
+    }
+
+    /// <summary>
+    /// 获取判断方式
+    /// </summary>
+    /// <returns></returns>
+    public string GetJudgmentMethod()
+    {
+        switch (JudgmentMethod)
+        {
+            case JudgmentMethod.EqualTo:
+                return "=";
+
+            case JudgmentMethod.NotEqualTo:
+                return "!=";
+
+            case JudgmentMethod.GreaterThan:
+                return ">";
+
+            case JudgmentMethod.LessThan:
+                return "<";
+
+            case JudgmentMethod.GreaterThanOrEqualTo:
+                return ">=";
+
+            case JudgmentMethod.LessThanOrEqualTo:
+                return "<=";
+
+            case JudgmentMethod.Like:
+                return "Like";
+
+            case JudgmentMethod.ReverseLike:
+                return "NOT LIKE";
+            default:
+                return "=";
+        }
+
+
+    }
+
+
+}

@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using MideMex.MidaLia.BusinessDatas;
+using MideMex.MidaLia.BusinessOperations.DataInteractionCenters;
+using MideMex.MidaLia.DataFactories;
+using MideMex.MidaLia.SystemDictionaries.DataSourceDefinitions;
+
+
+namespace MideMex.MidaLia.BusinessOperations.BusinessDatas;
+
+/// <summary>
+/// 包含有特定数据库特异性方面的数据库操作
+/// </summary>
+public interface IDatabaseSpecificRepository
+{
+    #region 数据操作特异SQL
+    
+    /// <summary>
+    /// 数据库类型
+    /// </summary>
+    public DataBaseType DataBaseType { get; }
+
+    //实现按业务数据查询
+    public Task<List<DynamicData>> GetDynamicDataAsync(
+        Guid dataTableId,
+        List<string> fields,
+        List<FilterCondition> filterConditions,
+        List<SortingItem>? sorting,
+        int skipCount,
+        int maxResultCount
+    );
+
+    //获取符合条件的数据的总数
+    public Task<long> GetDynamicDataCountAsync(
+        Guid dataTableId,
+        List<FilterCondition> filterConditions
+    );
+
+
+    //实现按ID查询业务对象
+    public Task<DynamicData> GetDynamicDataByIdAsync(
+        Guid dataTableId,
+        List<string> fields,
+        Guid id);
+
+
+    //实现业务对象的新增
+    public Task InsertAsync(Guid dataTableId, DynamicData dynamicData);
+
+
+    //根据id修改业务数据
+    public Task UpdateAsync(Guid dataTableId, DynamicData dynamicData);
+
+
+    //根据id删除业务数据
+    public Task DeleteAsync(
+        Guid dataTableId,
+        Guid id
+    );
+
+    //批量修改业务数据
+    public Task BatchUpdateAsync(Guid dataTableId, List<DynamicData> dynamicDates);
+
+    //批量删除业务数据
+    public Task BatchDeleteAsync(Guid dataTableId, List<Guid> ids);
+
+    //批量新增业务数据
+    public Task BatchInsertAsync(Guid dataTableId, List<DynamicData> dynamicDates);
+
+
+    /// <summary>
+    /// 执行SQL
+    /// </summary>
+    /// <param name="sqlCommand"></param>
+    /// <returns></returns>
+    public Task ExecuteSqlCommandAsync(SqlCommandInfo sqlCommand);
+    #endregion
+
+    #region 实现动态高级数据查询器
+     Task<List<DynamicData>> GetAllDynamicDataAsync(BusinessDataQueryable queryable, List<SortingItem> sorts, int skipCount, int maxResultCount);
+
+    Task<DynamicData> GetDynamicDataAsync(BusinessDataQueryable queryable, List<SortingItem> sorts, int skipCount, int maxResultCount);
+
+    //按数据查询对象获取全部数据
+    Task<List<DynamicData>> GetAllDynamicData(DataQuery dataFactoryQuery);
+    #endregion
+    
+}

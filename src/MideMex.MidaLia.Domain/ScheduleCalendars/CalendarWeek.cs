@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+
+
+namespace MideMex.MidaLia.BusinessDefinitions.ScheduleCalendars;
+
+public class CalendarWeek
+{
+    public List<Calendar> Days { get; set; } = new(7);
+}

@@ -1,0 +1,8 @@
+using System.Threading.Tasks;
+
+namespace MideMex.MidaLia.SystemBase.Data;
+
+public interface IMidaLiaDbSchemaMigrator
+{
+    Task MigrateAsync();
+}

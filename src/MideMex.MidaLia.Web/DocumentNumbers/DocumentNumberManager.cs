@@ -1,0 +1,62 @@
+using MideMex.MidaLia.SystemDictionaries.DocumentNumbers;
+
+namespace MideMex.MidaLia.BusinessOperations.DocumentNumbers;
+
+/// <summary>
+/// 单据编号管理器
+/// </summary>
+public class DocumentNumberManager : DomainService
+{
+    private readonly IRepository<BusinessDefinitions.DocumentNumbers.DocumentNumber, Guid> _documentNumberRepository;
+    public DocumentNumberManager(IRepository<BusinessDefinitions.DocumentNumbers.DocumentNumber, Guid> documentNumberRepository)
+    {
+        _documentNumberRepository = documentNumberRepository;
+    }
+
+    /// <summary>
+    /// 获取单号
+    /// </summary>
+    /// <param name="id">单号配置Id</param>
+    /// <returns></returns>
+    [UnitOfWork(true)]
+    public async Task<string> GetDocNoAsync(Guid id)
+    {
+        var doc = await _documentNumberRepository.GetAsync(id);
+        var currentDate = doc.CirculationType switch
+        {
+            CirculationType.Never => "",
+            CirculationType.Year => DateTime.Now.Year+"",
+            CirculationType.Month => $"{DateTime.Now:yyyyMM}",
+            CirculationType.Day => $"{DateTime.Now:yyyyMMdd}",
+            _ => ""
+        };
+        if (doc.CurrentDate == currentDate)
+        {
+            doc.CurrentNumber += 1;
+        }
+        else
+        {
+            doc.CurrentNumber = 1;
+            doc.CurrentDate = currentDate;
+        }
+        await _documentNumberRepository.UpdateAsync(doc);
+        var docNo = doc.Prefix;
+        docNo += currentDate;
+        var nexNum = string.Empty;
+        if (doc.CurrentNumber.ToString().Length <= doc.SerialNumberLength)
+        {
+            nexNum = doc.CurrentNumber.ToString().PadLeft(doc.SerialNumberLength, '0');
+        }
+        else
+        {
+            var str = doc.CurrentNumber.ToString();
+            var maxLength = doc.SerialNumberLength;
+            var startIndex = str.Length - maxLength;
+            nexNum = str.Substring(startIndex, str.Length - startIndex);
+        }
+        docNo += nexNum;
+        docNo += doc.Suffix;
+        return docNo;
+    }
+
+}

@@ -1,0 +1,111 @@
+using System;
+using System.Globalization;
+using Volo.Abp.DependencyInjection;
+using MideMex.MidaLia.SystemDictionaries.DataFactories;
+
+namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
+{
+    /// <summary>
+    /// PostgreSQL SQL方言实现
+    /// </summary>
+    public class PgSqlDialect : ISqlDialect, ITransientDependency
+    {
+        /// <summary>
+        /// 方言名称
+        /// </summary>
+        public string Name => "PostgreSQL";
+
+        /// <summary>
+        /// 引用标识符
+        /// </summary>
+        public string QuoteIdentifier(string identifier)
+        {
+            return $"\"{identifier}\"";
+        }
+
+        /// <summary>
+        /// 获取聚合函数名称
+        /// </summary>
+        public string GetAggregateFunctionName(AggregateType aggregateType)
+        {
+            return aggregateType switch
+            {
+                AggregateType.Count => "COUNT",
+                AggregateType.Sum => "SUM",
+                AggregateType.Avg => "AVG",
+                AggregateType.Min => "MIN",
+                AggregateType.Max => "MAX",
+                AggregateType.StringAgg => "STRING_AGG",
+                _ => throw new NotSupportedException($"Unsupported aggregate type: {aggregateType}")
+            };
+        }
+
+        /// <summary>
+        /// 获取连接类型名称
+        /// </summary>
+        public string GetJoinTypeName(JoinType joinType)
+        {
+            return joinType switch
+            {
+                JoinType.Inner => "INNER JOIN",
+                JoinType.Left => "LEFT JOIN",
+                JoinType.Right => "RIGHT JOIN",
+                JoinType.Full => "FULL JOIN",
+                _ => throw new NotSupportedException($"Unsupported join type: {joinType}")
+            };
+        }
+
+        /// <summary>
+        /// 格式化值（防止SQL注入）
+        /// </summary>
+        public string FormatValue(object value)
+        {
+            if (value == null)
+                return "NULL";
+
+            if (value is string strValue)
+            {
+                // 转义单引号防止SQL注入
+                return $"'{strValue.Replace("'", "''")}'";
+            }
+
+            if (value is bool boolValue)
+            {
+                return boolValue ? "TRUE" : "FALSE";
+            }
+
+            if (value is DateTime dateValue)
+            {
+                return $"'{dateValue:yyyy-MM-dd HH:mm:ss}'";
+            }
+
+            if (value is decimal decimalValue)
+            {
+                return decimalValue.ToString(CultureInfo.InvariantCulture);
+            }
+
+            // 默认返回字符串表示
+            return value.ToString();
+        }
+
+        /// <summary>
+        /// 获取运算符
+        /// </summary>
+        public string GetOperator(string op)
+        {
+            return op.ToUpper() switch
+            {
+                "AND" => "AND",
+                "OR" => "OR",
+                "=" => "=",
+                "!=" => "<>",
+                ">" => ">",
+                "<" => "<",
+                ">=" => ">=",
+                "<=" => "<=",
+                "LIKE" => "LIKE",
+                _ => throw new NotSupportedException($"Unsupported operator: {op}")
+            };
+        }
+    }
+}
