@@ -1,4 +1,7 @@
 using MideMex.MidaLia.SystemDictionaries.DocumentNumbers;
+using Volo.Abp.Domain.Repositories;
+using Volo.Abp.Domain.Services;
+using Volo.Abp.Uow;
 
 namespace MideMex.MidaLia.BusinessOperations.DocumentNumbers;
 

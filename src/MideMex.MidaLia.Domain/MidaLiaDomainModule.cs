@@ -1,0 +1,18 @@
+using Microsoft.Extensions.DependencyInjection;
+using Volo.Abp;
+using Volo.Abp.Data;
+using Volo.Abp.Modularity;
+
+namespace MideMex.MidaLia;
+
+/// <summary>
+/// 领域模块：注册并启动领域服务、数据种子与后台任务
+/// </summary>
+[DependsOn(typeof(MidaLiaDomainSharedModule))]
+public class MidaLiaDomainModule : AbpModule
+{
+    public override async Task OnApplicationInitializationAsync(ApplicationInitializationContext context)
+    {
+        await context.ServiceProvider.GetRequiredService<IDataSeeder>().SeedAsync(new DataSeedContext());
+    }
+}
