@@ -128,7 +128,7 @@ public class ConditionBuilder : DomainService
     {
         return method switch
         {
-            SystemDictionaries.WorkFlows.JudgmentMethod.EqualTo => "=",
+            SystemDictionaries.WorkFlows.JudgmentMethod.Equal => "=",
             SystemDictionaries.WorkFlows.JudgmentMethod.NotEqualTo => "<>",
             SystemDictionaries.WorkFlows.JudgmentMethod.GreaterThan => ">",
             SystemDictionaries.WorkFlows.JudgmentMethod.LessThan => "<",

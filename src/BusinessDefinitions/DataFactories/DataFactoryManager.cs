@@ -30,7 +30,7 @@ public class DataFactoryManager : DomainService
     
     public async Task CreateOrUpdateView(DataFactory dataFactory)
     {
-        var outNode = dataFactory.DataNodes.First(a => a.DataNodeType == SystemDictionaries.DataFactories.DataNodeType.OutPutNode);
+        var outNode = dataFactory.DataNodes.First(a => a.DataNodeType == SystemDictionaries.DataFactories.DataNodeType.OutResult);
         var view = await _dataTableRepository.FirstOrDefaultAsync(a => a.Code == dataFactory.Code);
 
         // 统一通过 outNode.SelectFields 构建字段 DTO

@@ -58,7 +58,7 @@ public class DynamicDataTool : ITransientDependency
         var view = await _viewControlRepository.GetAsync(viewId);
         var allDataControls = await _dataControlRepository.GetListAsync(a => a.ViewControlId == view.Id);
         var dataTableDefinition = await _dataTableDefinitionRepository.GetAsync(view.DataTableDefinitionId);
-        foreach (var joinControlId in allDataControls.Where(a => a != null && a.ControlType == ControlTypes.Connect && !a.ParentDataControlId.HasValue).Select(a => a.Id).Distinct().OrderBy(a => a))
+        foreach (var joinControlId in allDataControls.Where(a => a != null && a.ControlType == ControlType.RelatedObject && !a.ParentDataControlId.HasValue).Select(a => a.Id).Distinct().OrderBy(a => a))
         {
             var joinControl = allDataControls.FirstOrDefault(a => a.Id == joinControlId);
             if (joinControl == null) continue;
@@ -68,7 +68,7 @@ public class DynamicDataTool : ITransientDependency
             var aliasCode = joinControl.Code + "_" + joinTable.Code;
             var join = new JoinClause()
             {
-                Type = JoinType.Left,
+                Type = JoinType.左侧联接,
 
                 Table = new TableSource()
                 {
@@ -102,7 +102,7 @@ public class DynamicDataTool : ITransientDependency
                             TableAlias = aliasCode,
                             ColumnName = "IsDeleted",
                         },
-                        Right = new ValueExpression(false, TableFieldType.Boolean),
+                        Right = new ValueExpression(false, TableFieldType.Bool),
                         Operator = JudgmentMethod.Equal,
                     }
                 };
@@ -141,7 +141,7 @@ public class DynamicDataTool : ITransientDependency
         var dataTableDefinition = await _dataTableDefinitionRepository.GetAsync(view.DataTableDefinitionId);
         var dataQuery = new DataQuery()
         {
-            QueryType = QueryType.Select,
+            QueryType = QueryType.Normal,
             SelectItems = [],
             FromSource = BindViewSource(view, allDataControls, dataTableDefinition),
             Joins = await BindJoin(viewId),
@@ -162,7 +162,7 @@ public class DynamicDataTool : ITransientDependency
                     TableAlias = view.Code,
                     ColumnName = "IsDeleted",
                 },
-                Right = new ValueExpression(false, TableFieldType.Boolean),
+                Right = new ValueExpression(false, TableFieldType.Bool),
                 Operator = JudgmentMethod.Equal,
             });
         }

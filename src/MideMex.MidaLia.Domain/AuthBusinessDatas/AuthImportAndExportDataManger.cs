@@ -133,7 +133,7 @@ namespace MideMex.MidaLia.AuthBusinessDatas
                 if (string.IsNullOrEmpty(idStr) || !originalDict.ContainsKey(idStr))
                 {
                     // 新增的数据
-                    importedItem.SetDataStatus(DataStatus.Inserted);
+                    importedItem.SetDataStatus(DataStatus.Insert);
                     this.ProcessSubTablesForInsert(importedItem);
                     markedData.Add(importedItem);
                 }
@@ -146,13 +146,13 @@ namespace MideMex.MidaLia.AuthBusinessDatas
                     if (modifiedData != null)
                     {
                         // 数据有修改
-                        modifiedData.SetDataStatus(DataStatus.Modified);
+                        modifiedData.SetDataStatus(DataStatus.Update);
                         markedData.Add(modifiedData);
                     }
                     else
                     {
                         // 数据无修改
-                        importedItem.SetDataStatus(DataStatus.NotModified);
+                        importedItem.SetDataStatus(DataStatus.None);
                         markedData.Add(importedItem);
                     }
                 }
@@ -173,7 +173,7 @@ namespace MideMex.MidaLia.AuthBusinessDatas
                     // 被删除的数据
                     var deletedItem = new DynamicData();
                     deletedItem.SetValue("Id", originalItem.GetId());
-                    deletedItem.SetDataStatus(DataStatus.Deleted);
+                    deletedItem.SetDataStatus(DataStatus.Delete);
                     markedData.Add(deletedItem);
                 }
             }
@@ -196,7 +196,7 @@ namespace MideMex.MidaLia.AuthBusinessDatas
                 {
                     foreach (var subItem in subList)
                     {
-                        subItem.SetDataStatus(DataStatus.Inserted);
+                        subItem.SetDataStatus(DataStatus.Insert);
                         this.ProcessSubTablesForInsert(subItem);
                     }
                 }
@@ -239,7 +239,7 @@ namespace MideMex.MidaLia.AuthBusinessDatas
                     var processedSubList = this.CompareAndMarkData(originalSubList, modifiedSubList);
 
                     // 只有当子表有变化时才保留
-                    if (processedSubList.Any(d => d.GetDataStatus() != DataStatus.NotModified))
+                    if (processedSubList.Any(d => d.GetDataStatus() != DataStatus.None))
                     {
                         modifiedData[key] = processedSubList;
                         hasModification = true;

@@ -83,7 +83,7 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
                             FilterId = viewId,
                             JoinConditionMethod = SystemDictionaries.JoinConditions.JoinConditionMethod.FilterCondition,
                             LeftBracket = "",
-                            TableFieldType = SystemDictionaries.DataSourceDefinitions.TableFieldType.GuidType,
+                            TableFieldType = SystemDictionaries.DataSourceDefinitions.TableFieldType.Guid,
                             Key = $"<{subView.Title}>.<{subView.AssociateForeignKeyTitle}>",
                             JudgmentMethod = SystemDictionaries.WorkFlows.JudgmentMethod.Equal,
                             Value = mainData.GetId().ToString(),
@@ -272,7 +272,7 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
                     ControlCode = "Id",
                     ControlAlias = "Id",
                     IsSelect = true,
-                    TableFieldType = TableFieldType.GuidType,
+                    TableFieldType = TableFieldType.Guid,
                 });
             }
             return _businessDataRepository.GetList(queryable, sorting, skipCount, maxResultCount);
@@ -309,7 +309,7 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
                     ControlCode = dataControl.TitleField ??"Id",
                     ControlAlias = dataControl.Code,
                     IsSelect = true,
-                    TableFieldType = TableFieldType.StringType,
+                    TableFieldType = TableFieldType.String,
                 }
             }; //只获取需要展示的字段
             queryable.JoinTables = new List<JoinTable>();
@@ -353,7 +353,7 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
                     ControlCode = "Id",
                     ControlAlias = "Id",
                     IsSelect = true,
-                    TableFieldType = TableFieldType.GuidType,
+                    TableFieldType = TableFieldType.Guid,
                 });
             }
             var dataList = _businessDataRepository.GetList(queryable, sorting, skipCount, maxResultCount);
@@ -368,8 +368,8 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
         public async Task ViewSaveAsync(Guid viewId, List<DynamicData> dynamicDataList)
         {
             var entities = await _viewControlManager.MapToDynamicEntityList(viewId, dynamicDataList);
-            await InsertAsync(viewId, entities.Where(a => a.GetDataStatus() == MideMex.MidaLia.BusinessDatas.DataStatus.New).ToList());
-            await UpdateAsync(viewId, entities.Where(a => a.GetDataStatus() == MideMex.MidaLia.BusinessDatas.DataStatus.Edit).ToList());
+            await InsertAsync(viewId, entities.Where(a => a.GetDataStatus() == MideMex.MidaLia.BusinessDatas.DataStatus.Insert).ToList());
+            await UpdateAsync(viewId, entities.Where(a => a.GetDataStatus() == MideMex.MidaLia.BusinessDatas.DataStatus.Update).ToList());
             await DeleteAsync(viewId, entities.Where(a => a.GetDataStatus() == MideMex.MidaLia.BusinessDatas.DataStatus.Delete).Select(a => a.GetValue<Guid>("Id")).ToList());
         }
 
@@ -462,7 +462,7 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
         public async Task<List<FilterCondition>> GetFilterConditions(Guid viewId, DynamicData dynamicData)
         {
             var view = await _viewControlRepository.GetAsync(viewId);
-            var joinConditions = await _joinConditionRepository.GetListAsync(a => a.JoinConditionType == Shared.JoinConditionType.View && a.JoinConditionId == viewId);
+            var joinConditions = await _joinConditionRepository.GetListAsync(a => a.JoinConditionType == SystemDictionaries.JoinConditions.JoinConditionType.View && a.JoinConditionId == viewId);
             var condtions = new List<FilterCondition>
             {
                 new FilterCondition

@@ -65,7 +65,7 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 					Title = "Id",
 					Code = "Id",
 					SortNo = 0,
-					ControlType = ControlType.Id,
+					ControlType = ControlType.PrimaryKey,
 					IsHide = true
 				});
 			}
@@ -353,12 +353,12 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 			if (row.Cell(index).IsEmpty()) return null;
 			switch (fieldPair.Value.ControlType)
 			{
-				case ControlType.Id:
+				case ControlType.PrimaryKey:
 				case ControlType.PageSeries:
 				case ControlType.Definition:
 				case ControlType.Reference: return new Guid(value.ToString());
 				case ControlType.Int: return value.ToSafeInt();
-				case ControlType.Decimal:
+				case ControlType.NumberInput:
 					if (value.IsNumber)
 					{
 						try { return value.GetNumber(); }
@@ -370,12 +370,12 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 					}
 					if (value.IsText && decimal.TryParse(value.GetText(), out var d)) return Math.Round(d, 8);
 					return null;
-				case ControlType.DateTime://时间类型
+				case ControlType.DateTimePicker://时间类型
 					if (value.IsDateTime) return value.GetDateTime();
 					else if (value.IsText) { if (DateTime.TryParse(value.GetText(), out var DateTimeValue)) return DateTimeValue; }
 					else if (value.IsNumber) return DateTime.FromOADate(value.GetNumber());
 					return null;
-				case ControlType.CheckBox:
+				case ControlType.Switch:
 					//导出模板，选择是否，此处改成1 和0了
 					if (value.IsBoolean || value.IsNumber) return value.ToSafeInt();
 					if (value.IsText)

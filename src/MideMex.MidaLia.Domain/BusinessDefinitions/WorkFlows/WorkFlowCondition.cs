@@ -85,7 +85,7 @@ public class WorkFlowCondition: Volo.Abp.Domain.Entities.Entity<Guid>
     {
         switch (JudgmentMethod)
         {
-            case JudgmentMethod.EqualTo:
+            case JudgmentMethod.Equal:
                 return "=";
 
             case JudgmentMethod.NotEqualTo:
@@ -97,16 +97,16 @@ public class WorkFlowCondition: Volo.Abp.Domain.Entities.Entity<Guid>
             case JudgmentMethod.LessThan:
                 return "<";
 
-            case JudgmentMethod.GreaterThanOrEqualTo:
+            case JudgmentMethod.GreaterThanOrEqual:
                 return ">=";
 
-            case JudgmentMethod.LessThanOrEqualTo:
+            case JudgmentMethod.LessThanOrEqual:
                 return "<=";
 
             case JudgmentMethod.Like:
                 return "Like";
 
-            case JudgmentMethod.ReverseLike:
+            case JudgmentMethod.NotLike:
                 return "NOT LIKE";
             default:
                 return "=";

@@ -30,12 +30,12 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
         {
             return aggregateType switch
             {
-                AggregateType.Count => "COUNT",
-                AggregateType.Sum => "SUM",
-                AggregateType.Avg => "AVG",
-                AggregateType.Min => "MIN",
-                AggregateType.Max => "MAX",
-                AggregateType.StringAgg => "STRING_AGG",
+                AggregateType.计数 => "COUNT",
+                AggregateType.求和 => "SUM",
+                AggregateType.平均 => "AVG",
+                AggregateType.最小 => "MIN",
+                AggregateType.最大 => "MAX",
+                AggregateType.连接成字符 => "STRING_AGG",
                 _ => throw new NotSupportedException($"Unsupported aggregate type: {aggregateType}")
             };
         }
@@ -47,10 +47,10 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
         {
             return joinType switch
             {
-                JoinType.Inner => "INNER JOIN",
-                JoinType.Left => "LEFT JOIN",
-                JoinType.Right => "RIGHT JOIN",
-                JoinType.Full => "FULL JOIN",
+                JoinType.内部联接 => "INNER JOIN",
+                JoinType.左侧联接 => "LEFT JOIN",
+                JoinType.右侧联接 => "RIGHT JOIN",
+                JoinType.完全联接 => "FULL JOIN",
                 _ => throw new NotSupportedException($"Unsupported join type: {joinType}")
             };
         }

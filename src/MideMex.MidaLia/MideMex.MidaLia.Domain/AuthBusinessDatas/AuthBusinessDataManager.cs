@@ -131,7 +131,7 @@ public class AuthBusinessDataManager : DomainService
         }
 
 
-        IEnumerable<Guid> enumerable = dataControls.Where(a => a is { ControlType: ControlType.DropDown } && !a.ParentDataControlId.HasValue).Select(a=>a.Id).Distinct();
+        IEnumerable<Guid> enumerable = dataControls.Where(a => a is { ControlType: ControlType.RelatedObject } && !a.ParentDataControlId.HasValue).Select(a=>a.Id).Distinct();
         
         //添加关联外键具体显示的字段
         foreach (var joinControlId in enumerable.OrderBy(a=>a))
@@ -202,8 +202,8 @@ public class AuthBusinessDataManager : DomainService
                     TableAlias = viewControl.Code,
                     ColumnName = "IsDeleted"
                 },
-                Right = new ValueExpression(false, TableFieldType.Bit),
-                Operator = JudgmentMethod.EqualTo
+                Right = new ValueExpression(false, TableFieldType.Bool),
+                Operator = JudgmentMethod.Equal
             });
         }
 
@@ -342,8 +342,8 @@ public class AuthBusinessDataManager : DomainService
                     TableAlias = viewControl.Code,
                     ColumnName = "Id"
                 },
-                Right = new ValueExpression(id.Value, TableFieldType.GuidKey),
-                Operator = JudgmentMethod.EqualTo
+                Right = new ValueExpression(id.Value, TableFieldType.Guid),
+                Operator = JudgmentMethod.Equal
             });
         }
         //添加系统其他的修改信息比如修改时间等
@@ -392,8 +392,8 @@ public class AuthBusinessDataManager : DomainService
                     TableAlias = viewControl.Code,
                     ColumnName = "Id"
                 },
-                Right = new ValueExpression(id.Value, TableFieldType.GuidKey),
-                Operator = JudgmentMethod.EqualTo
+                Right = new ValueExpression(id.Value, TableFieldType.Guid),
+                Operator = JudgmentMethod.Equal
             });
         }
         //添加系统其他的修改信息比如修改时间等
@@ -440,8 +440,8 @@ public class AuthBusinessDataManager : DomainService
                     TableAlias = viewControl.Code,
                     ColumnName = "Id"
                 },
-                Right = new ValueExpression(id.Value, TableFieldType.GuidKey),
-                Operator = JudgmentMethod.EqualTo
+                Right = new ValueExpression(id.Value, TableFieldType.Guid),
+                Operator = JudgmentMethod.Equal
             });
         }
 
@@ -646,7 +646,7 @@ public class AuthBusinessDataManager : DomainService
             update.SetValues.Add(new ColumnValuePair()
             {
                 ColumnName = "LastModifierId",
-                Value = new ValueExpression(_currentUser.Id!.Value, TableFieldType.GuidKey)
+                Value = new ValueExpression(_currentUser.Id!.Value, TableFieldType.Guid)
             });
         }
         
@@ -676,7 +676,7 @@ public class AuthBusinessDataManager : DomainService
             update.SetValues.Add(new ColumnValuePair()
             {
                 ColumnName = "DeleterId",
-                Value = new ValueExpression(_currentUser.Id!.Value, TableFieldType.GuidKey)
+                Value = new ValueExpression(_currentUser.Id!.Value, TableFieldType.Guid)
             });
         }
         
@@ -685,7 +685,7 @@ public class AuthBusinessDataManager : DomainService
             update.SetValues.Add(new ColumnValuePair()
             {
                 ColumnName = "IsDeleted",
-                Value = new ValueExpression(true, TableFieldType.Bit)
+                Value = new ValueExpression(true, TableFieldType.Bool)
             });
         }
 

@@ -52,28 +52,28 @@ public class FieldFormatter : DomainService
     {
         switch (fieldType)
         {
-            case TableFieldType.文本:
+            case TableFieldType.String:
                 return $"'{value.Replace("'", "''")}'";
 
             case TableFieldType.选择:
                 return value.IsNullOrEmpty() ? "NULL" : $"'{value.Replace("'", "''")}'";
 
-            case TableFieldType.日期:
+            case TableFieldType.DateTime:
                 if (value.IsNullOrEmpty())
                     return "NULL";
                 if (DateTime.TryParse(value, out DateTime dateValue))
                     return $"'{dateValue:yyyy-MM-dd HH:mm:ss}'";
                 return $"'{value.Replace("'", "''")}'";
 
-            case TableFieldType.逻辑:
+            case TableFieldType.Bool:
                 if (value.IsNullOrEmpty())
                     return "NULL";
                 if (bool.TryParse(value, out bool boolValue))
                     return boolValue ? "1" : "0";
                 return value.ToLower() == "true" ? "1" : "0";
 
-            case TableFieldType.整数:
-            case TableFieldType.数字:
+            case TableFieldType.Number:
+            case TableFieldType.Decimal:
                 if (value.IsNullOrEmpty())
                     return "NULL";
                 if (decimal.TryParse(value, out decimal numValue))

@@ -60,11 +60,11 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
         {
             return node.DataNodeType switch
             {
-                DataNodeType.源数据 => GenerateDataSourceSql(node),
-                DataNodeType.聚合处理 => GenerateAggregatorSql(node, nodeSqlMap),
-                DataNodeType.联接处理 => GenerateConnectorSql(node, nodeSqlMap),
-                DataNodeType.合并数据 => GenerateMergerSql(node, nodeSqlMap),
-                DataNodeType.输出结果 => GenerateOutResultSql(node, nodeSqlMap),
+                DataNodeType.DataSource => GenerateDataSourceSql(node),
+                DataNodeType.Aggregator => GenerateAggregatorSql(node, nodeSqlMap),
+                DataNodeType.Connector => GenerateConnectorSql(node, nodeSqlMap),
+                DataNodeType.Merger => GenerateMergerSql(node, nodeSqlMap),
+                DataNodeType.OutResult => GenerateOutResultSql(node, nodeSqlMap),
                 _ => throw new NotSupportedException($"Unsupported node type: {node.DataNodeType}")
             };
         }
@@ -143,10 +143,10 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
                 {
                     switch (field.SelectFieldGroup)
                     {
-                        case SelectFieldGroup.分组字段:
+                        case SelectFieldGroup.GroupBy:
                             groupFields.Add(_fieldFormatter.EscapeFieldName(field.Title));
                             break;
-                        case SelectFieldGroup.聚合字段:
+                        case SelectFieldGroup.Aggregator:
                             var function = GetAggregateFunction(field.AggregateType.Value);
                             aggregateFields.Add($"{function}({_fieldFormatter.EscapeFieldName(field.Title)}) AS {_fieldFormatter.EscapeFieldName(field.Title)}");
                             break;

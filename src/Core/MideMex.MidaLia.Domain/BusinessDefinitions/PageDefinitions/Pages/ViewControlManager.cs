@@ -121,15 +121,15 @@ namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages
                     dataQueryable.FilterConditions.Add(new FilterCondition
                     {
                         FilterId = view.Id,
-                        JoinConditionMethod = JoinConditionMethod.AND,
+                        JoinConditionMethod = JoinConditionMethod.FilterCondition,
                         LeftBracket = "",
                         Key = $"ISNULL({dataQueryable.TableAlias}.{nameof(DefaultTableField.IsDeleted)},0)",
-                        JudgmentMethod = JudgmentMethod.等于,
+                        JudgmentMethod = JudgmentMethod.Equal,
                         Value = "0",
                         RightBracket = null,
-                        LinkCondition = LinkCondition.优先条件筛选,
+                        LinkCondition = LinkCondition.And,
                         SortNo = 999,
-                        LeftConditionMethod = JoinConditionMethod.无
+                        LeftConditionMethod = JoinConditionMethod.ProcessNodeCondition
                     });
                 }
             }

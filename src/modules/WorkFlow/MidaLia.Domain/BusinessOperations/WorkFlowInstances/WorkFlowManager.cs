@@ -260,7 +260,7 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
             var flowInstance = await _workFlowInstanceRepository.GetAsync(nodeTask.WorkFlowInstanceId);
 
             var node = await _workFlowNodeRepository.GetAsync(nodeTask.WorkFlowNodeId);
-            if (node.WorkFlowNodeType == WorkFlowNodeType.Automatic)
+            if (node.WorkFlowNodeType == WorkFlowNodeType.AutomationTask)
             {
                 return new List<WorkFlowAssignTask>();
             }
@@ -294,7 +294,7 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
 
                     break;
             }
-            return users.Select(a => CreateUserTask(nodeTaskId, a, AssignTaskType.Common, null).Result).ToList();
+            return users.Select(a => CreateUserTask(nodeTaskId, a, AssignTaskType.Normal, null).Result).ToList();
         }
 
         /// <summary>
@@ -305,7 +305,7 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
         public async Task FinishInstance(Guid instanceId)
         {
             var instance = await _workFlowInstanceRepository.GetAsync(instanceId);
-            instance.WorkFlowInstanceStatus = WorkFlowInstanceStatus.Finished;
+            instance.WorkFlowInstanceStatus = WorkFlowInstanceStatus.Finish;
             instance.FinishTime = DateTime.Now;
             await _workFlowInstanceRepository.UpdateAsync(instance, autoSave: true);
         }

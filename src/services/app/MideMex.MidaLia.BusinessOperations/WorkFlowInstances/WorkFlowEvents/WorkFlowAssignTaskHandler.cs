@@ -41,7 +41,7 @@ public class WorkFlowAssignTaskHandler : ILocalEventHandler<WorkFlowAssignTaskEv
             case OutFlowMethod.Notflow:
                  await _workFlowManager.FinishNodeTask(task.WorkFlowNodeTaskId);
                  break;
-            case OutFlowMethod.FromTask:
+            case OutFlowMethod.Decentralized:
                 if (nodeTask.NextNodeId is null || nodeTask.NextNodeId == Guid.Empty)
                 {
                     throw new BusinessException("Flow.Node.001",message:"未选择流转节点", logLevel:Microsoft.Extensions.Logging.LogLevel.Warning);

@@ -100,10 +100,10 @@ namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages
             switch (judgmentMethod)
             {
                 case JudgmentMethod.Equal: return "=";
-                case JudgmentMethod.NotEqual: return "!=";
+                case JudgmentMethod.NotEqualTo: return "!=";
                 case JudgmentMethod.GreaterThan: return ">";
                 case JudgmentMethod.LessThan: return "<";
-                case JudgmentMethod.GreaterOrEqual: return ">=";
+                case JudgmentMethod.GreaterThanOrEqual: return ">=";
                 case JudgmentMethod.LessThanOrEqual: return "<=";
                 case JudgmentMethod.Like: return "Like";
                 case JudgmentMethod.NotLike: return "NOT LIKE";
