@@ -4,6 +4,7 @@ using Volo.Abp.Domain.Services;
 using MideMex.MidaLia.Authorizations;
 using MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages;
 using MideMex.MidaLia.SystemDictionaries.Authorizations;
+using MideMex.MidaLia.SystemDictionaries.PageDefinitions;
 
 namespace MideMex.MidaLia.BusinessDefinitions.Authorizations;
 

@@ -1,4 +1,3 @@
-using MideMex.MidaLia.Localization;
 
 namespace MideMex.MidaLia;
 

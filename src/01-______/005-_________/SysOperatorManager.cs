@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Volo.Abp.Identity;
 using System.Linq;
 using System.Threading.Tasks;
-using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Domain.Services;
 using MideMex.MidaLia.Operators;
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Volo.Abp.Domain.Services;
 using MideMex.MidaLia.BusinessDatas;
+using MideMex.MidaLia.BusinessDefinitions.WorkFlows;
 using MideMex.MidaLia.DataFactories;
 using MideMex.MidaLia.SystemDictionaries.JoinConditions;
 using MideMex.MidaLia.SystemDictionaries.PageDefinitions;

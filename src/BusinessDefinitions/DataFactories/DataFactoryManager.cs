@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using Volo.Abp;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Domain.Services;
-using Volo.Abp.ObjectExtending;
 using MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable;
 using MideMex.MidaLia.BusinessOperations.DynamicDates;
 using MideMex.MidaLia.BusinessOperations.SchemaOperations;

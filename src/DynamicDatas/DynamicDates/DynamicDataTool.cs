@@ -1,7 +1,10 @@
 using MideMex.MidaLia.BusinessDatas;
+using Volo.Abp.DependencyInjection;
+using Volo.Abp.Domain.Repositories;
 using MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable;
 using MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages;
 using MideMex.MidaLia.DataFactories;
+using MideMex.MidaLia.SystemDictionaries.Controls;
 using MideMex.MidaLia.SystemDictionaries.DataFactories;
 using MideMex.MidaLia.SystemDictionaries.DataSourceDefinitions;
 using MideMex.MidaLia.SystemDictionaries.WorkFlows;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Volo.Abp.Domain.Entities.Auditing;
 using Volo.Abp.MultiTenancy;
-using MideMex.MidaLia.BusinessDefinitions.DomainDefines;
 using MideMex.MidaLia.Operators;
 using MideMex.MidaLia.SystemDictionaries.ScheduleCalendars;
 

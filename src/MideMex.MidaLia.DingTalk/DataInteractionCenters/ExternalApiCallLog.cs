@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using Volo.Abp.Domain.Entities.Auditing;
 
 namespace MideMex.MidaLia.BusinessOperations.DataInteractionCenters;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System;
 using Tea.Utils;
-using Volo.Abp.DependencyInjection;
 using Volo.Abp.Domain.Services;
 using MideMex.MidaLia.BusinessDatas;
 using MideMex.MidaLia.BusinessDefinitions.Authorizations;

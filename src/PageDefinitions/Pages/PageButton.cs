@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable;
 using MideMex.MidaLia.Conditions;
-using MideMex.MidaLia.StoreProcedures;
 using MideMex.MidaLia.SystemDictionaries.Notifications;
 using MideMex.MidaLia.SystemDictionaries.PageDefinitions;
 using Volo.Abp.Domain.Entities;
@@ -112,7 +111,7 @@ public class PageButton : Entity<Guid>, IHasExtraProperties
     /// 按钮运行参数
     /// </summary>
     [DisplayName("按钮运行参数")]
-    public List<BindParameter> ButtonProcedureParameters { get; set; } = [];
+    public List<ButtonProcedureParameter> ButtonProcedureParameters { get; set; } = [];
 
     /// <summary>
     /// 排序

@@ -7,7 +7,6 @@ using ClosedXML.Excel;
 
 using Tea.Utils;
 
-using Volo.Abp.Caching;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Domain.Services;
 

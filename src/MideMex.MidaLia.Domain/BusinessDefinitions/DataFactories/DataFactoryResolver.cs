@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Volo.Abp.Collections;
 using MideMex.MidaLia.BusinessDatas;
 using MideMex.MidaLia.DataFactories;
 using MideMex.MidaLia.SystemDictionaries;

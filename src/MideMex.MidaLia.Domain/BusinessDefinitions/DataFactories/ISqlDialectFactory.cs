@@ -1,5 +1,3 @@
-using Volo.Abp.DependencyInjection;
-using MideMex.MidaLia.Sessions;
 
 namespace MideMex.MidaLia.BusinessDefinitions.DataFactories;
 

@@ -8,7 +8,6 @@ using Volo.Abp.Domain.Repositories;
 using Volo.Abp.EventBus;
 using Volo.Abp.Guids;
 using Volo.Abp.Uow;
-using MideMex.MidaLia.DingTalk;
 
 namespace MideMex.MidaLia.BusinessDefinitions.ScheduleCalendars
 {

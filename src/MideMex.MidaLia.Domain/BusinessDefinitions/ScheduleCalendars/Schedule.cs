@@ -1,7 +1,6 @@
 using System;
 using Volo.Abp.Domain.Entities.Auditing;
 using Volo.Abp.MultiTenancy;
-using MideMex.MidaLia.BusinessDefinitions.DomainDefines;
 using MideMex.MidaLia.Operators;
 using MideMex.MidaLia.SystemDictionaries.ScheduleCalendars;
 

@@ -6,7 +6,6 @@ using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Domain.Services;
 using Volo.Abp.Guids;
 using Volo.Abp.Uow;
-using MideMex.MidaLia.BusinessDefinitions.DomainDefines;
 using MideMex.MidaLia.Operators;
 using MideMex.MidaLia.SystemDictionaries.ScheduleCalendars;
 

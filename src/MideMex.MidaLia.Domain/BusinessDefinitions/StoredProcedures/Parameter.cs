@@ -1,12 +1,12 @@
 using Volo.Abp.Domain.Entities;
 using MideMex.MidaLia.SystemDictionaries.DataSourceDefinitions;
 
-namespace MideMex.MidaLia.BusinessDefinitions.StoredProcedures;
+namespace MideMex.MidaLia.Conditions;
 
 /// <summary>
 /// 参数
 /// </summary>
-public class Parameter:Entity<Guid>
+public class DefinitionParameter:Entity<Guid>
 {
     /// <summary>
     /// 参数标题
@@ -16,12 +16,12 @@ public class Parameter:Entity<Guid>
     /// <summary>
     /// 参数名
     /// </summary>
-    public required string Name { get; set; }
+    public required string Code { get; set; }
 
     /// <summary>
     /// 数据类型
     /// </summary>
-    public required TableFieldType DataType { get; set; }
+    public required TableFieldType ParameterType { get; set; }
 
     /// <summary>
     /// 取值方式

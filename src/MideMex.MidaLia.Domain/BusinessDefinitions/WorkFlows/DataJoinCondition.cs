@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using MideMex.MidaLia.SystemDictionaries.WorkFlows;
-using MideMex.MidaLia.WorkFlows;
 
 namespace MideMex.MidaLia.BusinessDefinitions.WorkFlows;
 

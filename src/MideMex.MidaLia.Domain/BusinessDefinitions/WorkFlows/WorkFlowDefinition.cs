@@ -1,6 +1,4 @@
-using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Entities.Auditing;
-using Volo.Abp.Domain.Repositories;
 using Volo.Abp.MultiTenancy;
 using MideMex.MidaLia.BusinessDefinitions.ApplicationModules;
 using MideMex.MidaLia.PageDefinitions;

@@ -1,9 +1,5 @@
 using Microsoft.Extensions.Caching.Distributed;
-using Volo.Abp.Caching;
-using Volo.Abp.Domain.Repositories;
-using Volo.Abp.EventBus.Distributed;
 using Volo.Abp.Identity;
-using Volo.Abp.Timing;
 using Volo.Abp.Users;
 using MideMex.MidaLia.BusinessDefinitions.StoredProcedures;
 using MideMex.MidaLia.BusinessDefinitions.Authorizations;

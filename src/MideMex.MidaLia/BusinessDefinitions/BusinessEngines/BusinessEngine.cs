@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Volo.Abp.Domain.Entities.Auditing;
 using Volo.Abp.MultiTenancy;
 using MideMex.MidaLia.BusinessDefinitions.ApplicationModules;
 using MideMex.MidaLia.BusinessDefinitions.StoredProcedures;
-using MideMex.MidaLia.SystemDictionaries.StoredProcedures;
 
 namespace MideMex.MidaLia.BusinessDefinitions.BusinessEngines
 {

@@ -1,36 +1,18 @@
 using System.Collections.Generic;
 using System.Linq;
-using Volo.Abp.BlobStoring;
 using MideMex.MidaLia.BusinessDatas;
 using MideMex.MidaLia.BusinessDefinitions.Authorizations;
-using MideMex.MidaLia.BusinessDefinitions.Charts.Chart;
-using MideMex.MidaLia.BusinessDefinitions.Charts.ChartPeriod;
-using MideMex.MidaLia.BusinessDefinitions.Charts.ChartSeries;
 using MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable;
 using MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages;
 using MideMex.MidaLia.BusinessOperations.DynamicDates;
 using MideMex.MidaLia.DataFactories;
-using MideMex.MidaLia.Documents;
-using MideMex.MidaLia.Expressions;
-using MideMex.MidaLia.FileHandlings;
-using MideMex.MidaLia.Files;
-using MideMex.MidaLia.RabbitMqs;
-using MideMex.MidaLia.RuleEngine;
+using MideMex.MidaLia.SystemDictionaries.Controls;
 using MideMex.MidaLia.SystemDictionaries.BusinessDatas;
 using MideMex.MidaLia.SystemDictionaries.DataSourceDefinitions;
 using MideMex.MidaLia.SystemDictionaries.WorkFlows;
-using Volo.Abp;
-using Volo.Abp.Caching;
-using Volo.Abp.Data;
-using Volo.Abp.BackgroundJobs;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Domain.Services;
-using Volo.Abp.Uow;
 using Volo.Abp.Users;
-using MideMex.MidaLia.Common;
-using MideMex.MidaLia.Expressions.ConcreteExpression;
-using MideMex.MidaLia.Messages.DomainMessage;
-using MideMex.MidaLia.Reports.Reports;
 
 namespace MideMex.MidaLia.AuthBusinessDatas;
 

@@ -90,7 +90,7 @@ public class FieldFormatter : DomainService
     /// </summary>
     public string FormatSelectField(SelectField field)
     {
-        if (field.FieldType == FieldType.计算字段)
+        if (field.SelectFieldGroup == SelectFieldGroup.计算字段)
         {
             return $"{field.Title} AS {EscapeFieldName(field.Title)}";
         }

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Domain.Services;
-using Volo.Abp.MultiTenancy;
 using MideMex.MidaLia.BusinessOperations.DynamicDates;
 using MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages;
 using MideMex.MidaLia.BusinessDefinitions.WorkFlows;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Volo.Abp.DependencyInjection;
-using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.EventBus;
 using MideMex.MidaLia.BusinessDefinitions.WorkFlows;

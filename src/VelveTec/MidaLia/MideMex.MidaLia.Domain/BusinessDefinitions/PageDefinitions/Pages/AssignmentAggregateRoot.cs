@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations.Schema;
-using Volo.Abp.Auditing;
 using Volo.Abp.Domain.Entities;
 
 namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages

@@ -1,4 +1,3 @@
-using Volo.Abp.Auditing;
 using Volo.Abp.Domain.Entities;
 using MideMex.MidaLia.SystemDictionaries.PageDefinitions;
 

@@ -1,6 +1,4 @@
-using Volo.Abp.Auditing;
 using Volo.Abp.Domain.Entities;
-using MideMex.MidaLia.BusinessDefinitions.WorkFlowDefinitions;
 using MideMex.MidaLia.SystemDictionaries.DataSourceDefinitions;
 using MideMex.MidaLia.SystemDictionaries.JoinConditions;
 using MideMex.MidaLia.SystemDictionaries.PageDefinitions;
