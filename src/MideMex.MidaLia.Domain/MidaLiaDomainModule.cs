@@ -2,6 +2,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Volo.Abp;
 using Volo.Abp.Data;
 using Volo.Abp.Modularity;
+using MideMex.MidaLia.SystemBase.Data;
 
 namespace MideMex.MidaLia;
 
@@ -13,6 +14,10 @@ public class MidaLiaDomainModule : AbpModule
 {
     public override async Task OnApplicationInitializationAsync(ApplicationInitializationContext context)
     {
+        foreach (var migrator in context.ServiceProvider.GetServices<IMidaLiaDbSchemaMigrator>())
+        {
+            await migrator.MigrateAsync();
+        }
         await context.ServiceProvider.GetRequiredService<IDataSeeder>().SeedAsync(new DataSeedContext());
     }
 }
