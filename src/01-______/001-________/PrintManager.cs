@@ -40,7 +40,7 @@ public class PrintManager : DomainService
     {
         var template = await _printDefinitionRepository.GetAsync(templateId);
         var workBook = new XLWorkbook();
-        var sheetList = JsonConvert.DeserializeObject<List<SheetDefinition>>(template.SheetDefinitions);
+        var sheetList = JsonConvert.DeserializeObject<List<SheetDefinition>>(template.SheetDefinitions, LuckysheetJson.Settings);
         foreach (var sheet in sheetList)
         {
             var worksheet = workBook.Worksheets.Add(sheet.Name);
@@ -63,7 +63,7 @@ public class PrintManager : DomainService
 
             // 提取当前行所有字段类型的Cell
             var fieldCells = row
-                .Where(cell => cell != null && cell.PrintDataType == "field")
+                .Where(cell => cell != null && cell.PrintDataType == Print.PrintDataType.field)
                 .ToList();
             // 判断是否存在不属于data.ViewCode的字段
             if (fieldCells.Any(a => a.FieldId.Split(".")[0] != data.ViewCode))
@@ -101,7 +101,7 @@ public class PrintManager : DomainService
 
             ApplyCellStyle(xlCell, cell);
             ApplyMerges(workSheet, cell.MergeCell);
-            if (cell.PrintDataType == "field")
+            if (cell.PrintDataType == Print.PrintDataType.field)
             {
                 xlCell.Value = GetFieldValue(cell.FieldId.Split(".").Last(), data);
             }

@@ -6,7 +6,8 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
     public class Range
     {
 
-        public List<int> Column { get; set; } = new List<int>();
+        [JsonPropertyName("column")]
+        public List<int> Columns { get; set; } = new List<int>();
         [JsonPropertyName("column_focus")]
         public int ColumnFocus { get; set; }
 
@@ -22,7 +23,8 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         public int RowFocus { get; set; }
 
 
-        public List<int> row { get; set; } = new List<int>();
+        [JsonPropertyName("row")]
+        public List<int> Rows { get; set; } = new List<int>();
 
 
         public int Top { get; set; }
@@ -41,7 +43,8 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
 
         public string RangeType { get; set; }
 
-        public List<Range> Range { get; set; } = new List<Range>();
+        [JsonPropertyName("range")]
+        public List<Range> Ranges { get; set; } = new List<Range>();
 
         public string Style { get; set; }
     }
@@ -61,7 +64,8 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         /// </summary>
         public Dictionary<string, int> RowHidden { get; set; } = new Dictionary<string, int>();
 
-        public Dictionary<string, int> RowLen { get; set; } = new Dictionary<string, int>();
+        [JsonPropertyName("rowlen")]
+        public Dictionary<int, int> RowHeights { get; set; } = new Dictionary<int, int>();
         /// <summary>
         /// 自定义高度
         /// </summary>
@@ -70,7 +74,8 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         /// <summary>
         /// 列宽度
         /// </summary>
-        public Dictionary<string, int> ColumnLen { get; set; } = new Dictionary<string, int>();
+        [JsonPropertyName("columnlen")]
+        public Dictionary<int, int> ColumnWidths { get; set; } = new Dictionary<int, int>();
         /// <summary>
         /// 自定义宽度
         /// </summary>
@@ -79,7 +84,8 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         /// <summary>
         /// 单元格边框设置
         /// </summary>
-        public List<BorderInfo> BorderInfo { get; set; } = new List<BorderInfo>();
+        [JsonPropertyName("borderInfo")]
+        public List<BorderInfo> Borders { get; set; } = new List<BorderInfo>();
     }
 
     public class SheetDefinition
@@ -87,7 +93,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         /// <summary>
         /// sheet名
         /// </summary>
-        public string name { get; set; }
+        public string Name { get; set; }
         /// <summary>
         /// sheet标签颜色
         /// </summary>
@@ -95,7 +101,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         /// <summary>
         /// sheet的索引
         /// </summary>
-        public int index { get; set; }
+        public string index { get; set; }
         /// <summary>
         /// 是否初次加载
         /// </summary>
@@ -110,7 +116,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         /// 单选 依赖归属于表格至多一个的选区（单选) 
         /// </summary>
         [JsonPropertyName("luckysheet_selection_range")]
-        public int[] luckysheet_selection_range { get; set; }
+        public List<RowColumn> luckysheet_selection_range { get; set; }
         /// <summary>
         /// Sheet顺序
         /// </summary>
@@ -146,7 +152,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         /// data格式 二维数组结构类型 不是必须的 因为配置横向生成使用 纵向生成无需要使用
         /// 搁置（业务内容：未设置： 以A1为起点，填充长度 * 宽度个空单元格 已设置： 一个长度 * 宽度的二维数组，要求长度>=data里的第一个一维数组长度，不足会报错）
         /// </summary>
-        public Data[][] data { get; set; }
+        public List<List<Cell>> Data { get; set; }
 
         /// <summary>
         /// 用于定位的坐标点值，显示值是slemumu或者undefined用于格式化
@@ -221,7 +227,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         /// 自定义单元格高度
         /// 说明：主要用于表格还原
         /// </summary>
-        public SheetConfig config { get; set; } = new SheetConfig();
+        public SheetConfig Config { get; set; } = new SheetConfig();
 
 
     }
@@ -306,14 +312,17 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
     {
         public List<CellData> RowData { get; set; } = new List<CellData>();
     }
-    public class VCellType
+    public class CellType
     {
-        public string Fa { get; set; }
-        public string t { get; set; }
+        [JsonPropertyName("fa")]
+        public string Format { get; set; }
+        [JsonPropertyName("t")]
+        public string Type { get; set; }
     }
-    public class Data
+    public class Cell
     {
-        public VCellType ct { get; set; }
+        [JsonPropertyName("ct")]
+        public CellType CellType { get; set; }
         public string FieldId { get; set; }
         public string FieldCode { get; set; }
         [JsonPropertyName("m")]
@@ -330,7 +339,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         /// 背景色
         /// </summary>
         [JsonPropertyName("bg")]
-        public string BackGround { get; set; }
+        public string BgColor { get; set; }
         /// <summary>
         /// 字体
         /// </summary>
@@ -350,7 +359,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         /// 字体大小
         /// </summary>
         [JsonPropertyName("ft")]
-        public int? Fontsize { get; set; }
+        public string FontSize { get; set; }
         /// <summary>
         /// 中划线
         /// </summary>
@@ -365,13 +374,13 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         /// 垂直位置 0:上 1:中 2:下
         /// </summary>
         [JsonPropertyName("vt")]
-        public int? VerticalType { get; set; }
+        public string VerticalType { get; set; }
 
         /// <summary>
         /// 水平位置 0:左 1:中 2:右
         /// </summary>
         [JsonPropertyName("ht")]
-        public int? HorizontalType { get; set; }
+        public string HorizontalType { get; set; }
 
         /// <summary>
         /// -1:文字竖排 0,90,180,270逆时针方向
@@ -428,7 +437,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         [JsonPropertyName("r")]
         public int Row { get; set; }
         [JsonPropertyName("v")]
-        public Data VCell { get; set; } = new Data();
+        public Cell VCell { get; set; } = new Cell();
     }
     public class Ct
     {
@@ -524,20 +533,24 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         /// <summary>
         /// 合并对应行的索引
         /// </summary>
+        [JsonPropertyName("r")]
         public int Row { get; set; }
         /// <summary>
         /// 合并对应列的索引
         /// </summary>
+        [JsonPropertyName("c")]
         public int Column { get; set; }
 
         /// <summary>
         /// 合并行 合并单元格行数
         /// </summary>
-        public int Rows { get; set; }
+        [JsonPropertyName("rs")]
+        public int RowSpan { get; set; }
         /// <summary>
         /// 合并列 合并单元格行数
         /// </summary>
-        public int Columns { get; set; }
+        [JsonPropertyName("cs")]
+        public int ColumnSpan { get; set; }
     }
 
     public class SheetDefinitionEntity
