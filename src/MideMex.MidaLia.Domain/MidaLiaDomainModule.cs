@@ -1,7 +1,9 @@
 using Microsoft.Extensions.DependencyInjection;
 using Volo.Abp;
 using Volo.Abp.Data;
+using Volo.Abp.BackgroundWorkers;
 using Volo.Abp.Modularity;
+using MideMex.MidaLia.BusinessOperations.WorkFlowInstances;
 using MideMex.MidaLia.SystemBase.Data;
 
 namespace MideMex.MidaLia;
@@ -19,5 +21,6 @@ public class MidaLiaDomainModule : AbpModule
             await migrator.MigrateAsync();
         }
         await context.ServiceProvider.GetRequiredService<IDataSeeder>().SeedAsync(new DataSeedContext());
+        await context.AddBackgroundWorkerAsync<AutoNodeWorker>();
     }
 }

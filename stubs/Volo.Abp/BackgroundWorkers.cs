@@ -108,6 +108,8 @@ namespace Volo.Abp.BackgroundWorkers
         {
             var worker = context.ServiceProvider.GetRequiredService<TWorker>();
             await worker.StartAsync();
+            context.ServiceProvider.GetRequiredService<ILoggerFactory>().CreateLogger(typeof(BackgroundWorkerManager))
+                .LogInformation("Started background worker {Worker}", typeof(TWorker).Name);
             Started.GetOrAdd(context.ServiceProvider, _ => []).Add(worker);
         }
 
