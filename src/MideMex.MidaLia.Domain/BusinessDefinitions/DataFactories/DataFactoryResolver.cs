@@ -104,7 +104,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
         {
             var parentNode = _factory.GetParentNodes(dataNode.Id).First();
             var dataQuery = _registered.GetValueOrDefault(parentNode.Id);
-            var cloneDataQuery = dataQuery.Clone();
+            var cloneDataQuery = dataQuery.QueryType == QueryType.Normal ? dataQuery.Clone() : dataQuery.CloneToSubSelect();
             cloneDataQuery.SelectItems.Clear();
             cloneDataQuery.SelectItems.AddRange(dataNode.SelectFields.Select(a => SelectFieldConverter.ConvertToSelectItem(a)));
           _ =  _registered.GetOrAdd(dataNode.Id, a => cloneDataQuery);
@@ -182,7 +182,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
         private void ResolveConnector(DataNode dataNode)
         {
             var parentNodes = _factory.GetParentNodes(dataNode.Id);
-            var mianQuery = _registered.FirstOrDefault(a => a.Value.FromSource.Name == dataNode.MainTableCode);
+            var mianQuery = _registered.FirstOrDefault(a => parentNodes.Any(b => b.Id == a.Key) && a.Value.FromSource.Name == dataNode.MainTableCode);
             var dataQuery = _registered.GetOrAdd(dataNode.Id, a =>
             {
                 if (mianQuery.Value.QueryType == QueryType.Normal)
@@ -254,6 +254,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
                 }
                 return parentStructure.Clone();
             });
+            dataFactoryQuery.QueryType = QueryType.GroupByAggregator;
 
             dataFactoryQuery.SelectItems.Clear();
             dataFactoryQuery.GroupByItems.Clear();

@@ -12,6 +12,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
     {
         private readonly ConditionBuilder _conditionBuilder;
         private readonly FieldFormatter _fieldFormatter;
+        private DataFactory _dataFactory;
 
         public SqlGenerationService(ConditionBuilder conditionBuilder, FieldFormatter fieldFormatter)
         {
@@ -25,6 +26,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
         public string GenerateSql(DataFactory dataFactory, Guid outputNodeId)
         {
             var nodeSqlMap = new Dictionary<Guid, string>();
+            _dataFactory = dataFactory;
             var dependencyGraph = BuildDependencyGraph(dataFactory);
             
             // 使用拓扑排序确保按正确顺序处理节点
@@ -275,7 +277,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
 
         private List<(Guid nodeId, string sql)> GetInputNodes(DataNode node, Dictionary<Guid, string> nodeSqlMap)
         {
-            return new List<(Guid nodeId, string sql)>();
+            return _dataFactory.GetParentNodes(node.Id).Select(a => (a.Id, nodeSqlMap[a.Id])).ToList();
         }
 
         private string GetAggregateFunction(AggregateType aggregateType)
