@@ -14,6 +14,11 @@ namespace MideMex.MidaLia;
 [DependsOn(typeof(MidaLiaDomainSharedModule))]
 public class MidaLiaDomainModule : AbpModule
 {
+    public override void ConfigureServices(ServiceConfigurationContext context)
+    {
+        context.Services.AddHttpClient();
+    }
+
     public override async Task OnApplicationInitializationAsync(ApplicationInitializationContext context)
     {
         foreach (var migrator in context.ServiceProvider.GetServices<IMidaLiaDbSchemaMigrator>())
