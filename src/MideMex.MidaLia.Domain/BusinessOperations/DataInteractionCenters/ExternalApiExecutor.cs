@@ -73,6 +73,7 @@ namespace MideMex.MidaLia.BusinessOperations.DataInteractionCenters
 
                 log.Duration = DateTime.UtcNow - startTime;
                 await _callLogRepo.InsertAsync(log);
+                result.LogId = log.Id;
 
                 return result;
             }
