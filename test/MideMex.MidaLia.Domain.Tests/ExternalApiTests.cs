@@ -195,4 +195,66 @@ public class ExternalApiTests : MidaLiaTestBase
         Assert.Equal([["A1", "S1", 2L], ["A1", "S2", 1L], ["A2", "S3", 4L]],
             await QueryAsync($"SELECT o.No, i.Sku, i.Qty FROM `{items.Code}` i JOIN `{orders.Code}` o ON o.Id = i.OrderId ORDER BY i.Sku"));
     }
+
+    [Theory]
+    [InlineData(60, false)]
+    [InlineData(2, true)] // inside the system's 5-minute refresh buffer
+    public async Task ExecuteApiAsync_calls_the_authentication_api_only_when_stored_variables_are_missing_or_expiring(int minutesLeft, bool refreshes)
+    {
+        using var server = new ApiServer(new() { ["/auth"] = [(200, """{"code":0,"data":{"token":"new"}}""")], ["/data"] = [(200, "{}")] });
+        var system = await SystemAsync(server);
+        await AuthApiAsync(system);
+        var api = await ApiAsync(system, "/data", a => a.RequestHeaders = new() { ["Authorization"] = "Bearer {token}" });
+        await GetRequiredService<IRepository<ExternalSystemVariable, Guid>>().InsertAsync(new ExternalSystemVariable
+        {
+            ExternalSystemId = system.Id, Key = "token", Value = "old", ExpiresAt = DateTime.UtcNow.AddMinutes(minutesLeft)
+        });
+
+        var result = await ExecuteAsync(api);
+
+        Assert.Equal(refreshes, result.WasRefreshed);
+        Assert.Equal(refreshes ? ["/auth", "/data"] : ["/data"], server.Requests.Select(r => r.Path));
+        Assert.Equal(refreshes ? "Bearer new" : "Bearer old", server.Requests[^1].Headers["Authorization"]);
+    }
+
+    [Fact]
+    public async Task ExecuteApiAsync_retries_5xx_up_to_MaxRetries_but_not_4xx_and_logs_the_failed_calls()
+    {
+        using var server = new ApiServer(new() { ["/down"] = [(500, "down")], ["/missing"] = [(404, "missing")] });
+        var system = await SystemAsync(server);
+        var down = await ExecuteAsync(await ApiAsync(system, "/down", a => a.SuccessCheck = new() { ["$.success"] = true }));
+        var missing = await ExecuteAsync(await ApiAsync(system, "/missing", a => a.SuccessCheck = new() { ["$.success"] = true }));
+
+        Assert.Equal(["/down", "/down", "/down", "/missing"], server.Requests.Select(r => r.Path));
+        var logs = GetRequiredService<IRepository<ExternalApiCallLog, Guid>>();
+        var downLog = await logs.GetAsync(down.LogId!.Value);
+        var missingLog = await logs.GetAsync(missing.LogId!.Value);
+        Assert.Equal((false, false, 500, 2, "down"), (down.IsSuccess, downLog.IsSuccess, downLog.StatusCode, downLog.RetryCount, downLog.ResponseBody));
+        Assert.Equal((false, false, 404, 0), (missing.IsSuccess, missingLog.IsSuccess, missingLog.StatusCode, missingLog.RetryCount));
+    }
+
+    [Fact]
+    public async Task A_failed_success_check_maps_nothing_and_a_failed_authentication_gives_a_failed_result_with_its_call_log()
+    {
+        var table = await TableAsync("ext_fail", ("No", TableFieldType.String));
+        using var server = new ApiServer(new() { ["/auth"] = [(200, """{"code":1}""")], ["/list"] = [(200, """{"success":false,"rows":[{"no":"X"}]}""")] });
+        var system = await SystemAsync(server);
+        var api = await ApiAsync(system, "/list", a =>
+        {
+            a.SuccessCheck = new() { ["$.success"] = true };
+            a.ExternalDataResponseMaps = [new() { RootPath = "$.rows", DataTableId = table.Id, DataResponseMaps = [Map("No", TableFieldType.String, JsonPath, "no")] }];
+        });
+        var logs = GetRequiredService<IRepository<ExternalApiCallLog, Guid>>();
+
+        var rejected = await ExecuteAsync(api);
+        Assert.Equal((false, null, false), (rejected.IsSuccess, rejected.DataMappingResult, (await logs.GetAsync(rejected.LogId!.Value)).IsSuccess));
+        Assert.Empty(await QueryAsync($"SELECT * FROM `{table.Code}`"));
+
+        await AuthApiAsync(system);
+        var failed = await ExecuteAsync(api);
+        Assert.False(failed.IsSuccess);
+        Assert.StartsWith("Authentication refresh failed", failed.ErrorMessage);
+        Assert.Contains("Authentication refresh failed", (await logs.GetAsync(failed.LogId!.Value)).ErrorMessage);
+        Assert.Equal(["/list", "/auth"], server.Requests.Select(r => r.Path));
+    }
 }
