@@ -3,9 +3,11 @@ using Microsoft.Extensions.DependencyInjection;
 using MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable;
 using MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages;
 using MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages.Events;
+using MideMex.MidaLia.SystemBase.Data;
 using MideMex.MidaLia.SystemDictionaries.Controls;
 using MideMex.MidaLia.SystemDictionaries.DataSourceDefinitions;
 using MideMex.MidaLia.SystemDictionaries.PageDefinitions;
+using MySqlConnector;
 using Volo.Abp.Data;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.EventBus.Distributed;
@@ -99,6 +101,21 @@ public class PageFixture
         setup?.Invoke(control);
         Controls[code] = await Services.GetRequiredService<IRepository<DataControl, Guid>>().InsertAsync(control, true);
         return control;
+    }
+
+    /// <summary>Runs a query on the default connection (e.g. on information_schema) and gives its rows.</summary>
+    public static async Task<List<object?[]>> QueryAsync(IServiceProvider services, string sql)
+    {
+        await using var connection = await services.GetRequiredService<DataSourceConnectionProvider>().OpenAsync(Guid.Empty);
+        await using var reader = await new MySqlCommand(sql, connection).ExecuteReaderAsync();
+        var rows = new List<object?[]>();
+        while (await reader.ReadAsync())
+        {
+            var row = new object?[reader.FieldCount];
+            reader.GetValues(row!);
+            rows.Add(row.Select(v => v is DBNull ? null : v).ToArray());
+        }
+        return rows;
     }
 
     private Task<PageDefinition> AddPage(string title) => Services.GetRequiredService<IRepository<PageDefinition, Guid>>()

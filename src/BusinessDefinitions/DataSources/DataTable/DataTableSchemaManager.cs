@@ -187,7 +187,7 @@ public class DataTableSchemaManager : DomainService
             Code = field.Code,
             SchemaOperationType = operationType,        
             TableFieldType = field.TableFieldType,
-            IsNullable = field.Code != "Id" && !field.IsSystemField, // 系统字段不可为空
+            IsNullable = field.Code != "Id", // 仅主键不可为空：其他系统字段在插入时未必赋值
             Length = field.FirstLength,
             ScaleLength = field.SecondLength,
             DefaultValue = field.DefaultValue
