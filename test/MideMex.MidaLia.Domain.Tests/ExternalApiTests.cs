@@ -5,6 +5,7 @@ using System.Text;
 using MideMex.MidaLia.BusinessDefinitions.DataInteractionCenters;
 using MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable;
 using MideMex.MidaLia.BusinessOperations.DataInteractionCenters;
+using MideMex.MidaLia.BusinessOperations.SchemaOperations;
 using MideMex.MidaLia.DataInteractionCenters;
 using MideMex.MidaLia.SystemBase.Data;
 using MideMex.MidaLia.SystemDictionaries.DataSourceDefinitions;
@@ -67,9 +68,9 @@ public class ExternalApiTests : MidaLiaTestBase
             Title = name, Code = $"{name}_{_suffix}",
             DataTableFields = fields.Select(f => new DataTableField { Title = f.Code, Code = f.Code, TableFieldType = f.Type, FirstLength = 18, SecondLength = 2 }).ToList()
         };
-        var types = new Dictionary<TableFieldType, string> { [TableFieldType.Guid] = "CHAR(36)", [TableFieldType.String] = "VARCHAR(100)", [TableFieldType.Decimal] = "DECIMAL(18,2)", [TableFieldType.Number] = "BIGINT" };
-        await using var connection = await GetRequiredService<DataSourceConnectionProvider>().OpenAsync(Guid.Empty);
-        await new MySqlCommand($"CREATE TABLE `{table.Code}` ({string.Join(", ", fields.Select(f => $"`{f.Code}` {types[f.Type]}"))})", connection).ExecuteNonQueryAsync();
+        // created as the program creates them: the schema manager's operation run by the schema operation factory
+        var operation = await GetRequiredService<DataTableSchemaManager>().CompareTables(table);
+        await GetRequiredService<ISchemaOperationFactory>().TableOperation(operation!, table.DataSourceId);
         return await GetRequiredService<IRepository<DataTableDefinition, Guid>>().InsertAsync(table);
     }
 
