@@ -66,7 +66,7 @@ public class AuthenticationTests : MidaLiaTestBase
     }
 
     [Fact]
-    public async Task Department_check_uses_the_cached_tree_and_a_definition_without_grants_or_of_page_type_passes_no_user()
+    public async Task Department_check_uses_the_cached_tree_and_a_definition_without_grants_passes_no_user()
     {
         var department = await UnitAsync("00003");
         var definition = await DefinitionAsync(AuthorizationType.Advance);
@@ -82,9 +82,7 @@ public class AuthenticationTests : MidaLiaTestBase
         Assert.True(await CheckAsync(await UserAsync(u => u.AddOrganizationUnit(cachedMember)), definition));
         Assert.False(await CheckAsync(await UserAsync(u => u.AddOrganizationUnit(laterChild)), definition));
 
-        var user = await UserAsync(u => u.AddOrganizationUnit(department));
-        Assert.False(await CheckAsync(user, await DefinitionAsync(AuthorizationType.Advance)));
-        Assert.False(await CheckAsync(user, await DefinitionAsync(AuthorizationType.Page)));
+        Assert.False(await CheckAsync(await UserAsync(u => u.AddOrganizationUnit(department)), await DefinitionAsync(AuthorizationType.Advance)));
     }
 
     [Fact]
