@@ -134,7 +134,7 @@ public class BusinessDataRepository(DataSourceConnectionProvider connectionProvi
     }
 
     /// <summary>
-    /// 一行条件：左括号 键 判断方式 值 右括号；值按字段类型转换后作为参数，"字符等于"的值原样写入
+    /// 一行条件：左括号 键 判断方式 值 右括号；值按字段类型转换后作为参数（Like 的值含通配符原样比较），"字符等于"的值原样写入 SQL
     /// </summary>
     private string Condition(MySqlCommand command, FilterCondition condition, Dictionary<string, string> titleMap)
     {
@@ -149,8 +149,8 @@ public class BusinessDataRepository(DataSourceConnectionProvider connectionProvi
             JudgmentMethod.LessThan => "< " + Value(condition.Value),
             JudgmentMethod.GreaterThanOrEqual => ">= " + Value(condition.Value),
             JudgmentMethod.LessThanOrEqual => "<= " + Value(condition.Value),
-            JudgmentMethod.Like => $"LIKE CONCAT('%', {Parameter(command, condition.Value)}, '%')",
-            JudgmentMethod.NotLike => $"NOT LIKE CONCAT('%', {Parameter(command, condition.Value)}, '%')",
+            JudgmentMethod.Like => "LIKE " + Parameter(command, condition.Value),
+            JudgmentMethod.NotLike => "NOT LIKE " + Parameter(command, condition.Value),
             JudgmentMethod.In => "IN " + List(),
             JudgmentMethod.NotIn => "NOT IN " + List(),
             JudgmentMethod.Null => "IS NULL",

@@ -68,6 +68,8 @@ public class AuthBusinessDataManager : DomainService
 
         //需要将视图的所有字段和主表字段进行关联
         DataQuery dataQuery = await _dynamicDataTool.BindViewQuery(viewControl.Id);
+        dataQuery.SkipCount = skipCount;
+        dataQuery.MaxResultCount = maxResultCount;
 
         //选择视图中有读取权限的字段
         foreach (var dataControl in dataControls.Where(a => a.ParentDataControlId.GetValueOrDefault() == Guid.Empty))
