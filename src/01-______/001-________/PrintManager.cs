@@ -26,7 +26,8 @@ public class PrintManager : DomainService
             {"dashed", XLBorderStyleValues.Dashed},
             {"dotted", XLBorderStyleValues.Dotted},
             {"double", XLBorderStyleValues.Double},
-            {"none", XLBorderStyleValues.None}
+            {"none", XLBorderStyleValues.None},
+            {"1", XLBorderStyleValues.Thin}, {"2", XLBorderStyleValues.Hair}, {"3", XLBorderStyleValues.Dotted}, {"4", XLBorderStyleValues.Dashed}, {"5", XLBorderStyleValues.DashDot}, {"6", XLBorderStyleValues.DashDotDot}, {"7", XLBorderStyleValues.Double}, {"8", XLBorderStyleValues.Medium}, {"9", XLBorderStyleValues.MediumDashed}, {"10", XLBorderStyleValues.MediumDashDot}, {"11", XLBorderStyleValues.MediumDashDotDot}, {"12", XLBorderStyleValues.SlantDashDot}, {"13", XLBorderStyleValues.Thick}
         };
 
 
@@ -74,9 +75,8 @@ public class PrintManager : DomainService
                 var bb = data.GetValue<List<DynamicData>>(prefix);
                 foreach (var identifiesInfo in bb)
                 {
-                    CopyRowAndInsert(workSheet, i + 1, i + bb.IndexOf(identifiesInfo) + 1);
+                    if (bb.IndexOf(identifiesInfo) > 0) CopyRowAndInsert(workSheet, rowIndex + 1, ++rowIndex + 1);
                     WriteRowData(workSheet, identifiesInfo, row, rowIndex);
-                    rowIndex++;
                 }
             }
             else
@@ -100,7 +100,7 @@ public class PrintManager : DomainService
 
 
             ApplyCellStyle(xlCell, cell);
-            ApplyMerges(workSheet, cell.MergeCell);
+            ApplyMerges(workSheet, cell.MergeCell, rowIdx);
             if (cell.PrintDataType == Print.PrintDataType.field)
             {
                 xlCell.Value = GetFieldValue(cell.FieldId.Split(".").Last(), data);
@@ -317,12 +317,12 @@ public class PrintManager : DomainService
         }
     }
 
-     private void ApplyMerges(IXLWorksheet ws, MergeCell merge)
+     private void ApplyMerges(IXLWorksheet ws, MergeCell merge, int rowIdx)
     {
         if (merge == null || merge.ColumnSpan <= 0 || merge.RowSpan <= 0) return;
 
         // 转换为基于1的坐标
-        int startRow = merge.Row + 1;
+        int startRow = rowIdx + 1;
         int startCol = merge.Column + 1;
         int endRow = startRow + merge.RowSpan - 1;
         int endCol = startCol + merge.ColumnSpan - 1;
@@ -437,7 +437,7 @@ public class PrintManager : DomainService
                 int endCol = sheetRange.Columns[1];
 
                 // 定义单元格范围
-                var range = worksheet.Range(startRow, startCol, endRow, endCol);
+                var range = worksheet.Range(startRow + 1, startCol + 1, endRow + 1, endCol + 1);
 
                 // 应用边框到范围
                 ApplyBorderToRange(range, borderInfo.BorderType, borderStyle, color);
@@ -448,7 +448,7 @@ public class PrintManager : DomainService
         private void ApplyBorderToRange(IXLRange range, string borderType,
             XLBorderStyleValues style, XLColor color)
         {
-            switch (borderType?.ToLower())
+            switch (borderType?.ToLower().Replace("border-", ""))
             {
                 case "all":
                     range.Style.Border.SetOutsideBorder(style);
@@ -548,7 +548,7 @@ public class PrintManager : DomainService
         // 获取源行
         var sourceRow = worksheet.Row(sourceRowNumber);
         // 在目标位置插入新行
-        worksheet.Row(targetRowNumber).InsertRowsBelow(1);
+        worksheet.Row(sourceRowNumber).InsertRowsBelow(1);
         var insertedRow = worksheet.Row(targetRowNumber);
 
         // 复制行属性
