@@ -125,8 +125,8 @@ public class PrintTests : MidaLiaTestBase
         {
             using (var book = new XLWorkbook())
             {
-                var long_ = book.AddWorksheet("长表");
-                for (var r = 1; r <= 300; r++) long_.Cell(r, 1).Value = $"第{r}行";
+                var tall = book.AddWorksheet("长表");
+                for (var r = 1; r <= 300; r++) tall.Cell(r, 1).Value = $"第{r}行";
                 book.AddWorksheet("短表").Cell("A1").Value = "一行";
                 book.SaveAs(Path.Combine(dir, "in.xlsx"));
             }
@@ -135,7 +135,7 @@ public class PrintTests : MidaLiaTestBase
 
             var pdf = File.ReadAllText(Path.Combine(dir, "out.pdf"), System.Text.Encoding.Latin1);
             Assert.StartsWith("%PDF-", pdf);
-            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(pdf, @"/Type\s*/Page\b(?!s)").Count);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(pdf, @"/Type\s*/Page\b").Count);
         }
         finally
         {

@@ -92,12 +92,12 @@ namespace MideMex.MidaLia.AuthBusinessDatas
             // 获取备份sheet和原始sheet
             var backupSheet = workbook.Worksheet(page.Title + "备份");
             var bakStructure = new ViewStructure(mainView);
-            await this.ParseHeaderStructure(backupSheet, bakStructure);
+            await this.ParseHeaderStructure(backupSheet, bakStructure, auth);
             var originalData = await this.ReadDataAsync(backupSheet, bakStructure, bakStructure.EndRow + 1, backupSheet.LastRowUsed().RowNumber());
             var jsonorigin = Newtonsoft.Json.JsonConvert.SerializeObject(originalData);
             var dataSheet = workbook.Worksheet(page.Title);
             var dataStructure = new ViewStructure(mainView);
-            await this.ParseHeaderStructure(backupSheet, dataStructure);
+            await this.ParseHeaderStructure(backupSheet, dataStructure, auth);
             var importedData = await this.ReadDataAsync(dataSheet, dataStructure, dataStructure.EndRow + 1, dataSheet.LastRowUsed().RowNumber());
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(importedData);
 
@@ -430,12 +430,13 @@ namespace MideMex.MidaLia.AuthBusinessDatas
         /// <summary>
         /// 解析表头结构，递归处理多层级结构
         /// </summary>
-        private async Task ParseHeaderStructure(IXLWorksheet worksheet, ViewStructure viewStructure)
+        private async Task ParseHeaderStructure(IXLWorksheet worksheet, ViewStructure viewStructure, AuthorizationDefinition auth)
         {
             //1. 根据ViewControlId获取分配到当前区域的视图控件
             var view = await this._viewControlRepository.GetAsync(viewStructure.ViewId);
             //2. 根据ViewControlId获取视图中包含的数据控件（按SortNo排序）
             var dataControls = await this._dataControlRepository.GetListAsync(a => a.ViewControlId == view.Id);
+            dataControls = dataControls.Where(a => auth.IsDataControlEditAuth(a.Id)).ToList();
             // 添加主键字段
             viewStructure.AddPrimaryKey(view.Id);
             //4. 处理数据控件,记录解析到的字段的列序和对应的控件，后续根据列序号和控件类型进行数据读取
@@ -454,7 +455,7 @@ namespace MideMex.MidaLia.AuthBusinessDatas
                 foreach (var subViewControl in subViewControls.OrderBy(a => a.SortNo))
                 {
                     var subViewStructure = viewStructure.CopyNext(subViewControl);
-                    await this.ParseHeaderStructure(worksheet, subViewStructure);
+                    await this.ParseHeaderStructure(worksheet, subViewStructure, auth);
                     //列的合并范围和主表相同
                     viewStructure.EndCell = subViewStructure.EndCell;
                 }
@@ -527,6 +528,7 @@ namespace MideMex.MidaLia.AuthBusinessDatas
             {
                 foreach (var subView in viewStructure.SubViewStructures)
                 {
+                    subView.EndRow = viewStructure.EndRow - 1;
                     var subDataList = data[subView.ViewCode] as List<DynamicData>;
                     if (subDataList != null && subDataList.Any())
                     {
@@ -542,7 +544,7 @@ namespace MideMex.MidaLia.AuthBusinessDatas
             //数据结束更新
             if (viewStructure.SubViewStructures.Any())
             {
-                viewStructure.EndRow = viewStructure.SubViewStructures.Max(a => a.EndRow);
+                viewStructure.EndRow = Math.Max(viewStructure.EndRow, viewStructure.SubViewStructures.Max(a => a.EndRow));
             }
             //合并所有列
             if (viewStructure.StartRow < viewStructure.EndRow)

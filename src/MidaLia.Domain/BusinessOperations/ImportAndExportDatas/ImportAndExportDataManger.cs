@@ -490,12 +490,13 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 			//开始填充子视图
 			foreach (var structureSubView in viewStructure.SubViewStructures)
 			{
+				structureSubView.EndRow = viewStructure.EndRow - 1;
 				//填充子视图数据
 				if (data[structureSubView.ViewCode] is List<DynamicData> subData) foreach (var item in subData) await WriteDataRowAsync(worksheet, item, structureSubView);
 			}
 
 			//填充子视图后，再判断当前视图是否填充的值最多，如果太少的话，需要自动加行来补足需要，在赋值数据行
-			if (viewStructure.SubViewStructures.Any()) viewStructure.EndRow = viewStructure.SubViewStructures.Max(a => a.EndRow);
+			if (viewStructure.SubViewStructures.Any()) viewStructure.EndRow = Math.Max(viewStructure.EndRow, viewStructure.SubViewStructures.Max(a => a.EndRow));
 
 			//多行合并，需要合并列，合并所有行，
 			if (viewStructure.StartRow < viewStructure.EndRow) foreach (var field in viewStructure.FieldPairs) worksheet.Range(viewStructure.StartRow, field.Key, viewStructure.EndRow, field.Key).Merge();
