@@ -180,6 +180,7 @@ public class CalendarManager : DomainService, ICalendarManager, ITransientDepend
                 {
                     // 该日期不在查询结果中，从仓储获取
                     var yearCalendar = _calendarRepo.GetAsync(a=>a.Date==currentDate).Result;
+                    yearCalendar.IsCurrentMonth = isCurrentMonth;
                     week.Days.Add(yearCalendar);
                 }
 
@@ -216,6 +217,8 @@ public class CalendarManager : DomainService, ICalendarManager, ITransientDepend
     {
         var currentYear = DateTime.Now.Year;
         var years = new List<int> { queryYear };
+        // 1月的首周含上一年12月的日期
+        if (queryMonth == 1) years.Add(queryYear - 1);
 
         // 当前年12月加载下一年1月
         if (queryYear == currentYear && queryMonth == 12)

@@ -5,11 +5,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.Domain.Repositories;
-using Volo.Abp.EventBus.Distributed;
+using Volo.Abp.EventBus;
 using MideMex.MidaLia.SystemDictionaries.Notifications;
 
 namespace MideMex.MidaLia.BusinessDefinitions.Notifications;
-public class NotificationSentEventHandler : IDistributedEventHandler<Notification>, ITransientDependency
+public class NotificationSentEventHandler : ILocalEventHandler<Notification>, ITransientDependency
 {
     private readonly IEnumerable<INotificationProvider> _providers;
     private readonly IRepository<NotificationLog, Guid> _logRepository;

@@ -42,13 +42,11 @@ namespace MideMex.MidaLia.BusinessDefinitions.ScheduleCalendars
         [UnitOfWork]
         public async Task HandleEventAsync(EntityUpdatedEventData<HolidayArrangement> eventData)
         {
-            // 先恢复原始数据（需要先获取原始数据）
-            var originalArrangement = await _holidayRepo.FindAsync(eventData.Entity.Id);
-
-            if (originalArrangement != null)
-            {
-                await RevertCalendarChanges(originalArrangement);
-            }
+            // 先恢复原始数据（更新后读到的已是新日期：撤回全部标记，再按其余假期安排重新标记）
+            foreach (var calendar in await _calendarRepo.GetListAsync(c => c.IsHoliday || c.IsWorkOvertime))
+                (calendar.IsHoliday, calendar.IsWorkOvertime, calendar.IsWeekDay) = (false, false, CalculateDefaultWeekDay(calendar.Date));
+            foreach (var otherArrangement in await _holidayRepo.GetListAsync(h => h.Id != eventData.Entity.Id))
+                await UpdateCalendarForHoliday(otherArrangement);
 
             // 更新为新数据
             await UpdateCalendarForHoliday(eventData.Entity);
