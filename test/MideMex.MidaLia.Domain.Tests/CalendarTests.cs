@@ -37,8 +37,8 @@ public class CalendarTests : MidaLiaTestBase
     public async Task Month_weeks_run_from_Sunday_and_flag_the_days_of_the_neighbouring_months()
     {
         var manager = GetRequiredService<ICalendarManager>();
-        // January reaches back into last December; February's first week then holds January days once flagged current.
-        foreach (var month in new[] { 1, 2 })
+        // January reaches back into last December; each next month's first week holds days flagged current before.
+        for (var month = 1; month <= 12; month++)
         {
             var weeks = await manager.GetCalendarWeeksForMonthAsync(Year, month);
             var days = weeks.SelectMany(w => w.Days).ToList();
