@@ -91,7 +91,7 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
                 case WorkFlowNodeType.SubReview:
                     var subWorkFlowDefinition = await _workFlowDefinitionRepository.GetAsync(node.SubWorkFlowId.GetValueOrDefault());
                     var subBusinessId = await _businessDataManager.GetFieldDataAsync(node.SubDataId.GetValueOrDefault(), instance.BusinessDataId);
-                    await StartUpAsync(subWorkFlowDefinition.Id, subBusinessId, instance.Id, node.Id);
+                    await StartUpAsync(subWorkFlowDefinition.Id, subBusinessId, instance.Id, nodeTask.Id);
                     if (!node.IsWaitingResponse.GetValueOrDefault())
                     {
                         await FinishNodeTaskAsync(nodeTask.Id);
@@ -114,7 +114,7 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
 
             if (node.OutFlowMethod == OutFlowMethod.Decentralized)
             {
-                nextLinks.RemoveAll(a => a.Id != nodeTask.NextNodeId);
+                nextLinks.RemoveAll(a => a.NextNodeId != nodeTask.NextNodeId);
             }
 
             foreach (var w in ws)
@@ -189,7 +189,7 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
                         case OutFlowMethod.Vote:
                             var ws1 = await _workFlowAssignTaskRepository.GetListAsync(a => a.WorkFlowNodeTaskId == assignTask.WorkFlowNodeTaskId);
                             var agreeItem = node.DecisionItems.FirstOrDefault(a => a.Value).Key;
-                            if (ws1.Where(a => decisionOpinion == agreeItem).Count() * 100 / ws1.Count() > node.DecisionMakingRate)
+                            if (ws1.Where(a => a.DecisionOpinion == agreeItem).Count() * 100 / ws1.Count() > node.DecisionMakingRate)
                             {
                                 await FinishNodeTaskAsync(assignTask.WorkFlowNodeTaskId);
                             }
@@ -247,7 +247,6 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
         public async Task CloseInstanceAsync(Guid instanceId, string remark)
         {
             var instance = await _workFlowInstanceRepository.GetAsync(instanceId);
-            instance.WorkFlowInstanceStatusBak = instance.WorkFlowInstanceStatus;
             switch (instance.WorkFlowInstanceStatus)
             {
                 case WorkFlowInstanceStatus.Frozen:

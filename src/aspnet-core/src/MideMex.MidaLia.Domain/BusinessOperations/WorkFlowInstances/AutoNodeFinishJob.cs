@@ -12,15 +12,15 @@ public class AutoNodeFinishArgs
 
 public class AutoNodeFinishJob : AsyncBackgroundJob<AutoNodeFinishArgs>, ITransientDependency
 {
-    private readonly WorkFlowManager _workFlowManager;
+    private readonly WorkFlowEngineManager _workFlowEngineManager;
 
-    public AutoNodeFinishJob(WorkFlowManager workFlowManager)
+    public AutoNodeFinishJob(WorkFlowEngineManager workFlowEngineManager)
     {
-        _workFlowManager = workFlowManager;
+        _workFlowEngineManager = workFlowEngineManager;
     }
 
     public override async Task ExecuteAsync(AutoNodeFinishArgs args)
     {
-        await _workFlowManager.FinishNodeTask(args.NodeTaskId);
+        await _workFlowEngineManager.FinishNodeTaskAsync(args.NodeTaskId);
     }
 }

@@ -39,6 +39,7 @@ public class WorkFlowDataManager : DomainService
     {
         var view = await _viewControlRepository.FirstOrDefaultAsync(a => a.PageDefinitionId == workFlow.PageDefinitionId && a.ParentViewControlId == null && a.IsParticipantView == false);
         var query = await _dynamicDataTool.BindViewQuery(view!.Id);
+        query.WhereConditions.Add(new BinaryExpression { Left = new ColumnExpression { TableAlias = view.Code, ColumnName = "Id" }, Operator = SystemDictionaries.WorkFlows.JudgmentMethod.Equal, Right = new ValueExpression(businessId, TableFieldType.Guid) });
         //增加标题
         query.SelectItems.Add(new SelectItem
         {

@@ -224,6 +224,7 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
                 {
                     WorkFlowNodeType.Start => WorkFlowNodeStatus.Finished,
                     WorkFlowNodeType.End => WorkFlowNodeStatus.AwaitFinish,
+                    WorkFlowNodeType.AutomationTask => WorkFlowNodeStatus.AutoExecuted,
                     _ => WorkFlowNodeStatus.Processing
                 },
                 ActivationTime = DateTime.Now,

@@ -36,7 +36,7 @@ public class WorkFlowFinishInstanceHandler : ILocalEventHandler<WorkFlowFinishIn
         var instance = await _workFlowInstanceRepository.GetAsync(eventData.InstanceId);
 
         var nodeTask = await _workFlowNodeTaskRepository.FirstOrDefaultAsync(a => a.Id == instance.ParentNodeTaskId);
-        if (nodeTask is { WorkFlowNodeStatus: WorkFlowNodeStatus.Finished })
+        if (nodeTask is { WorkFlowNodeStatus: not WorkFlowNodeStatus.Finished })
         {
             await _workFlowEngineManager.FinishNodeTaskAsync(nodeTask.Id);
         }

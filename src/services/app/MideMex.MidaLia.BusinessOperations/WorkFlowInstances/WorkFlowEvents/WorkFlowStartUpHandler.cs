@@ -20,17 +20,20 @@ public class WorkFlowStartUpHandler : ILocalEventHandler<WorkFlowStartUpEvent>, 
     private readonly IRepository<WorkFlowDefinition, Guid> _workFlowDefinitionRepository;
     private readonly WorkFlowManager _workFlowManager;
     private readonly ILocalEventBus _localEventBus;
+    private readonly WorkFlowEngineManager _workFlowEngineManager;
 
     public WorkFlowStartUpHandler(
         IRepository<WorkFlowInstance, Guid> workFlowInstanceRepository,
         IRepository<WorkFlowDefinition, Guid> workFlowDefinitionRepository,
         WorkFlowManager workFlowManager,
-        ILocalEventBus localEventBus)
+        ILocalEventBus localEventBus,
+        WorkFlowEngineManager workFlowEngineManager)
     {
         _workFlowInstanceRepository = workFlowInstanceRepository;
         _workFlowDefinitionRepository = workFlowDefinitionRepository;
         _workFlowManager = workFlowManager;
         _localEventBus = localEventBus;
+        _workFlowEngineManager = workFlowEngineManager;
     }
 
     public async Task HandleEventAsync(WorkFlowStartUpEvent eventData)
@@ -38,10 +41,11 @@ public class WorkFlowStartUpHandler : ILocalEventHandler<WorkFlowStartUpEvent>, 
         var flowInstance = await _workFlowInstanceRepository.GetAsync(eventData.InstanceId);
 
         WorkFlowNode auto = (await _workFlowDefinitionRepository.GetAsync(flowInstance.WorkFlowDefinitionId)).WorkFlowNodes
-            .First(a => a.WorkFlowNodeType == WorkFlowNodeType.AutomationTask);
+            .FirstOrDefault(a => a.WorkFlowNodeType == WorkFlowNodeType.AutomationTask);
+        if (auto == null) return;
 
 
         var autoTask = await _workFlowManager.CreateNodeTask(flowInstance.Id, auto.Id);
-        await _workFlowManager.FinishNodeTask(autoTask.Id);
+        await _workFlowEngineManager.FinishNodeTaskAsync(autoTask.Id);
     }
 }
