@@ -1,4 +1,5 @@
 using System.Reflection;
+using MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages;
 using MideMex.MidaLia.BusinessDefinitions.WorkFlows;
 using MideMex.MidaLia.BusinessOperations.WorkFlowInstances;
 using MideMex.MidaLia.Operators;
@@ -26,12 +27,14 @@ public class WorkFlowTests : MidaLiaTestBase
         Executor = new SysOperator(), DecisionItems = new()
     };
 
-    private async Task<WorkFlowDefinition> FlowAsync(string links, params WorkFlowNode[] nodes)
+    private Task<WorkFlowDefinition> FlowAsync(string links, params WorkFlowNode[] nodes) => FlowAsync(null, links, nodes);
+
+    private async Task<WorkFlowDefinition> FlowAsync(ViewControl? view, string links, params WorkFlowNode[] nodes)
     {
         var repository = GetRequiredService<IRepository<WorkFlowDefinition, Guid>>();
         var flow = await repository.InsertAsync(new WorkFlowDefinition
         {
-            Title = "流程", PageDefinitionId = Guid.NewGuid(), ViewControlId = Guid.NewGuid(), TitleFormula = "",
+            Title = "流程", PageDefinitionId = view?.PageDefinitionId ?? Guid.NewGuid(), ViewControlId = view?.Id ?? Guid.NewGuid(), TitleFormula = "",
             ManagerId = Guid.Empty, WorkFlowNodes = nodes.Prepend(N("S", WorkFlowNodeType.Start)).Append(N("E", WorkFlowNodeType.End)).ToList(),
             WorkFlowLinks = new List<WorkFlowLink>()
         });
@@ -63,6 +66,57 @@ public class WorkFlowTests : MidaLiaTestBase
             .GetListAsync(t => t.WorkFlowInstanceId == instance.Id && t.WorkFlowNodeId == Node(flow, code).Id && !t.IsFinished);
 
     private IDisposable SignIn(Guid userId) => GetRequiredService<CurrentUser>().Change(userId, "u" + userId.ToString("N")[..4]);
+
+    /// <summary>Inserts a row into a fixture table (the business data) and gives its id.</summary>
+    private async Task<Guid> RowAsync(string table, string columns, string values)
+    {
+        var id = Guid.NewGuid();
+        await PageFixture.QueryAsync(Application.ServiceProvider, $"INSERT INTO `{table}` (Id, IsDeleted, {columns}) VALUES ('{id}', 0, {values})");
+        return id;
+    }
+
+    [Fact]
+    public async Task A_flow_goes_from_start_to_end_down_the_link_whose_condition_the_row_meets_and_takes_its_title_from_the_row()
+    {
+        var page = await PageFixture.CreateAsync(Application.ServiceProvider);
+        using var _ = SignIn(await UserAsync("甲"));
+        var flow = await FlowAsync(page.MainView, "S>A A>Big A>Small Big>E Small>E", N("A"), N("Big"), N("Small"));
+        flow.TitleFormula = "CONCAT('订单:', <订单>.<名称>)";
+        WorkFlowCondition Qty(JudgmentMethod judgment) => new() { Key = "<订单>.<数量>", JudgmentMethod = judgment, Value = "10" };
+        flow.WorkFlowLinks.Single(l => l.NextNodeId == Node(flow, "Big").Id).WorkFlowConditions = [Qty(JudgmentMethod.GreaterThan)];
+        flow.WorkFlowLinks.Single(l => l.NextNodeId == Node(flow, "Small").Id).WorkFlowConditions = [Qty(JudgmentMethod.LessThanOrEqual)];
+        await GetRequiredService<IRepository<WorkFlowDefinition, Guid>>().UpdateAsync(flow);
+
+        foreach (var (name, qty, taken, skipped) in new[] { ("大单", 50, "Big", "Small"), ("小单", 5, "Small", "Big") })
+        {
+            var instance = await StartAsync(flow, await RowAsync(page.MainTable, "Name, Qty", $"'{name}', {qty}"));
+            Assert.Equal("订单:" + name, instance.Title);
+            await Engine.FinishAssignTaskAsync((await OpenTasksAsync(instance, flow, "A")).Single().Id, "", "", null);
+            Assert.Empty(await NodeTasksAsync(instance, flow, skipped));
+            await Engine.FinishAssignTaskAsync((await OpenTasksAsync(instance, flow, taken)).Single().Id, "", "", null);
+            Assert.Equal(WorkFlowInstanceStatus.Finish, instance.WorkFlowInstanceStatus);
+        }
+    }
+
+    [Fact]
+    public async Task A_sub_review_starts_a_child_flow_on_the_related_row_and_the_child_finishing_moves_the_parent_on()
+    {
+        var page = await PageFixture.CreateAsync(Application.ServiceProvider);
+        using var _ = SignIn(await UserAsync("甲"));
+        var child = await FlowAsync(page.CustomerView, "S>A A>E", N("A"));
+        var review = N("R", WorkFlowNodeType.SubReview);
+        (review.SubWorkFlowId, review.SubDataId, review.IsWaitingResponse) = (child.Id, page.Controls["Customer"].Id, true);
+        var parent = await FlowAsync(page.MainView, "S>R R>E", review);
+        var customer = await RowAsync(page.CustomerTable, "CustName", "'客户甲'");
+        var instance = await StartAsync(parent, await RowAsync(page.MainTable, "Name, Customer", $"'订单', '{customer}'"));
+
+        var childInstance = await GetRequiredService<IRepository<WorkFlowInstance, Guid>>().GetAsync(i => i.ParentInstanceId == instance.Id);
+        Assert.Equal(customer, childInstance.BusinessDataId);
+        Assert.Equal(WorkFlowNodeStatus.Processing, (await NodeTasksAsync(instance, parent, "R")).Single().WorkFlowNodeStatus);
+        await Engine.FinishAssignTaskAsync((await OpenTasksAsync(childInstance, child, "A")).Single().Id, "", "", null);
+        Assert.Equal(WorkFlowInstanceStatus.Finish, childInstance.WorkFlowInstanceStatus);
+        Assert.Equal(WorkFlowInstanceStatus.Finish, instance.WorkFlowInstanceStatus);
+    }
 
     [Fact]
     public async Task All_waits_for_every_assignee_added_through_users_roles_and_units_while_any_moves_on_at_the_first()
