@@ -1,10 +1,13 @@
 using MideMex.MidaLia.BusinessDefinitions.Authorizations;
+using MideMex.MidaLia.BusinessDefinitions.DataFactories;
+using MideMex.MidaLia.BusinessDefinitions.PageDefinitions;
 using MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable;
 using MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages;
 using MideMex.MidaLia.BusinessOperations.SchemaOperations;
 using MideMex.MidaLia.DataFactories;
 using MideMex.MidaLia.SystemDictionaries.BusinessFactories;
 using MideMex.MidaLia.SystemDictionaries.Controls;
+using MideMex.MidaLia.SystemDictionaries.DataFactories;
 using MideMex.MidaLia.SystemDictionaries.DataSourceDefinitions;
 using Volo.Abp.Domain.Repositories;
 using Xunit;
@@ -128,5 +131,40 @@ public class SchemaTests : MidaLiaTestBase
         Assert.Equal(SchemaOperationType.Add, add!.SchemaOperationType);
         Assert.Equal(8, add.FieldOperations.Count);
         Assert.Equal(["Id"], add.FieldOperations.Where(a => !a.IsNullable).Select(a => a.Code));
+    }
+
+    [Fact]
+    public async Task CreateOrUpdateView_makes_a_view_with_its_rows_and_definition_a_field_change_alters_it_and_DeleteView_drops_the_definition()
+    {
+        var f = await PageFixture.CreateAsync(Application.ServiceProvider);
+        await PageFixture.QueryAsync(Application.ServiceProvider, $"INSERT INTO `{f.MainTable}` (Id, Name, Qty) VALUES (UUID(), 'A', 2), (UUID(), 'B', 3)");
+        DataNode Node(DataNodeType type, string? table, params string[] fields)
+        {
+            var node = new DataNode { Title = "节点", Code = type.ToString(), MainTableCode = table, DataNodeType = type,
+                SelectFields = fields.Select(a => new SelectField { Title = a, Code = a, TableFieldType = f.Controls[a].TableFieldType }).ToList() };
+            node.SetGuidForId(Guid.NewGuid());
+            return node;
+        }
+        var (source, output) = (Node(DataNodeType.DataSource, f.MainTable, "Name", "Qty"), Node(DataNodeType.OutResult, null, "Name"));
+        var factory = new DataFactory { Title = "视图", Code = "v_" + f.Suffix, DataNodes = [source, output], DataNodeMaps = [new() { FromNode = source.Id, ToNode = output.Id }] };
+        var manager = GetRequiredService<DataFactoryManager>();
+        var tables = GetRequiredService<IRepository<DataTableDefinition, Guid>>();
+        var select = $"SELECT * FROM `{factory.Code}` ORDER BY 1";
+
+        await manager.CreateOrUpdateView(factory);
+        Assert.Equal([["A"], ["B"]], await PageFixture.QueryAsync(Application.ServiceProvider, select));
+        Assert.True((await tables.GetAsync(t => t.Code == factory.Code)).IsDataView);
+
+        output.SelectFields.Add(new SelectField { Title = "数量", Code = "Qty", TableFieldType = TableFieldType.Number });
+        await manager.CreateOrUpdateView(factory);
+        Assert.Equal([["A", 2L], ["B", 3L]], await PageFixture.QueryAsync(Application.ServiceProvider, select));
+        Assert.Equal(["Name", "Qty"], (await tables.GetAsync(t => t.Code == factory.Code)).DataTableFields.Select(a => a.Code));
+        Assert.True(await manager.ViewExistsAsync(factory.Code));
+
+        await manager.DeleteView(factory.Code, Guid.Empty);
+        Assert.False(await manager.ViewExistsAsync(factory.Code));
+        Assert.Equal(2, (await PageFixture.QueryAsync(Application.ServiceProvider, select)).Count); // the metadata only, as DeleteView says
+        await GetRequiredService<ISchemaOperationFactory>().ViewOperation(new ViewOperation { Code = factory.Code, SchemaOperationType = SchemaOperationType.Remove }, Guid.Empty);
+        Assert.Empty(await PageFixture.QueryAsync(Application.ServiceProvider, $"SELECT 1 FROM information_schema.VIEWS WHERE TABLE_NAME = '{factory.Code}'"));
     }
 }

@@ -30,6 +30,7 @@ public class DataFactoryManager : DomainService
     public async Task CreateOrUpdateView(DataFactory dataFactory)
     {
         var outNode = dataFactory.DataNodes.First(a => a.DataNodeType == SystemDictionaries.DataFactories.DataNodeType.OutResult);
+        dataFactory.DataFactoryQuery = new DataFactoryResolver(dataFactory, outNode.Id).Resolver();
         var view = await _dataTableRepository.FirstOrDefaultAsync(a => a.Code == dataFactory.Code);
 
         // 统一通过 outNode.SelectFields 构建字段 DTO

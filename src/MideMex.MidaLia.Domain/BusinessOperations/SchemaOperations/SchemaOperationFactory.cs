@@ -11,9 +11,9 @@ using Volo.Abp.DependencyInjection;
 namespace MideMex.MidaLia.BusinessOperations.SchemaOperations;
 
 /// <summary>
-/// 表与视图结构操作（MariaDB/MySQL）：按字段操作建表、改表、删表
+/// 表与视图结构操作（MariaDB/MySQL）：按字段操作建表、改表、删表；按查询建视图
 /// </summary>
-public class SchemaOperationFactory(DataSourceConnectionProvider connectionProvider, MySqlDialect dialect)
+public class SchemaOperationFactory(DataSourceConnectionProvider connectionProvider, MySqlDialect dialect, ISqlQueryParser queryParser)
     : ISchemaOperationFactory, ITransientDependency
 {
     public async Task TableOperation(TableOperation tableOperation, Guid dataSourceId)
@@ -39,8 +39,16 @@ public class SchemaOperationFactory(DataSourceConnectionProvider connectionProvi
         }
     }
 
-    public Task ViewOperation(ViewOperation viewOperation, Guid dataSourceId)
-        => throw new NotSupportedException("ViewOperation waits for ISqlQueryParser");
+    /// <summary>
+    /// 视图：创建或替换为查询的结果（View、ViewModify），Remove 删除
+    /// </summary>
+    public async Task ViewOperation(ViewOperation viewOperation, Guid dataSourceId)
+    {
+        var view = dialect.QuoteIdentifier(viewOperation.Code);
+        await ExecuteAsync(viewOperation.SchemaOperationType == SchemaOperationType.Remove
+            ? $"DROP VIEW IF EXISTS {view}"
+            : $"CREATE OR REPLACE VIEW {view} AS {DataSourceConnectionProvider.ToMySql(queryParser.Parse(viewOperation.DataQuery, dialect))}", dataSourceId);
+    }
 
     public Task<List<string>> GetAllViews(string name, Guid dataSourceId) => GetNamesAsync(
         "SELECT TABLE_NAME FROM information_schema.VIEWS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME LIKE @name", name, dataSourceId);
