@@ -24,7 +24,7 @@ public class SchemaOperationFactory(DataSourceConnectionProvider connectionProvi
         {
             SchemaOperationType.Add => $"CREATE TABLE {table} ({string.Join(", ", fields.Select(Column))})",
             SchemaOperationType.Remove => $"DROP TABLE IF EXISTS {table}",
-            SchemaOperationType.Alter when fields.Count > 0 => $"ALTER TABLE {table} " + string.Join(", ", fields.Select(f =>
+            SchemaOperationType.Alter => $"ALTER TABLE {table} " + string.Join(", ", fields.Select(f =>
                 f.SchemaOperationType switch
                 {
                     SchemaOperationType.Add => "ADD COLUMN " + Column(f),
