@@ -133,13 +133,16 @@ public class WorkFlowTests : MidaLiaTestBase
         var added = new SysOperator { Users = { [byUser] = "" }, Roles = { [roleId] = "" }, OrganizationUnits = { [unit.Id] = "" } };
         using var _ = SignIn(initiator);
 
-        var all = await FlowAsync("S>A A>E", N("A", outFlow: OutFlowMethod.All));
+        WorkFlowNode ToAll(WorkFlowNode node)
+        {
+            node.Executor = added;
+            node.TaskAllocationMethod = TaskAllocationMethod.AllExecutors;
+            return node;
+        }
+        var all = await FlowAsync("S>A A>E", ToAll(N("A", outFlow: OutFlowMethod.All)));
         var allInstance = await StartAsync(all);
-        var first = Assert.Single(await OpenTasksAsync(allInstance, all, "A"));
-        Assert.Equal(initiator, first.OwnerId);
-        await Engine.AddTaskAsync(first.Id, added, AssignTaskType.Normal, "加签");
         var open = await OpenTasksAsync(allInstance, all, "A");
-        Assert.Equal(new[] { initiator, byUser, byRole, byUnit }.Order(), open.Select(t => t.OwnerId).Order());
+        Assert.Equal(new[] { byUser, byRole, byUnit }.Order(), open.Select(t => t.OwnerId).Order());
         foreach (var task in open.SkipLast(1))
         {
             await Engine.FinishAssignTaskAsync(task.Id, "", "", null);
@@ -148,15 +151,14 @@ public class WorkFlowTests : MidaLiaTestBase
         await Engine.FinishAssignTaskAsync(open.Last().Id, "", "", null);
         Assert.Equal(WorkFlowInstanceStatus.Finish, allInstance.WorkFlowInstanceStatus);
 
-        var any = await FlowAsync("S>A A>E", N("A", outFlow: OutFlowMethod.Any));
+        var any = await FlowAsync("S>A A>E", ToAll(N("A", outFlow: OutFlowMethod.Any)));
         var anyInstance = await StartAsync(any);
-        var anyFirst = (await OpenTasksAsync(anyInstance, any, "A")).Single();
-        await Engine.AddTaskAsync(anyFirst.Id, added, AssignTaskType.Normal, "加签");
+        var anyFirst = (await OpenTasksAsync(anyInstance, any, "A")).First();
         await Engine.FinishAssignTaskAsync(anyFirst.Id, "", "", null);
         Assert.Equal(WorkFlowInstanceStatus.Finish, anyInstance.WorkFlowInstanceStatus);
         var forced = await GetRequiredService<IRepository<WorkFlowAssignTask, Guid>>()
             .GetListAsync(t => t.WorkFlowInstanceId == anyInstance.Id && t.Id != anyFirst.Id);
-        Assert.Equal(3, forced.Count);
+        Assert.Equal(2, forced.Count);
         Assert.All(forced, t => Assert.Equal(TaskFinishType.Force, t.TaskFinishType));
     }
 

@@ -12,5 +12,8 @@ public enum TaskAllocationMethod
     Starting,
 
     [Description("同前一节点处理人")]
-    AheadNode
+    AheadNode,
+
+    [Description("全部处理人")]
+    AllExecutors
 }
