@@ -1,9 +1,8 @@
 using MideMex.MidaLia.BusinessDatas;
 using MideMex.MidaLia.BusinessDefinitions.DataFactories;
+using MideMex.MidaLia.DataFactories;
 using MideMex.MidaLia.SystemBase.Data;
 using MideMex.MidaLia.SystemDictionaries.BusinessDatas;
-using MideMex.MidaLia.SystemDictionaries.PageDefinitions;
-using MideMex.MidaLia.SystemDictionaries.WorkFlows;
 using MySqlConnector;
 using Volo.Abp.DependencyInjection;
 
@@ -12,9 +11,9 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas;
 /// <summary>
 /// 业务数据仓储：在当前租户的默认连接上同步查询、写入业务表。
 /// 查询字段以控件代码为别名，关联表以 主表.MainTableKey = 关联表.Id 左联接；
-/// 筛选条件的键可为 &lt;视图&gt;.&lt;控件&gt; 标题路径（关联字段为 &lt;视图_关联控件&gt;.&lt;控件&gt;）或 SQL 文本，值按字段类型作为参数传入
+/// 筛选条件转换为表达式树后由 SQL 查询解析器写出，键可为 &lt;视图&gt;.&lt;控件&gt; 标题路径（关联字段为 &lt;视图_关联控件&gt;.&lt;控件&gt;）或 SQL 文本
 /// </summary>
-public class BusinessDataRepository(DataSourceConnectionProvider connectionProvider, MySqlDialect dialect)
+public class BusinessDataRepository(DataSourceConnectionProvider connectionProvider, MySqlDialect dialect, SqlQueryParser sqlQueryParser)
     : IBusinessDataRepository, ITransientDependency
 {
     private const string IdKey = "Id";
@@ -98,17 +97,17 @@ public class BusinessDataRepository(DataSourceConnectionProvider connectionProvi
     /// <summary>
     /// 主表与关联表的字段及其列
     /// </summary>
-    private IEnumerable<(BusinessDataField Field, string Column, string TitlePath)> Fields(BusinessDataQueryable queryable)
+    private IEnumerable<(BusinessDataField Field, string Alias, string TitlePath)> Fields(BusinessDataQueryable queryable)
     {
         return queryable.BusinessDataFields
-            .Select(a => (a, Column(queryable.TableAlias, a.ControlCode), $"<{queryable.ViewTitle}>.<{a.ControlTitle}>"))
+            .Select(a => (a, queryable.TableAlias, $"<{queryable.ViewTitle}>.<{a.ControlTitle}>"))
             .Concat(queryable.JoinTables.SelectMany(j => j.BusinessDataFields.Select(a =>
-                (a, Column(j.TableAlias, a.ControlCode), $"{j.ViewTitle.Replace(">.<", "_")}.<{a.ControlTitle}>"))));
+                (a, j.TableAlias, $"{j.ViewTitle.Replace(">.<", "_")}.<{a.ControlTitle}>"))));
     }
 
     private string SelectList(BusinessDataQueryable queryable)
     {
-        return string.Join(", ", Fields(queryable).Where(a => a.Field.IsSelect).Select(a => $"{a.Column} AS {Quote(a.Field.ControlAlias)}"));
+        return string.Join(", ", Fields(queryable).Where(a => a.Field.IsSelect).Select(a => $"{Column(a.Alias, a.Field.ControlCode)} AS {Quote(a.Field.ControlAlias)}"));
     }
 
     /// <summary>
@@ -119,12 +118,14 @@ public class BusinessDataRepository(DataSourceConnectionProvider connectionProvi
         var sql = $"FROM {Quote(table)} AS {Quote(queryable.TableAlias)}" + string.Concat(queryable.JoinTables.Select(j =>
             $" LEFT JOIN {Quote(j.TableCode)} AS {Quote(j.TableAlias)} ON {Column(queryable.TableAlias, j.MainTableKey)} = {Column(j.TableAlias, IdKey)}"));
         var conditions = new List<string>();
-        var filters = (queryable.FilterConditions ?? []).OrderBy(a => a.SortNo).ToList();
-        if (filters.Count > 0)
+        if (queryable.FilterConditions is { Count: > 0 } filters)
         {
-            var titleMap = Fields(queryable).GroupBy(a => a.TitlePath).ToDictionary(a => a.Key, a => a.First().Column);
-            conditions.Add("(" + string.Concat(filters.Select((a, i) =>
-                Condition(command, a, titleMap) + (i == filters.Count - 1 ? "" : a.LinkCondition == LinkCondition.Or ? " OR " : " AND "))) + ")");
+            var source = new TableSource
+            {
+                Name = table, Alias = queryable.TableAlias,
+                FieldMaps = Fields(queryable).GroupBy(a => a.TitlePath).ToDictionary(a => a.Key, a => $"{a.First().Alias}.{a.First().Field.ControlCode}")
+            };
+            conditions.Add(sqlQueryParser.ParseExpression(filters.ConvertToExpressionTree(), dialect, [source]));
         }
         if (id != null)
         {
@@ -134,40 +135,13 @@ public class BusinessDataRepository(DataSourceConnectionProvider connectionProvi
     }
 
     /// <summary>
-    /// 一行条件：左括号 键 判断方式 值 右括号；值按字段类型转换后作为参数（Like 的值含通配符原样比较），"字符等于"的值原样写入 SQL
-    /// </summary>
-    private string Condition(MySqlCommand command, FilterCondition condition, Dictionary<string, string> titleMap)
-    {
-        var key = titleMap.Aggregate(condition.Key, (current, map) => current.Replace(map.Key, map.Value));
-        string Value(string text) => Parameter(command, DynamicValueConverter.To(text, DynamicValueConverter.ClrType(condition.TableFieldType)));
-        string List() => "(" + string.Join(", ", condition.Value.Split(',').Select(a => Value(a.Trim()))) + ")";
-        var right = condition.JudgmentMethod switch
-        {
-            JudgmentMethod.CharacterEquals => "= " + condition.Value,
-            JudgmentMethod.NotEqualTo => "<> " + Value(condition.Value),
-            JudgmentMethod.GreaterThan => "> " + Value(condition.Value),
-            JudgmentMethod.LessThan => "< " + Value(condition.Value),
-            JudgmentMethod.GreaterThanOrEqual => ">= " + Value(condition.Value),
-            JudgmentMethod.LessThanOrEqual => "<= " + Value(condition.Value),
-            JudgmentMethod.Like => "LIKE " + Parameter(command, condition.Value),
-            JudgmentMethod.NotLike => "NOT LIKE " + Parameter(command, condition.Value),
-            JudgmentMethod.In => "IN " + List(),
-            JudgmentMethod.NotIn => "NOT IN " + List(),
-            JudgmentMethod.Null => "IS NULL",
-            JudgmentMethod.NotNull => "IS NOT NULL",
-            _ => "= " + Value(condition.Value)
-        };
-        return $"{condition.LeftBracket}{key} {right}{condition.RightBracket}";
-    }
-
-    /// <summary>
     /// 按序号排序；排序代码为查询别名时按其列，否则为主表的列
     /// </summary>
     private string OrderBy(BusinessDataQueryable queryable, List<SortingItem> sorting)
     {
         var fields = Fields(queryable).Where(a => a.Field.IsSelect).ToList();
         var items = sorting.OrderBy(a => a.SortNo).Select(s =>
-            (fields.FirstOrDefault(a => a.Field.ControlAlias == s.Code).Column ?? Column(queryable.TableAlias, s.Code)) +
+            (fields.FirstOrDefault(a => a.Field.ControlAlias == s.Code) is { Field: not null } field ? Column(field.Alias, field.Field.ControlCode) : Column(queryable.TableAlias, s.Code)) +
             (s.SortType == SortType.DESC ? " DESC" : " ASC")).ToList();
         return items.Count == 0 ? "" : " ORDER BY " + string.Join(", ", items);
     }
@@ -177,12 +151,7 @@ public class BusinessDataRepository(DataSourceConnectionProvider connectionProvi
     /// </summary>
     private static IEnumerable<KeyValuePair<string, object?>> Columns(DynamicData data) => data.Where(a => a.Key != DataStatusKey);
 
-    private static string Parameter(MySqlCommand command, object? value)
-    {
-        var name = "@p" + command.Parameters.Count;
-        command.Parameters.AddWithValue(name, value ?? DBNull.Value);
-        return name;
-    }
+    private static string Parameter(MySqlCommand command, object? value) => DataSourceConnectionProvider.AddParameter(command, value);
 
     private MySqlConnection Open()
     {
@@ -197,17 +166,7 @@ public class BusinessDataRepository(DataSourceConnectionProvider connectionProvi
         command.Connection = connection;
         command.CommandText = DataSourceConnectionProvider.ToMySql(command.CommandText);
         using var reader = command.ExecuteReader();
-        var rows = new List<DynamicData>();
-        while (reader.Read())
-        {
-            var row = new DynamicData();
-            for (var i = 0; i < reader.FieldCount; i++)
-            {
-                row[reader.GetName(i)] = reader.IsDBNull(i) ? null : reader.GetValue(i);
-            }
-            rows.Add(row);
-        }
-        return rows;
+        return DataSourceConnectionProvider.ReadRows(reader);
     }
 
     private object? Scalar(MySqlCommand command)

@@ -9,9 +9,9 @@ namespace MideMex.MidaLia.BusinessOperations.DynamicDates;
 
 /// <summary>
 /// 动态数据仓储：DataQuery 经 SQL 查询解析器按 MySQL 方言写成 SQL，在数据源的连接上执行；
-/// 新增、修改的值作为参数传入，修改、删除的条件由解析器写出（修改、删除为 MySQL 的多表语法，以来源别名引用列）
+/// 新增、修改的值作为参数传入，修改、删除的条件由解析器写出（修改、删除以来源别名引用列）
 /// </summary>
-public class DynamicDataRepository(DataSourceConnectionProvider connectionProvider, ISqlQueryParser sqlQueryParser, MySqlDialect dialect)
+public class DynamicDataRepository(DataSourceConnectionProvider connectionProvider, SqlQueryParser sqlQueryParser, MySqlDialect dialect)
     : IDynamicDataRepository, ITransientDependency
 {
     public async Task<DynamicPageResult> GetAllAsync(DataQuery dataFactoryQuery, Guid dataSourceId)
@@ -59,7 +59,7 @@ public class DynamicDataRepository(DataSourceConnectionProvider connectionProvid
         {
             var command = CreateCommand(connection, "");
             command.Transaction = transaction;
-            command.CommandText = Render(command, operation);
+            command.CommandText = DataSourceConnectionProvider.ToMySql(Render(command, operation));
             count += await command.ExecuteNonQueryAsync();
         }
         await transaction.CommitAsync();
@@ -76,35 +76,27 @@ public class DynamicDataRepository(DataSourceConnectionProvider connectionProvid
     }
 
     /// <summary>
-    /// 新增：INSERT INTO 表 (列) VALUES (参数)；修改：UPDATE 来源 SET 别名.列 = 参数 WHERE 条件；删除：DELETE 别名 FROM 来源 WHERE 条件
+    /// 新增：INSERT INTO 表 (列) VALUES (参数)；修改：UPDATE 表 AS 别名 SET 别名.列 = 参数 WHERE 条件；删除：DELETE 别名 FROM 表 AS 别名 WHERE 条件
     /// </summary>
     private string Render(MySqlCommand command, DataOperation operation)
     {
-        string Value(ValueExpression value)
-        {
-            var name = "@p" + command.Parameters.Count;
-            command.Parameters.AddWithValue(name, value.Value ?? DBNull.Value);
-            return name;
-        }
+        string Value(ValueExpression value) => DataSourceConnectionProvider.AddParameter(command, value.Value);
+        var source = operation.FromSource;
         if (operation is DataInsert insert)
         {
-            return $"INSERT INTO {dialect.QuoteIdentifier(insert.FromSource.Name)} ({string.Join(", ", insert.Values.Select(a => dialect.QuoteIdentifier(a.ColumnName)))}) " +
+            return $"INSERT INTO {dialect.QuoteIdentifier(source.Name)} ({string.Join(", ", insert.Values.Select(a => dialect.QuoteIdentifier(a.ColumnName)))}) " +
                    $"VALUES ({string.Join(", ", insert.Values.Select(a => Value(a.Value)))})";
         }
         var conditions = operation is DataUpdate update ? update.WhereConditions : ((DataDelete)operation).WhereConditions;
-        // 解析器写出 SELECT * FROM 来源 [WHERE 条件]，取其 FROM 之后的部分
-        var select = Parse(new DataQuery { FromSource = operation.FromSource, WhereConditions = conditions });
-        var from = select[select.IndexOf(" FROM ", StringComparison.Ordinal)..];
+        var table = $"{dialect.QuoteIdentifier(source.Name)} AS {dialect.QuoteIdentifier(source.Alias)}";
+        var where = conditions.Count == 0 ? "" : " WHERE " + string.Join(" AND ", conditions.Select(a => sqlQueryParser.ParseExpression(a, dialect, [source])));
         if (operation is DataUpdate dataUpdate)
         {
-            var where = from.IndexOf(" WHERE ", StringComparison.Ordinal);
             var sets = string.Join(", ", dataUpdate.SetValues.Select(a =>
-                $"{dialect.QuoteIdentifier(operation.FromSource.Alias)}.{dialect.QuoteIdentifier(a.ColumnName)} = {Value(a.Value)}"));
-            return where < 0
-                ? $"UPDATE{from[" FROM".Length..]} SET {sets}"
-                : $"UPDATE{from[" FROM".Length..where]} SET {sets}{from[where..]}";
+                $"{dialect.QuoteIdentifier(source.Alias)}.{dialect.QuoteIdentifier(a.ColumnName)} = {Value(a.Value)}"));
+            return $"UPDATE {table} SET {sets}{where}";
         }
-        return $"DELETE {dialect.QuoteIdentifier(operation.FromSource.Alias)}{from}";
+        return $"DELETE {dialect.QuoteIdentifier(source.Alias)} FROM {table}{where}";
     }
 
     private static MySqlCommand CreateCommand(MySqlConnection connection, string sql) => new(sql, connection);
@@ -112,16 +104,6 @@ public class DynamicDataRepository(DataSourceConnectionProvider connectionProvid
     private static async Task<List<DynamicData>> QueryAsync(MySqlConnection connection, string sql)
     {
         await using var reader = await CreateCommand(connection, sql).ExecuteReaderAsync();
-        var rows = new List<DynamicData>();
-        while (await reader.ReadAsync())
-        {
-            var row = new DynamicData();
-            for (var i = 0; i < reader.FieldCount; i++)
-            {
-                row[reader.GetName(i)] = reader.IsDBNull(i) ? null : reader.GetValue(i);
-            }
-            rows.Add(row);
-        }
-        return rows;
+        return DataSourceConnectionProvider.ReadRows(reader);
     }
 }

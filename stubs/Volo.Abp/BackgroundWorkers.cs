@@ -17,22 +17,16 @@ namespace Volo.Abp.Threading
         /// <summary>Milliseconds between two runs.</summary>
         public int Period { get; set; }
 
-        public bool RunOnStart { get; set; }
-
         public void Start()
         {
             _stopping = new CancellationTokenSource();
             var token = _stopping.Token;
             _ = Task.Run(async () =>
             {
-                if (!RunOnStart)
+                while (true)
                 {
                     await Task.Delay(Period, token);
-                }
-                while (!token.IsCancellationRequested)
-                {
                     await Elapsed(this);
-                    await Task.Delay(Period, token);
                 }
             }, token).ContinueWith(_ => { }, TaskScheduler.Default);
         }
@@ -130,11 +124,7 @@ namespace Volo.Abp.BackgroundJobs
 {
     public enum BackgroundJobPriority
     {
-        Low = 5,
-        BelowNormal = 10,
-        Normal = 15,
-        AboveNormal = 20,
-        High = 25
+        Normal = 15
     }
 
     public interface IAsyncBackgroundJob<in TArgs>

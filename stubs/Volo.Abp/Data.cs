@@ -1,6 +1,5 @@
 // Stand-in for ABP's Volo.Abp.Data: extra properties, data seeding, data filters, connection strings and the
 // migration event. Only the members this project uses.
-using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
 using Volo.Abp.DependencyInjection;
 
@@ -29,17 +28,9 @@ namespace Volo.Abp.Data
             return source.ExtraProperties?.TryGetValue(name, out var value) == true ? value : defaultValue;
         }
 
-        /// <summary>The stored value as <typeparamref name="TProperty"/>; JSON (as stored data gives it) is converted.</summary>
         public static TProperty? GetProperty<TProperty>(this IHasExtraProperties source, string name, TProperty? defaultValue = default)
         {
-            var value = source.GetProperty(name);
-            return value switch
-            {
-                null => defaultValue,
-                TProperty typed => typed,
-                JsonElement json => json.Deserialize<TProperty>(),
-                _ => JsonSerializer.Deserialize<TProperty>(JsonSerializer.Serialize(value))
-            };
+            return source.GetProperty(name) is TProperty typed ? typed : defaultValue;
         }
 
         public static TSource SetDefaultsForExtraProperties<TSource>(this TSource source, Type? objectType = null)
@@ -126,8 +117,6 @@ namespace Volo.Abp.Data
     public class ApplyDatabaseMigrationsEto : Volo.Abp.Domain.Entities.Events.Distributed.EtoBase
     {
         public Guid? TenantId { get; set; }
-
-        public string DatabaseName { get; set; } = "";
     }
 }
 

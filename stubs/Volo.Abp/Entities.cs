@@ -6,7 +6,6 @@ namespace Volo.Abp.Domain.Entities
 {
     public interface IEntity
     {
-        object?[] GetKeys();
     }
 
     public interface IEntity<TKey> : IEntity
@@ -17,10 +16,6 @@ namespace Volo.Abp.Domain.Entities
     public abstract class Entity<TKey> : IEntity<TKey>
     {
         public virtual TKey Id { get; protected set; } = default!;
-
-        public object?[] GetKeys() => [Id];
-
-        public override string ToString() => $"[ENTITY: {GetType().Name}] Id = {Id}";
     }
 
     public abstract class AggregateRoot<TKey> : Entity<TKey>, IHasExtraProperties
@@ -39,20 +34,10 @@ namespace Volo.Abp.Domain.Entities
         bool IsDeleted { get; set; }
     }
 
-    public class EntityNotFoundException : Exception
-    {
-        public Type? EntityType { get; }
-        public object? Id { get; }
-
-        public EntityNotFoundException(Type entityType, object? id = null)
-            : base(id == null
-                ? $"There is no such an entity given given predicate. Entity type: {entityType.FullName}"
-                : $"There is no such an entity. Entity type: {entityType.FullName}, id: {id}")
-        {
-            EntityType = entityType;
-            Id = id;
-        }
-    }
+    public class EntityNotFoundException(Type entityType, object? id = null)
+        : Exception(id == null
+            ? $"There is no such an entity given the predicate. Entity type: {entityType.FullName}"
+            : $"There is no such an entity. Entity type: {entityType.FullName}, id: {id}");
 }
 
 namespace Volo.Abp.Domain.Entities.Auditing

@@ -7,17 +7,11 @@ namespace Volo.Abp
     {
         public string? Code { get; set; }
 
-        public string? Details { get; set; }
-
-        public LogLevel LogLevel { get; set; }
-
         public BusinessException(string? code = null, string? message = null, string? details = null,
             Exception? innerException = null, LogLevel logLevel = LogLevel.Warning)
             : base(message ?? code, innerException)
         {
             Code = code;
-            Details = details;
-            LogLevel = logLevel;
         }
 
         public BusinessException WithData(string name, object data)

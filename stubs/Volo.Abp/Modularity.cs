@@ -34,19 +34,12 @@ namespace Volo.Abp.Modularity
         }
 
         public virtual Task OnApplicationInitializationAsync(ApplicationInitializationContext context) => Task.CompletedTask;
-
-        public virtual Task OnApplicationShutdownAsync(ApplicationShutdownContext context) => Task.CompletedTask;
     }
 }
 
 namespace Volo.Abp
 {
     public class ApplicationInitializationContext(IServiceProvider serviceProvider)
-    {
-        public IServiceProvider ServiceProvider { get; } = serviceProvider;
-    }
-
-    public class ApplicationShutdownContext(IServiceProvider serviceProvider)
     {
         public IServiceProvider ServiceProvider { get; } = serviceProvider;
     }
@@ -132,15 +125,7 @@ namespace Volo.Abp
                 }
             }
 
-            public async Task ShutdownAsync()
-            {
-                var context = new ApplicationShutdownContext(serviceProvider);
-                foreach (var module in Enumerable.Reverse(modules))
-                {
-                    await module.OnApplicationShutdownAsync(context);
-                }
-                await BackgroundWorkers.BackgroundWorkerManager.StopAllAsync(serviceProvider);
-            }
+            public Task ShutdownAsync() => BackgroundWorkers.BackgroundWorkerManager.StopAllAsync(serviceProvider);
 
             public void Dispose() => serviceProvider.Dispose();
         }

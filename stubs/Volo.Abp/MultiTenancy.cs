@@ -16,23 +16,19 @@ namespace Volo.Abp.MultiTenancy
     {
         Guid? Id { get; }
 
-        string? Name { get; }
-
-        IDisposable Change(Guid? id, string? name = null);
+        IDisposable Change(Guid? id);
     }
 
     public class CurrentTenant : ICurrentTenant, ISingletonDependency
     {
-        private readonly AsyncLocal<(Guid? Id, string? Name)> _current = new();
+        private readonly AsyncLocal<Guid?> _current = new();
 
-        public Guid? Id => _current.Value.Id;
+        public Guid? Id => _current.Value;
 
-        public string? Name => _current.Value.Name;
-
-        public IDisposable Change(Guid? id, string? name = null)
+        public IDisposable Change(Guid? id)
         {
             var previous = _current.Value;
-            _current.Value = (id, name);
+            _current.Value = id;
             return new DisposeAction(() => _current.Value = previous);
         }
     }
@@ -40,8 +36,6 @@ namespace Volo.Abp.MultiTenancy
     public class TenantConfiguration
     {
         public Guid Id { get; set; }
-
-        public string Name { get; set; } = "";
 
         public ConnectionStrings? ConnectionStrings { get; set; }
     }
@@ -64,19 +58,13 @@ namespace Volo.Abp.MultiTenancy
     public class TenantCreatedEto : EtoBase
     {
         public Guid Id { get; set; }
-
-        public string Name { get; set; } = "";
     }
 
     public class TenantConnectionStringUpdatedEto : EtoBase
     {
         public Guid Id { get; set; }
 
-        public string Name { get; set; } = "";
-
         public string ConnectionStringName { get; set; } = "";
-
-        public string? OldValue { get; set; }
 
         public string? NewValue { get; set; }
     }

@@ -32,8 +32,6 @@ namespace Volo.Abp.Domain.Repositories
 
         Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = false,
             CancellationToken cancellationToken = default);
-
-        Task<long> GetCountAsync(CancellationToken cancellationToken = default);
     }
 
     public interface IReadOnlyRepository<TEntity, TKey> : IReadOnlyRepository<TEntity> where TEntity : class, IEntity<TKey>
@@ -125,8 +123,6 @@ namespace Volo.Abp.Domain.Repositories
         public Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = false,
             CancellationToken cancellationToken = default)
             => Task.FromResult(Query().Where(predicate).ToList());
-
-        public Task<long> GetCountAsync(CancellationToken cancellationToken = default) => Task.FromResult((long)Query().Count());
 
         public async Task<TEntity> GetAsync(TKey id, bool includeDetails = true, CancellationToken cancellationToken = default)
             => await FindAsync(id, includeDetails, cancellationToken) ?? throw new EntityNotFoundException(typeof(TEntity), id);

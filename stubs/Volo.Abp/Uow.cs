@@ -7,15 +7,12 @@ namespace Volo.Abp.Uow
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method)]
     public class UnitOfWorkAttribute : Attribute
     {
-        public bool? IsTransactional { get; set; }
-
         public UnitOfWorkAttribute()
         {
         }
 
         public UnitOfWorkAttribute(bool isTransactional)
         {
-            IsTransactional = isTransactional;
         }
     }
 

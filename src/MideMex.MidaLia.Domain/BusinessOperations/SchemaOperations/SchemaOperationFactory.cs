@@ -50,16 +50,14 @@ public class SchemaOperationFactory(DataSourceConnectionProvider connectionProvi
             : $"CREATE OR REPLACE VIEW {view} AS {DataSourceConnectionProvider.ToMySql(queryParser.Parse(viewOperation.DataQuery, dialect))}", dataSourceId);
     }
 
-    public Task<List<string>> GetAllViews(string name, Guid dataSourceId) => GetNamesAsync(
-        "SELECT TABLE_NAME FROM information_schema.VIEWS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME LIKE @name", name, dataSourceId);
+    public Task<List<string>> GetAllViews(string name, Guid dataSourceId)
+        => throw new NotSupportedException("GetAllViews is not called by this domain layer");
 
-    public Task<List<string>> GetAllTables(string name, Guid dataSourceId) => GetNamesAsync(
-        "SELECT TABLE_NAME FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE() AND TABLE_TYPE = 'BASE TABLE' AND TABLE_NAME LIKE @name",
-        name, dataSourceId);
+    public Task<List<string>> GetAllTables(string name, Guid dataSourceId)
+        => throw new NotSupportedException("GetAllTables is not called by this domain layer");
 
-    public Task<List<string>> GetAllProcedures(string name, Guid dataSourceId) => GetNamesAsync(
-        "SELECT ROUTINE_NAME FROM information_schema.ROUTINES WHERE ROUTINE_SCHEMA = DATABASE() AND ROUTINE_TYPE = 'PROCEDURE' AND ROUTINE_NAME LIKE @name",
-        name, dataSourceId);
+    public Task<List<string>> GetAllProcedures(string name, Guid dataSourceId)
+        => throw new NotSupportedException("GetAllProcedures is not called by this domain layer");
 
     public Task<List<FieldOperation>> GetViewFields(string name, Guid dataSourceId)
         => throw new NotSupportedException("GetViewFields is not called by this domain layer");
@@ -104,19 +102,5 @@ public class SchemaOperationFactory(DataSourceConnectionProvider connectionProvi
         await using var connection = await connectionProvider.OpenAsync(dataSourceId);
         await using var command = new MySqlCommand(sql, connection);
         await command.ExecuteNonQueryAsync();
-    }
-
-    private async Task<List<string>> GetNamesAsync(string sql, string name, Guid dataSourceId)
-    {
-        await using var connection = await connectionProvider.OpenAsync(dataSourceId);
-        await using var command = new MySqlCommand(sql, connection);
-        command.Parameters.AddWithValue("@name", $"%{name}%");
-        var names = new List<string>();
-        await using var reader = await command.ExecuteReaderAsync();
-        while (await reader.ReadAsync())
-        {
-            names.Add(reader.GetString(0));
-        }
-        return names;
     }
 }

@@ -1,5 +1,7 @@
+using System.Data.Common;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.Configuration;
+using MideMex.MidaLia.BusinessDatas;
 using MideMex.MidaLia.BusinessDefinitions.DataSources.DataBase;
 using MySqlConnector;
 using Volo.Abp.DependencyInjection;
@@ -52,6 +54,34 @@ public class DataSourceConnectionProvider(
         var connection = new MySqlConnection(await GetConnectionStringAsync(dataSourceId));
         await connection.OpenAsync();
         return connection;
+    }
+
+    /// <summary>
+    /// 读出全部行，列名为键，空值为 null
+    /// </summary>
+    public static List<DynamicData> ReadRows(DbDataReader reader)
+    {
+        var rows = new List<DynamicData>();
+        while (reader.Read())
+        {
+            var row = new DynamicData();
+            for (var i = 0; i < reader.FieldCount; i++)
+            {
+                row[reader.GetName(i)] = reader.IsDBNull(i) ? null : reader.GetValue(i);
+            }
+            rows.Add(row);
+        }
+        return rows;
+    }
+
+    /// <summary>
+    /// 值作为命令参数（@p序号）传入，返回参数名
+    /// </summary>
+    public static string AddParameter(MySqlCommand command, object? value)
+    {
+        var name = "@p" + command.Parameters.Count;
+        command.Parameters.AddWithValue(name, value ?? DBNull.Value);
+        return name;
     }
 
     /// <summary>
