@@ -41,11 +41,22 @@ public class SchemaTests : MidaLiaTestBase
         Assert.Equal(2, (await auths.GetAsync(a => a.PageId == f.Page.Id && a.IsSystemAuthorization)).AuthViewControls.Count);
 
         await f.AddControl(f.MainView, "备注", "Remark", ControlType.TextArea, TableFieldType.String);
+        await f.AddControl(f.MainView, "称重时间", "dtWeighed", ControlType.DateTimePicker, TableFieldType.DateTime, setup: c => c.DataFieldCode = "CreationTime");
         await f.PublishAsync();
 
         Assert.Equal("text YES NULL", (await Columns(f.MainTable))["Remark"]);
         Assert.Contains((await tables.GetAsync(t => t.Code == f.MainTable)).DataTableFields, a => a.Code == "Remark");
+        Assert.Single((await tables.GetAsync(t => t.Code == f.MainTable)).DataTableFields, a => a.Code == "CreationTime");
         Assert.Single(await auths.GetListAsync(a => a.PageId == f.Page.Id));
+
+        // a type change and a move are kept in the stored definition, so the next publish alters nothing
+        var qty = f.Controls["Qty"];
+        (qty.TableFieldType, qty.FirstLength, qty.SecondLength, qty.SortNo) = (TableFieldType.Decimal, 10, 2, 99);
+        await GetRequiredService<IRepository<DataControl, Guid>>().UpdateAsync(qty);
+        await f.PublishAsync();
+        Assert.Equal("decimal(10,2) YES NULL", (await Columns(f.MainTable))["Qty"]);
+        Assert.Null(await GetRequiredService<DataTableSchemaManager>().CompareTables((await GetRequiredService<PageSchemaManager>().AnalysisPageSchema(f.Page.Id))[0]));
+        Assert.Equal(TableFieldType.Decimal, (await tables.GetAsync(t => t.Code == f.MainTable)).DataTableFields.Single(a => a.Code == "Qty").TableFieldType);
     }
 
     [Fact]

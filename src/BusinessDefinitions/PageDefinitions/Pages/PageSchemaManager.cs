@@ -103,7 +103,7 @@ public class PageSchemaManager : DomainService
         //需要创建的动态字段
         foreach (var dataControl in dataControls)
         {
-            if (dataTable.DataTableFields.All(a => a.Code != dataControl.Code))
+            if (dataTable.DataTableFields.All(a => a.Code != dataControl.DataFieldCode))
             {
                 var field = new DataTableField
                 {

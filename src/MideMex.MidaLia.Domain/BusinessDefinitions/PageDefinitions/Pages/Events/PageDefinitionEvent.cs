@@ -91,6 +91,8 @@ namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages.Events
                     oldField.DefaultValue = newField.DefaultValue;
                     oldField.FirstLength = newField.FirstLength;
                     oldField.SecondLength = newField.SecondLength;
+                    oldField.TableFieldType = newField.TableFieldType;
+                    oldField.SortNo = newField.SortNo;
                 }
                 else
                 {
