@@ -58,6 +58,18 @@ public class DataFactoryTests : MidaLiaTestBase, IAsyncLifetime
     }
 
     [Fact]
+    public void GenerateSql_writes_in_lists_and_null_checks()
+    {
+        var orders = Node(DataSource, "o", "orders", F("Amount"));
+        orders.FilterConditions.AddRange([Filter(1, "Region", JudgmentMethod.In, "north, south", TableFieldType.String, left: JoinConditionMethod.Field),
+            Filter(2, "Amount", JudgmentMethod.NotIn, "5,7", TableFieldType.Decimal, left: JoinConditionMethod.Field),
+            Filter(3, "Note", JudgmentMethod.Null, "", TableFieldType.String, left: JoinConditionMethod.Field),
+            Filter(4, "Note", JudgmentMethod.NotNull, "", TableFieldType.String, left: JoinConditionMethod.Field)]);
+
+        Assert.Equal("SELECT Amount FROM orders WHERE Region IN ('north', 'south') AND Amount NOT IN (5, 7) AND Note IS NULL AND Note IS NOT NULL", Generate(orders, [orders]));
+    }
+
+    [Fact]
     public async Task Parser_writes_one_query_in_each_dialect_and_the_MySql_text_runs_on_MariaDB()
     {
         var (o, c, _) = await CreateTablesAsync();
@@ -156,6 +168,24 @@ public class DataFactoryTests : MidaLiaTestBase, IAsyncLifetime
         var merged = Node(OutResult, "out", null, F("Amount"));
         var query = new DataFactoryResolver(Factory([orders, sum, legacy, merge, merged], (orders, sum), (sum, merge), (legacy, merge), (merge, merged)), merged.Id).Resolver();
         Assert.Equal(["107.00", "15.00", "3.00"], await QueryAsync(parser.Parse(query)));
+    }
+
+    [Fact]
+    public async Task Resolver_joins_an_aggregator_with_its_totals_and_a_source_with_its_filter()
+    {
+        var (o, c, _) = await CreateTablesAsync();
+        var orders = Node(DataSource, "o", o, F("CustomerId"), F("Amount"));
+        var sum = Node(Aggregator, "sum", o, F("CustomerId"), F("Amount", AggregateType.求和));
+        var kept = Node(DataSource, "f", o, F("CustomerId"), F("Note"));
+        kept.FilterConditions.Add(Filter(1, "Status", JudgmentMethod.Equal, "1", TableFieldType.Number));
+        var customers = Node(DataSource, "c", c, F("Id"), F("Name"));
+        var join = Node(Connector, "j", c, F("Name"), F("Amount"), F("Note"));
+        join.JoinDatas = [new JoinData { ParentNodeId = sum.Id, JoinType = JoinType.内部联接, JoinConditions = [new DataJoinCondition { LeftField = "c.Id", RightField = "o.CustomerId" }] },
+            new JoinData { ParentNodeId = kept.Id, JoinType = JoinType.内部联接, JoinConditions = [new DataJoinCondition { LeftField = "c.Id", RightField = "f.CustomerId" }] }];
+        var output = Node(OutResult, "out", null, F("Name"), F("Amount"), F("Note"));
+        var query = new DataFactoryResolver(Factory([orders, sum, kept, customers, join, output], (orders, sum), (sum, join), (kept, join), (customers, join), (join, output)), output.Id).Resolver();
+
+        Assert.Equal(["Ann|15.00|", "Ann|15.00|rush", "Bob|107.00|normal"], await QueryAsync(GetRequiredService<ISqlQueryParser>().Parse(query)));
     }
 
     [Fact]

@@ -89,7 +89,9 @@ public class ConditionBuilder : DomainService
                 rightPart = _fieldFormatter.EscapeFieldName(condition.Value);
                 break;
             case JoinConditionMethod.Value:
-                rightPart = _fieldFormatter.FormatValue(condition.Value, condition.TableFieldType);
+                rightPart = condition.JudgmentMethod is SystemDictionaries.WorkFlows.JudgmentMethod.In or SystemDictionaries.WorkFlows.JudgmentMethod.NotIn
+                    ? $"({string.Join(", ", condition.Value.Split(',').Select(v => _fieldFormatter.FormatValue(v.Trim(), condition.TableFieldType)))})"
+                    : _fieldFormatter.FormatValue(condition.Value, condition.TableFieldType);
                 break;
             case JoinConditionMethod.ParameterConfiguration:
                 rightPart = condition.Value;
@@ -103,6 +105,10 @@ public class ConditionBuilder : DomainService
 
         // 获取运算符
         var operatorStr = GetOperator(condition.JudgmentMethod, condition.Value);
+
+        // 为空/不为空 没有右侧
+        if (condition.JudgmentMethod is SystemDictionaries.WorkFlows.JudgmentMethod.Null or SystemDictionaries.WorkFlows.JudgmentMethod.NotNull)
+            return $"{leftPart} {operatorStr}";
 
         return $"{leftPart} {operatorStr} {rightPart}";
     }
@@ -139,8 +145,8 @@ public class ConditionBuilder : DomainService
             SystemDictionaries.WorkFlows.JudgmentMethod.NotLike => "NOT LIKE",
             SystemDictionaries.WorkFlows.JudgmentMethod.In => "IN",
             SystemDictionaries.WorkFlows.JudgmentMethod.NotIn => "NOT IN",
-            SystemDictionaries.WorkFlows.JudgmentMethod.Null => "IS",
-            SystemDictionaries.WorkFlows.JudgmentMethod.NotNull => "IS NOT",
+            SystemDictionaries.WorkFlows.JudgmentMethod.Null => "IS NULL",
+            SystemDictionaries.WorkFlows.JudgmentMethod.NotNull => "IS NOT NULL",
             _ => throw new NotSupportedException($"Unsupported judgment method: {method}")
         };
     }

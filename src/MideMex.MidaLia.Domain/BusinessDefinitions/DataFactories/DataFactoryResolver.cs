@@ -207,7 +207,10 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
                 dataQuery.Joins.Add(new JoinClause
                 {
                     Type = joinData.JoinType,
-                    Table = value.FromSource.Clone(),
+                    //不是单纯读表的父节点（有过滤、分组、联接等）作为子查询联接
+                    Table = value.QueryType == QueryType.Normal && !value.WhereConditions.Any() && !value.Joins.Any()
+                        ? value.FromSource.Clone()
+                        : new TableSource { Name = value.FromSource.Name, Alias = value.FromSource.Alias, SubQuery = value.Clone() },
                     Condition = DataJoinConditionConverter.ConvertToExpression(joinData.JoinConditions),
                 });
             }
