@@ -124,16 +124,17 @@ public class AuthBusinessDataTests : MidaLiaTestBase
     public async Task Open_window_and_drop_down_queries_list_the_related_table()
     {
         await SetupAsync();
-        await Sql($"INSERT INTO {F.CustomerTable} (Id, CustName, IsDeleted) VALUES ('{Guid.NewGuid()}', 'ACME', 0), ('{Guid.NewGuid()}', 'ACME', 0), ('{Guid.NewGuid()}', 'Beta', 0)");
+        await Sql($"INSERT INTO {F.CustomerTable} (Id, CustName, IsDeleted) VALUES ('{Guid.NewGuid()}', 'ACME', 0), ('{Guid.NewGuid()}', 'ACME', 0), ('{Guid.NewGuid()}', 'Beta', 0), ('{Guid.NewGuid()}', 'Gone', 1)");
         var control = F.Controls["Customer"].Id;
+        List<SortingItem> desc = [new SortingItem { Code = "CustName", SortType = SortType.DESC, SortNo = 1 }];
 
-        var window = await Data.GetAllAsync(await Builder.BuildOpenWindowsDataQuery(control, [], [], 0, 2, Auth()), Guid.Empty);
+        var window = await Data.GetAllAsync(await Builder.BuildOpenWindowsDataQuery(control, [], desc, 0, 2, Auth()), Guid.Empty);
         Assert.Equal(3, window.TotalCount);
         Assert.Equal(["CustName"], window.DataItems.SelectMany(a => a.Keys).Distinct());
-        Assert.Equal(2, window.DataItems.Count);
+        Assert.Equal(["Beta", "ACME"], window.DataItems.Select(a => a["CustName"]));
 
-        var dropDown = await Data.GetAllAsync(await Builder.BuildDropDownDataQuery(control, [], [], 0, 10, Auth()), Guid.Empty);
-        Assert.Equal(["ACME", "Beta"], dropDown.DataItems.Select(a => a["Customer"]).Order());
+        var dropDown = await Data.GetAllAsync(await Builder.BuildDropDownDataQuery(control, [], desc, 0, 10, Auth()), Guid.Empty);
+        Assert.Equal(["Beta", "ACME"], dropDown.DataItems.Select(a => a["Customer"]));
     }
 
     [Fact]

@@ -175,6 +175,15 @@ public class AuthBusinessDataManager : DomainService
             dataQuery.WhereConditions.Add(FilterConditionConverter.ConvertToExpressionTree(filterConditions));
         }
 
+        AddDeletedAndSorting(dataQuery, dataTableDefinition, viewControl.Code, sortingItems);
+        return dataQuery;
+    }
+
+    /// <summary>
+    /// 添加逻辑删除的过滤和排序表达式
+    /// </summary>
+    private void AddDeletedAndSorting(DataQuery dataQuery, DataTableDefinition dataTableDefinition, string tableAlias, List<SortingItem> sortingItems)
+    {
         //必须添加逻辑删除的非空标记
         if (dataTableDefinition.DataTableFields.Any(a =>
                 a is { IsSystemField: true, Code: "IsDeleted" }))
@@ -183,7 +192,7 @@ public class AuthBusinessDataManager : DomainService
             {
                 Left = new ColumnExpression()
                 {
-                    TableAlias = viewControl.Code,
+                    TableAlias = tableAlias,
                     ColumnName = "IsDeleted"
                 },
                 Right = new ValueExpression(false, TableFieldType.Bool),
@@ -226,7 +235,7 @@ public class AuthBusinessDataManager : DomainService
                     {
                         Expression = new ColumnExpression()
                         {
-                            TableAlias = viewControl.Code,
+                            TableAlias = tableAlias,
                             ColumnName = sortField.Code
                         },
                         Direction = sorting.SortType
@@ -234,8 +243,6 @@ public class AuthBusinessDataManager : DomainService
                 }
             }
         }
-
-        return dataQuery;
     }
     
     public async Task<DataInsert> BuildDataInsert(DynamicData dynamicData,ViewControl viewControl,DataTableDefinition dataTableDefinition,List<DataControl> dataControls,AuthorizationDefinition auth)
@@ -491,6 +498,7 @@ public class AuthBusinessDataManager : DomainService
 
         dataQuery.Distinct = false;
         
+        AddDeletedAndSorting(dataQuery, openTable, openTable.Code, sortingItems);
         return dataQuery;
     }
 
@@ -545,6 +553,7 @@ public class AuthBusinessDataManager : DomainService
         dataQuery.SkipCount = skipCount;
         dataQuery.MaxResultCount = maxResultCount;
         dataQuery.Distinct = true;
+        AddDeletedAndSorting(dataQuery, openTable, openTable.Code, sortingItems);
 
         return dataQuery;
 
