@@ -193,6 +193,7 @@ public class WorkFlowTests : MidaLiaTestBase
 
         var refused = await Assert.ThrowsAsync<BusinessException>(() => Engine.FinishAssignTaskAsync(task.Id, "", "", null));
         Assert.Equal("请选择流转节点！", refused.Message);
+        Assert.False(task.IsFinished);
         Assert.Empty(await NodeTasksAsync(instance, flow, "C"));
 
         await Engine.FinishAssignTaskAsync(task.Id, "", "", Node(flow, "C").Id);
@@ -223,17 +224,25 @@ public class WorkFlowTests : MidaLiaTestBase
         var flow = await FlowAsync("S>A A>B B>C C>E", N("A"), N("B"), N("C"));
         var instance = await StartAsync(flow);
 
-        await Engine.GoBackModifyAsync((await OpenTasksAsync(instance, flow, "A")).Single().Id, "请修改");
+        var first = (await OpenTasksAsync(instance, flow, "A")).Single();
+        await Engine.AddTaskAsync(first.Id, new SysOperator { Users = { [await UserAsync("乙")] = "" } }, AssignTaskType.Normal, "");
+        await Engine.GoBackModifyAsync(first.Id, "请修改");
+        Assert.Empty(await OpenTasksAsync(instance, flow, "A"));
         Assert.Equal(WorkFlowInstanceStatus.Draft, instance.WorkFlowInstanceStatus);
         var draft = (await OpenTasksAsync(instance, flow, "S")).Single();
         Assert.Equal((initiator, AssignTaskType.AssignToUser), (draft.OwnerId, draft.AssignTaskType));
         Assert.Equal(WorkFlowNodeStatus.Finished, (await NodeTasksAsync(instance, flow, "A")).Single().WorkFlowNodeStatus);
 
         await Engine.FinishAssignTaskAsync(draft.Id, "", "", null);
+        Assert.Equal(WorkFlowInstanceStatus.Processing, instance.WorkFlowInstanceStatus);
         var again = (await OpenTasksAsync(instance, flow, "A")).Single();
         Assert.Equal(2, (await NodeTasksAsync(instance, flow, "A")).Count);
 
+        await Engine.AddTaskAsync(again.Id, new SysOperator { Users = { [initiator] = "" } }, AssignTaskType.Circulate, "");
+        var read = (await OpenTasksAsync(instance, flow, "A")).Single(t => t.Id != again.Id);
+        await Engine.FinishAssignTaskAsync(read.Id, "", "已阅", null);
         await Engine.GoToNodeAsync(again.Id, Node(flow, "C").Id, "跳过B");
+        Assert.Equal(TaskFinishType.Normal, read.TaskFinishType);
         Assert.Empty(await NodeTasksAsync(instance, flow, "B"));
         Assert.Single(await OpenTasksAsync(instance, flow, "C"));
         var routes = await GetRequiredService<IRepository<WorkFlowRoute, Guid>>().GetListAsync(r => r.WorkFlowInstanceId == instance.Id);
@@ -274,6 +283,8 @@ public class WorkFlowTests : MidaLiaTestBase
     public async Task Start_up_finishes_the_automation_node_which_routes_on_and_the_workers_pass_finishes_the_auto_executed_one()
     {
         using var _ = SignIn(await UserAsync("甲"));
+        var routed = await StartAsync(await FlowAsync("S>A A>Auto Auto>E", N("A"), N("Auto", WorkFlowNodeType.AutomationTask)));
+        Assert.Equal(WorkFlowInstanceStatus.Processing, routed.WorkFlowInstanceStatus);
         var flow = await FlowAsync("Auto>W W>E", N("Auto", WorkFlowNodeType.AutomationTask), N("W", WorkFlowNodeType.AutomationTask));
         var instance = await StartAsync(flow);
         Assert.Equal(WorkFlowNodeStatus.Finished, (await NodeTasksAsync(instance, flow, "Auto")).Single().WorkFlowNodeStatus);

@@ -152,6 +152,11 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
             var startNode = workFlow.WorkFlowNodes.First(a => a.WorkFlowNodeType == WorkFlowNodeType.Start);
 
             await _workFlowManager.FinishAssignTask(assignTaskId, TaskFinishType.GoBack, null, remark);
+            var ws = await _workFlowAssignTaskRepository.GetListAsync(a => a.WorkFlowNodeTaskId == assignTask.WorkFlowNodeTaskId && a.IsFinished == false);
+            foreach (var w in ws)
+            {
+                await _workFlowManager.FinishAssignTask(w.Id, TaskFinishType.Force, "", "");
+            }
             await _workFlowManager.FinishNodeTask(assignTask.WorkFlowNodeTaskId);
             await ActivateNodeAsync(instance.Id, startNode.Id, assignTask.WorkFlowNodeId);
         }
@@ -159,12 +164,12 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
         public async Task FinishAssignTaskAsync(Guid assignTaskId, string remark, string decisionOpinion, Guid? nextNodeId)
         {
             var assignTask = await _workFlowAssignTaskRepository.GetAsync(assignTaskId);
-            await _workFlowManager.FinishAssignTask(assignTaskId, TaskFinishType.Normal, decisionOpinion, remark);
             var node = await _workFlowNodeRepository.GetAsync(assignTask.WorkFlowNodeId);
             if (node.OutFlowMethod == OutFlowMethod.Decentralized && nextNodeId.GetValueOrDefault() == Guid.Empty && assignTask.AssignTaskType != AssignTaskType.Circulate)
             {
                 throw new BusinessException("请选择流转节点！");
             }
+            await _workFlowManager.FinishAssignTask(assignTaskId, TaskFinishType.Normal, decisionOpinion, remark);
             switch (assignTask.AssignTaskType)
             {
                 case AssignTaskType.Normal:
@@ -197,6 +202,12 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
                     }
                     break;
                 case AssignTaskType.AssignToUser:
+                    var instance = await _workFlowInstanceRepository.GetAsync(assignTask.WorkFlowInstanceId);
+                    if (instance.WorkFlowInstanceStatus == WorkFlowInstanceStatus.Draft)
+                    {
+                        instance.WorkFlowInstanceStatus = WorkFlowInstanceStatus.Processing;
+                        await _workFlowInstanceRepository.UpdateAsync(instance, true);
+                    }
                     await FinishNodeTaskAsync(assignTask.WorkFlowNodeTaskId);
                     break;
             }
@@ -216,7 +227,7 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
         {
             var assignTask = await _workFlowAssignTaskRepository.GetAsync(assignTaskId);
             var nodeTask = await _workFlowNodeTaskRepository.GetAsync(assignTask.WorkFlowNodeTaskId);
-            var tasks = await _workFlowAssignTaskRepository.GetListAsync(a => a.WorkFlowNodeTaskId == assignTask.WorkFlowNodeTaskId);
+            var tasks = await _workFlowAssignTaskRepository.GetListAsync(a => a.WorkFlowNodeTaskId == assignTask.WorkFlowNodeTaskId && !a.IsFinished);
 
             foreach (var task in tasks)
             {

@@ -40,8 +40,9 @@ public class WorkFlowStartUpHandler : ILocalEventHandler<WorkFlowStartUpEvent>, 
     {
         var flowInstance = await _workFlowInstanceRepository.GetAsync(eventData.InstanceId);
 
-        WorkFlowNode auto = (await _workFlowDefinitionRepository.GetAsync(flowInstance.WorkFlowDefinitionId)).WorkFlowNodes
-            .FirstOrDefault(a => a.WorkFlowNodeType == WorkFlowNodeType.AutomationTask);
+        var flow = await _workFlowDefinitionRepository.GetAsync(flowInstance.WorkFlowDefinitionId);
+        WorkFlowNode auto = flow.WorkFlowNodes
+            .FirstOrDefault(a => a.WorkFlowNodeType == WorkFlowNodeType.AutomationTask && flow.WorkFlowLinks.All(l => l.NextNodeId != a.Id));
         if (auto == null) return;
 
 
