@@ -203,11 +203,8 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
                     break;
                 case AssignTaskType.AssignToUser:
                     var instance = await _workFlowInstanceRepository.GetAsync(assignTask.WorkFlowInstanceId);
-                    if (instance.WorkFlowInstanceStatus == WorkFlowInstanceStatus.Draft)
-                    {
-                        instance.WorkFlowInstanceStatus = WorkFlowInstanceStatus.Processing;
-                        await _workFlowInstanceRepository.UpdateAsync(instance, true);
-                    }
+                    instance.WorkFlowInstanceStatus = WorkFlowInstanceStatus.Processing;
+                    await _workFlowInstanceRepository.UpdateAsync(instance, true);
                     await FinishNodeTaskAsync(assignTask.WorkFlowNodeTaskId);
                     break;
             }
