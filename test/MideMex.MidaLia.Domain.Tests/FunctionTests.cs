@@ -1,6 +1,7 @@
 using System.Globalization;
 using MideMex.MidaLia.BusinessDefinitions.Functions;
 using MideMex.MidaLia.Functions;
+using Volo.Abp;
 using Volo.Abp.Domain.Entities;
 using Volo.Abp.Identity;
 using Volo.Abp.Users;
@@ -25,25 +26,32 @@ public class FunctionTests : MidaLiaTestBase
     }
 
     [Fact]
-    public void System_function_values_come_from_the_signed_in_user_and_are_formatted_by_type()
+    public async Task System_function_values_come_from_the_signed_in_user_and_are_formatted_by_type()
     {
-        var userId = Guid.NewGuid();
+        var units = GetRequiredService<IOrganizationUnitRepository>();
+        var root = await units.InsertAsync(new OrganizationUnit(Guid.NewGuid(), "集团", "00001"));
+        var department = await units.InsertAsync(new OrganizationUnit(Guid.NewGuid(), "研发部", "00001.00001", root.Id));
+        var user = new IdentityUser(Guid.NewGuid(), "zhang", "zhang@midalia.test");
+        user.AddOrganizationUnit(department.Id);
+        var userId = (await GetRequiredService<IIdentityUserRepository>().InsertAsync(user)).Id;
         using (GetRequiredService<CurrentUser>().Change(userId, "zhang", "张三"))
         {
             var data = Manager.GetSystemFunctionData();
             Assert.Equal(userId, data["GETCURRENTUSERID"]);
             Assert.Equal("张三", data["GETCURRENTUSERNAME"]);
             Assert.InRange((DateTime)data["GETSYSTEMDATE"], DateTime.Now.AddMinutes(-1), DateTime.Now);
+            Assert.Equal((department.Id, root.Id), (data["GETCURRENTUSERORG"], data["GETCURRENTUSERROOTORG"]));
 
             var text = Manager.GetSystemFunctionDataToString();
             Assert.Equal($"'{userId}'", text["GETCURRENTUSERID"]);
             Assert.Equal("'张三'", text["GETCURRENTUSERNAME"]);
+            Assert.Equal($"'{root.Id}'", text["GETCURRENTUSERROOTORG"]);
             var date = DateTime.ParseExact(text["GETSYSTEMDATE"], "\\'yyyy-MM-dd HH:mm:ss.fff\\'", CultureInfo.InvariantCulture);
             Assert.InRange(date, DateTime.Now.AddMinutes(-1), DateTime.Now);
         }
 
         Assert.Null(Manager.GetFunctionValue("GETCURRENTUSERID"));
-        Assert.Equal("''", Manager.GetSystemFunctionDataToString()["GETCURRENTUSERID"]);
+        Assert.Throws<UserFriendlyException>(() => Manager.GetSystemFunctionDataToString());
         Assert.Equal(typeof(object), Manager.GetFunctionValue("UNKNOWN").GetType());
     }
 

@@ -36,7 +36,7 @@ public class NotificationTests : MidaLiaTestBase
         Assert.Equal(new[] { reader, other }.Order(), rows.Select(r => r.UserId).Order());
         Assert.All(rows, r => Assert.False(r.IsRead));
         var log = Assert.Single(await LogsAsync(notification.Id));
-        Assert.Equal(("System", true, "Success"), (log.ProviderType, log.IsSuccess, log.Response));
+        Assert.Equal(("System", true, "Success", 0), (log.ProviderType, log.IsSuccess, log.Response, log.RetryCount));
 
         await manager.ReadNotification(notification.Id, reader);
         var read = (await recipients.GetListAsync(r => r.NotificationId == notification.Id)).ToDictionary(r => r.UserId);
@@ -69,7 +69,7 @@ public class NotificationTests : MidaLiaTestBase
 
         Assert.True(watch.ElapsedMilliseconds >= 1400);
         var failed = Assert.Single(await LogsAsync(missing.Id));
-        Assert.False(failed.IsSuccess);
+        Assert.Equal((false, 3), (failed.IsSuccess, failed.RetryCount));
         Assert.Contains(nameof(Notification), failed.Response);
 
         // Stored while the handler waits to retry: a later try succeeds.

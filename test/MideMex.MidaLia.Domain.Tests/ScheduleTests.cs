@@ -14,12 +14,12 @@ public class ScheduleTests : MidaLiaTestBase
 
     private IScheduleManager Manager => GetRequiredService<IScheduleManager>();
 
-    /// <summary>A five-day schedule (Day1 .. Day1+4) from 9:00 to 10:00.</summary>
+    /// <summary>A five-day schedule (Day1 .. Day1+4) from 9:00 to 10:00, with two participants.</summary>
     private async Task<Schedule> CreateAsync()
     {
         var calendar = await GetRequiredService<IRepository<UserCalendar, Guid>>().InsertAsync(new UserCalendar { Title = "工作" });
         return await Manager.CreateScheduleAsync(calendar.Id, "例会", Day1, Nine, Day1.AddDays(4), Ten,
-            RepetitiveMethod.NoRepetitive, false, new SysOperator(), "周会", null, 15);
+            RepetitiveMethod.NoRepetitive, false, new SysOperator { Users = { [Guid.NewGuid()] = "甲", [Guid.NewGuid()] = "乙" } }, "周会", null, 15);
     }
 
     private async Task<List<Schedule>> BatchAsync(Guid batchId) =>
@@ -59,6 +59,7 @@ public class ScheduleTests : MidaLiaTestBase
         Assert.DoesNotContain(batch, s => s.Id == schedule.Id);
         Assert.Equal((Ten, "单日", (int?)null), (day.StartTime, day.Description, day.BeForeStartMinutes));
         Assert.All(batch.Where(s => s.Title == "例会"), s => Assert.Equal((Nine, "周会"), (s.StartTime, s.Description)));
+        Assert.Equal([2, 0, 2], batch.Select(s => s.Participants.Users.Count));
 
         await Assert.ThrowsAsync<ArgumentException>(() =>
             Manager.ModifySingleDateAsync(day.Id, Day1, "x", null, null, true, new SysOperator(), "", null, null));
@@ -88,6 +89,20 @@ public class ScheduleTests : MidaLiaTestBase
     }
 
     [Fact]
+    public async Task This_and_later_also_reaches_the_later_schedules_of_a_split_batch()
+    {
+        var schedule = await CreateAsync();
+        await Manager.DeleteSingleDateAsync(schedule.Id, Day1.AddDays(1));
+        var first = (await BatchAsync(schedule.BatchId))[0];
+
+        await Manager.ModifySingleDateAndFutureAsync(first.Id, Day1, "此后", null, null, true, new SysOperator(), "", null, null);
+        Assert.Equal("2-2:此后 4-6:此后", Spans(await BatchAsync(schedule.BatchId)));
+
+        await Manager.DeleteCurrentAndFutureAsync(first.Id, Day1);
+        Assert.Empty(await BatchAsync(schedule.BatchId));
+    }
+
+    [Fact]
     public async Task Deleting_one_day_from_a_day_on_and_the_whole_batch()
     {
         var schedule = await CreateAsync();
@@ -95,6 +110,7 @@ public class ScheduleTests : MidaLiaTestBase
         await Manager.DeleteSingleDateAsync(schedule.Id, Day1.AddDays(1));
         var batch = await BatchAsync(schedule.BatchId);
         Assert.Equal("2-2:例会 4-6:例会", Spans(batch));
+        Assert.All(batch, s => Assert.Equal(2, s.Participants.Users.Count));
         await Assert.ThrowsAsync<ArgumentException>(() => Manager.DeleteSingleDateAsync(batch[1].Id, Day1));
 
         await Manager.DeleteCurrentAndFutureAsync(batch[1].Id, Day1.AddDays(3));

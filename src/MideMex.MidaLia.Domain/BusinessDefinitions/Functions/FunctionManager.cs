@@ -122,6 +122,12 @@ public class FunctionManager : DomainService
             case "GETCURRENTUSERNAME":
                 result = _currentUser.Name;
                 break;
+            case "GETCURRENTUSERORG":
+                result = GetUserDirectDepartmentAsync().GetAwaiter().GetResult().Id;
+                break;
+            case "GETCURRENTUSERROOTORG":
+                result = GetRootOrganizationAsync(GetUserDirectDepartmentAsync().GetAwaiter().GetResult()).GetAwaiter().GetResult().Id;
+                break;
         }
 
         return result;

@@ -71,7 +71,8 @@ public class NotificationSentEventHandler : ILocalEventHandler<Notification>, IT
                 return new ProviderResult(
                     provider.ProviderType,
                     success,
-                    DateTime.UtcNow);
+                    DateTime.UtcNow,
+                    RetryCount: attempt);
             }
             catch (Exception ex)
             {
@@ -94,7 +95,8 @@ public class NotificationSentEventHandler : ILocalEventHandler<Notification>, IT
             provider.ProviderType,
             false,
             DateTime.UtcNow,
-            lastError?.Message);
+            lastError?.Message,
+            maxRetries);
     }
 
     private int CalculateRetryDelay(int attempt)

@@ -139,7 +139,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.ScheduleCalendars
                     StartDate = originalSchedule.StartDate,
                     EndDate = targetDate.AddDays(-1),
                     RepetitiveMethod = originalSchedule.RepetitiveMethod,
-                    Participants = participants,
+                    Participants = originalSchedule.Participants,
                     StartTime = originalSchedule.StartTime,
                     EndTime = originalSchedule.EndTime,
                     IsFullDay = originalSchedule.IsFullDay,
@@ -181,7 +181,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.ScheduleCalendars
                     StartDate = targetDate.AddDays(1),
                     EndDate = originalSchedule.EndDate,
                     RepetitiveMethod = originalSchedule.RepetitiveMethod,
-                    Participants = new SysOperator(),
+                    Participants = originalSchedule.Participants,
                     StartTime = originalSchedule.StartTime,
                     EndTime = originalSchedule.EndTime,
                     IsFullDay = originalSchedule.IsFullDay,
@@ -219,6 +219,14 @@ namespace MideMex.MidaLia.BusinessDefinitions.ScheduleCalendars
         {
             var originalSchedule = await _scheduleRepository.GetAsync(scheduleId);
 
+            // 同批次中目标日期之后开始的日程一并修改
+            var futureSchedules = await _scheduleRepository.GetListAsync(s => s.BatchId == originalSchedule.BatchId && s.StartDate > targetDate);
+            foreach (var schedule in futureSchedules)
+            {
+                UpdateScheduleProperties(schedule, title, startTime, endTime, isFullDay, participants, description, remindTime, beForeStartMinutes);
+            }
+            await _scheduleRepository.UpdateManyAsync(futureSchedules);
+
             if (originalSchedule.EndDate < targetDate)
             {
                 UpdateScheduleProperties(originalSchedule, title, startTime, endTime, isFullDay, participants, description, remindTime, beForeStartMinutes);
@@ -237,7 +245,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.ScheduleCalendars
                     StartDate = originalSchedule.StartDate,
                     EndDate = targetDate.AddDays(-1), // targetDate之前的所有日程
                     RepetitiveMethod = originalSchedule.RepetitiveMethod,
-                    Participants = new SysOperator(),
+                    Participants = originalSchedule.Participants,
                     StartTime = originalSchedule.StartTime,
                     EndTime = originalSchedule.EndTime,
                     IsFullDay = originalSchedule.IsFullDay,
@@ -325,7 +333,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.ScheduleCalendars
                     StartDate = originalSchedule.StartDate,
                     EndDate = targetDate.AddDays(-1),
                     RepetitiveMethod = originalSchedule.RepetitiveMethod,
-                    Participants = new SysOperator(),
+                    Participants = originalSchedule.Participants,
                     StartTime = originalSchedule.StartTime,
                     EndTime = originalSchedule.EndTime,
                     IsFullDay = originalSchedule.IsFullDay,
@@ -347,7 +355,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.ScheduleCalendars
                     StartDate = targetDate.AddDays(1),
                     EndDate = originalSchedule.EndDate,
                     RepetitiveMethod = originalSchedule.RepetitiveMethod,
-                    Participants = new SysOperator(),
+                    Participants = originalSchedule.Participants,
                     StartTime = originalSchedule.StartTime,
                     EndTime = originalSchedule.EndTime,
                     IsFullDay = originalSchedule.IsFullDay,
@@ -376,6 +384,9 @@ namespace MideMex.MidaLia.BusinessDefinitions.ScheduleCalendars
         {
             var originalSchedule = await _scheduleRepository.GetAsync(scheduleId);
 
+            // 删除同批次中目标日期之后开始的日程
+            await _scheduleRepository.DeleteAsync(s => s.BatchId == originalSchedule.BatchId && s.StartDate > targetDate);
+
             if (originalSchedule.EndDate < targetDate)
             {
                 await _scheduleRepository.DeleteAsync(originalSchedule);
@@ -393,7 +404,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.ScheduleCalendars
                     StartDate = originalSchedule.StartDate,
                     EndDate = targetDate.AddDays(-1), // targetDate之前的所有日程
                     RepetitiveMethod = originalSchedule.RepetitiveMethod,
-                    Participants = new SysOperator(),
+                    Participants = originalSchedule.Participants,
                     StartTime = originalSchedule.StartTime,
                     EndTime = originalSchedule.EndTime,
                     IsFullDay = originalSchedule.IsFullDay,
