@@ -103,12 +103,12 @@ public class ConditionBuilder : DomainService
                 throw new NotSupportedException($"Unsupported join condition method: {condition.JoinConditionMethod}");
         }
 
+        // 为空/不为空 右侧为 NULL
+        if (condition.JudgmentMethod is SystemDictionaries.WorkFlows.JudgmentMethod.Null or SystemDictionaries.WorkFlows.JudgmentMethod.NotNull)
+            rightPart = "NULL";
+
         // 获取运算符
         var operatorStr = GetOperator(condition.JudgmentMethod, condition.Value);
-
-        // 为空/不为空 没有右侧
-        if (condition.JudgmentMethod is SystemDictionaries.WorkFlows.JudgmentMethod.Null or SystemDictionaries.WorkFlows.JudgmentMethod.NotNull)
-            return $"{leftPart} {operatorStr}";
 
         return $"{leftPart} {operatorStr} {rightPart}";
     }
@@ -145,8 +145,8 @@ public class ConditionBuilder : DomainService
             SystemDictionaries.WorkFlows.JudgmentMethod.NotLike => "NOT LIKE",
             SystemDictionaries.WorkFlows.JudgmentMethod.In => "IN",
             SystemDictionaries.WorkFlows.JudgmentMethod.NotIn => "NOT IN",
-            SystemDictionaries.WorkFlows.JudgmentMethod.Null => "IS NULL",
-            SystemDictionaries.WorkFlows.JudgmentMethod.NotNull => "IS NOT NULL",
+            SystemDictionaries.WorkFlows.JudgmentMethod.Null => "IS",
+            SystemDictionaries.WorkFlows.JudgmentMethod.NotNull => "IS NOT",
             _ => throw new NotSupportedException($"Unsupported judgment method: {method}")
         };
     }

@@ -109,7 +109,6 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
             var instance = await _workFlowInstanceRepository.GetAsync(nodeTask.WorkFlowInstanceId);
             var node = await _workFlowNodeRepository.GetAsync(nodeTask.WorkFlowNodeId);
             var flowDefinition = await _workFlowDefinitionRepository.GetAsync(instance.WorkFlowDefinitionId);
-            var ws = await _workFlowAssignTaskRepository.GetListAsync(a => a.WorkFlowNodeTaskId == nodeTaskId && a.IsFinished == false);
             var nextLinks = flowDefinition.WorkFlowLinks.Where(a => a.PreviousNodeId == nodeTask.WorkFlowNodeId).ToList();
 
             if (node.OutFlowMethod == OutFlowMethod.Decentralized)
@@ -117,10 +116,7 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
                 nextLinks.RemoveAll(a => a.NextNodeId != nodeTask.NextNodeId);
             }
 
-            foreach (var w in ws)
-            {
-                await _workFlowManager.FinishAssignTask(w.Id, TaskFinishType.Force, "", "");
-            }
+            await CloseOpenTasksAsync(nodeTaskId);
 
             foreach (var workFlowLink in nextLinks)
             {
@@ -152,13 +148,21 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
             var startNode = workFlow.WorkFlowNodes.First(a => a.WorkFlowNodeType == WorkFlowNodeType.Start);
 
             await _workFlowManager.FinishAssignTask(assignTaskId, TaskFinishType.GoBack, null, remark);
-            var ws = await _workFlowAssignTaskRepository.GetListAsync(a => a.WorkFlowNodeTaskId == assignTask.WorkFlowNodeTaskId && a.IsFinished == false);
+            await CloseOpenTasksAsync(assignTask.WorkFlowNodeTaskId);
+            await _workFlowManager.FinishNodeTask(assignTask.WorkFlowNodeTaskId);
+            await ActivateNodeAsync(instance.Id, startNode.Id, assignTask.WorkFlowNodeId);
+        }
+
+        /// <summary>
+        /// 强制完结节点任务中未完成的分配任务
+        /// </summary>
+        private async Task CloseOpenTasksAsync(Guid nodeTaskId)
+        {
+            var ws = await _workFlowAssignTaskRepository.GetListAsync(a => a.WorkFlowNodeTaskId == nodeTaskId && a.IsFinished == false);
             foreach (var w in ws)
             {
                 await _workFlowManager.FinishAssignTask(w.Id, TaskFinishType.Force, "", "");
             }
-            await _workFlowManager.FinishNodeTask(assignTask.WorkFlowNodeTaskId);
-            await ActivateNodeAsync(instance.Id, startNode.Id, assignTask.WorkFlowNodeId);
         }
 
         public async Task FinishAssignTaskAsync(Guid assignTaskId, string remark, string decisionOpinion, Guid? nextNodeId)

@@ -210,7 +210,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
                     //不是单纯读表的父节点（有过滤、分组、联接等）作为子查询联接
                     Table = value.QueryType == QueryType.Normal && !value.WhereConditions.Any() && !value.Joins.Any()
                         ? value.FromSource.Clone()
-                        : new TableSource { Name = value.FromSource.Name, Alias = value.FromSource.Alias, SubQuery = value.Clone() },
+                        : value.CloneToSubSelect().FromSource,
                     Condition = DataJoinConditionConverter.ConvertToExpression(joinData.JoinConditions),
                 });
             }
