@@ -85,6 +85,7 @@ public class WorkFlowTests : MidaLiaTestBase
         WorkFlowCondition Qty(JudgmentMethod judgment) => new() { Key = "<订单>.<数量>", JudgmentMethod = judgment, Value = "10" };
         flow.WorkFlowLinks.Single(l => l.NextNodeId == Node(flow, "Big").Id).WorkFlowConditions = [Qty(JudgmentMethod.GreaterThan)];
         flow.WorkFlowLinks.Single(l => l.NextNodeId == Node(flow, "Small").Id).WorkFlowConditions = [Qty(JudgmentMethod.LessThanOrEqual)];
+        Node(flow, "E").InFlowMethod = InFlowMethod.AnyPassRequired;
         await GetRequiredService<IRepository<WorkFlowDefinition, Guid>>().UpdateAsync(flow);
 
         foreach (var (name, qty, taken, skipped) in new[] { ("大单", 50, "Big", "Small"), ("小单", 5, "Small", "Big") })
@@ -163,6 +164,20 @@ public class WorkFlowTests : MidaLiaTestBase
     }
 
     [Fact]
+    public async Task Same_as_before_allocation_gives_the_task_to_a_current_executor_when_the_last_owner_is_none()
+    {
+        var node = N("A");
+        node.TaskAllocationMethod = TaskAllocationMethod.AheadNode;
+        var flow = await FlowAsync("S>A A>E", node);
+        foreach (var name in new[] { "甲", "乙" })
+        {
+            var user = await UserAsync(name);
+            using var _ = SignIn(user);
+            Assert.Equal(user, (await OpenTasksAsync(await StartAsync(flow), flow, "A")).Single().OwnerId);
+        }
+    }
+
+    [Fact]
     public async Task A_vote_moves_on_only_once_the_agreeing_share_passes_the_rate()
     {
         var users = new[] { await UserAsync("甲"), await UserAsync("乙"), await UserAsync("丙") };
@@ -213,6 +228,26 @@ public class WorkFlowTests : MidaLiaTestBase
             Assert.Equal(inFlow == InFlowMethod.AnyPassRequired, (await NodeTasksAsync(instance, flow, "J")).Count == 1);
             await Engine.FinishAssignTaskAsync((await OpenTasksAsync(instance, flow, "B")).Single().Id, "", "", null);
             Assert.NotEmpty(await NodeTasksAsync(instance, flow, "J"));
+        }
+    }
+
+    [Fact]
+    public async Task A_join_counts_a_parent_not_reached_yet_as_unfinished()
+    {
+        using var _ = SignIn(await UserAsync("甲"));
+        foreach (var inFlow in new[] { InFlowMethod.AllPassRequired, InFlowMethod.AnyPassRequired })
+        {
+            var flow = await FlowAsync("S>A S>B B>C A>J C>J J>E", N("A"), N("B"), N("C"), N("J", inFlow: inFlow));
+            var instance = await StartAsync(flow);
+            Assert.False(await GetRequiredService<WorkFlowManager>().CheckParentNodeFinish(instance.Id, Node(flow, "J").Id));
+            if (inFlow == InFlowMethod.AnyPassRequired) continue;
+            foreach (var code in new[] { "A", "B" })
+            {
+                await Engine.FinishAssignTaskAsync((await OpenTasksAsync(instance, flow, code)).Single().Id, "", "", null);
+            }
+            Assert.Empty(await NodeTasksAsync(instance, flow, "J"));
+            await Engine.FinishAssignTaskAsync((await OpenTasksAsync(instance, flow, "C")).Single().Id, "", "", null);
+            Assert.Single(await NodeTasksAsync(instance, flow, "J"));
         }
     }
 

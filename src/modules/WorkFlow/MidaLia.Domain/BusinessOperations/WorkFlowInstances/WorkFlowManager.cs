@@ -156,7 +156,7 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
                     //查询节点记录
                     var tasks = await _workFlowNodeTaskRepository.GetListAsync(a => a.WorkFlowNodeId == workFlowNode.Id && a.WorkFlowInstanceId == instanceId, includeDetails: false);
 
-                    var isNotAll = tasks.Any(a => a.WorkFlowNodeStatus != WorkFlowNodeStatus.Finished);
+                    var isNotAll = tasks.Count == 0 || tasks.Any(a => a.WorkFlowNodeStatus != WorkFlowNodeStatus.Finished);
                     if (isNotAll)
                     {
                         return false;
@@ -170,7 +170,7 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
             {
                 var tasks = await _workFlowNodeTaskRepository.GetListAsync(a => a.WorkFlowNodeId == workFlowNode.Id && a.WorkFlowInstanceId == instanceId, includeDetails: false);
 
-                var isOne = tasks.All(a => a.WorkFlowNodeStatus == WorkFlowNodeStatus.Finished);
+                var isOne = tasks.Count > 0 && tasks.All(a => a.WorkFlowNodeStatus == WorkFlowNodeStatus.Finished);
                 if (isOne)
                 {
                     return true;
@@ -273,7 +273,7 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
                     var test = await _workFlowAssignTaskRepository.GetQueryableAsync();
                     var lastTask = test.Where(a => a.WorkFlowNodeId == node.Id)
                         .OrderBy(a => a.TaskStartTime).LastOrDefault();
-                    if (lastTask != null)
+                    if (lastTask != null && users.Contains(lastTask.OwnerId))
                     {
                         users.RemoveAll(a => a != lastTask.OwnerId);
                     }
