@@ -175,7 +175,7 @@ public class ExternalApiTests : MidaLiaTestBase
 
         Assert.True(result.IsSuccess);
         Assert.True(result.WasRefreshed);
-        Assert.Equal(2, result.ExtractedVariables!["total"]);
+        Assert.Equal(2L, result.ExtractedVariables!["total"]);
         Assert.Equal(5, result.DataMappingResult!.TotalRecords);
         Assert.Equal(["/auth", "/orders", "/orders"], server.Requests.Select(r => r.Path));
         Assert.Equal("""{"user":"alice"}""", server.Requests[0].Body);
@@ -195,6 +195,24 @@ public class ExternalApiTests : MidaLiaTestBase
             await QueryAsync($"SELECT No, Amount, Source, Creator, Total FROM `{orders.Code}` ORDER BY No"));
         Assert.Equal([["A1", "S1", 2L], ["A1", "S2", 1L], ["A2", "S3", 4L]],
             await QueryAsync($"SELECT o.No, i.Sku, i.Qty FROM `{items.Code}` i JOIN `{orders.Code}` o ON o.Id = i.OrderId ORDER BY i.Sku"));
+    }
+
+    [Fact]
+    public async Task An_api_header_replaces_the_system_header_and_integers_past_int_are_checked_and_extracted()
+    {
+        using var server = new ApiServer(new() { ["/big"] = [(200, """{"id":1700000000000,"name":"n"}""")] });
+        var api = await ApiAsync(await SystemAsync(server), "/big", a =>
+        {
+            a.RequestHeaders = new() { ["X-App"] = "own" };
+            a.SuccessCheck = new() { ["$.id"] = 1700000000000 };
+            a.ResponseExtractions = new() { ["id"] = "$.id", ["name"] = "$.name" };
+        });
+
+        var result = await ExecuteAsync(api);
+
+        Assert.Equal("own", server.Requests[0].Headers["X-App"]);
+        Assert.True(result.IsSuccess);
+        Assert.Equal(new Dictionary<string, object> { ["id"] = 1700000000000, ["name"] = "n" }, result.ExtractedVariables);
     }
 
     [Theory]

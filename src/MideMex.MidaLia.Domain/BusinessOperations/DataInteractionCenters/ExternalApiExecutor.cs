@@ -108,10 +108,10 @@ namespace MideMex.MidaLia.BusinessOperations.DataInteractionCenters
                 system, variables, log);
 
             // 3. 准备并发送请求
-            var requestMessage = BuildRequestMessage(api, system, variables);
+            using var requestMessage = BuildRequestMessage(api, system, variables);
             await PopulateRequestLogInfoAsync(requestMessage, log);
 
-            var response = await SendRequestWithRetryAsync(
+            using var response = await SendRequestWithRetryAsync(
                 requestMessage, api.MaxRetries, api.RetryIntervalMs, log);
 
             await PopulateResponseLogInfoAsync(response, log);
@@ -218,8 +218,8 @@ namespace MideMex.MidaLia.BusinessOperations.DataInteractionCenters
             ExternalSystem system,
             Dictionary<string, object> variables)
         {
-            var requestMessage = BuildRequestMessage(authApi, system, variables);
-            var response = await _httpClientFactory.CreateClient().SendAsync(requestMessage);
+            using var requestMessage = BuildRequestMessage(authApi, system, variables);
+            using var response = await _httpClientFactory.CreateClient().SendAsync(requestMessage);
             var responseBody = await response.Content.ReadAsStringAsync();
 
             if (!CheckApiSuccess(authApi, responseBody))
@@ -334,7 +334,7 @@ namespace MideMex.MidaLia.BusinessOperations.DataInteractionCenters
             AddHeaders(request, api.RequestHeaders, variables);
 
             // 添加基础请求Cookie
-            AddCookies(request, system.BaseRequestCookies, variables);
+            AddCookies(request, system.BaseRequestCookies?.Where(c => api.RequestCookies?.ContainsKey(c.Key) != true).ToDictionary(c => c.Key, c => c.Value), variables);
 
             // 添加接口特定Cookie（覆盖基础Cookie）
             AddCookies(request, api.RequestCookies, variables);
@@ -344,7 +344,7 @@ namespace MideMex.MidaLia.BusinessOperations.DataInteractionCenters
             {
                 if (requestMethod == HttpMethod.Post || requestMethod == HttpMethod.Put)
                 {
-                    var body = ReplaceVariables(api.RequestBody, variables);
+                    var body = ReplaceVariables(api.RequestBody, variables, json: true);
                     request.Content = new StringContent(body, Encoding.UTF8, "application/json");
                 }
             }
@@ -363,6 +363,7 @@ namespace MideMex.MidaLia.BusinessOperations.DataInteractionCenters
             foreach (var header in headers)
             {
                 var value = ReplaceVariables(header.Value, variables);
+                request.Headers.Remove(header.Key);
                 request.Headers.TryAddWithoutValidation(header.Key, value);
             }
         }
@@ -382,13 +383,13 @@ namespace MideMex.MidaLia.BusinessOperations.DataInteractionCenters
         }
 
         // 变量替换方法
-        private string ReplaceVariables(string input, Dictionary<string, object> variables)
+        private string ReplaceVariables(string input, Dictionary<string, object> variables, bool json = false)
         {
             return Regex.Replace(input, @"\{(\w+)\}", match =>
             {
                 var key = match.Groups[1].Value;
                 return variables.TryGetValue(key, out var value)
-                    ? value?.ToString() ?? string.Empty
+                    ? json ? JsonConvert.ToString(value?.ToString() ?? string.Empty)[1..^1] : value?.ToString() ?? string.Empty
                     : match.Value;
             });
         }
@@ -428,6 +429,7 @@ namespace MideMex.MidaLia.BusinessOperations.DataInteractionCenters
                 try
                 {
                     var attemptRequest = attempt == 1 ? request : await CloneRequestAsync(request);
+                    response?.Dispose();
                     response = await client.SendAsync(attemptRequest);
 
                     // 如果请求成功或不需要重试的错误，跳出循环
@@ -519,7 +521,7 @@ namespace MideMex.MidaLia.BusinessOperations.DataInteractionCenters
                                 return false;
                             break;
                         case JTokenType.Integer:
-                            if ((int)token != Convert.ToInt32(expectedValue))
+                            if ((long)token != Convert.ToInt64(expectedValue))
                                 return false;
                             break;
                         case JTokenType.String:
@@ -577,7 +579,7 @@ namespace MideMex.MidaLia.BusinessOperations.DataInteractionCenters
                                 extractedVars[variableName] = (string)token;
                                 break;
                             case JTokenType.Integer:
-                                extractedVars[variableName] = (int)token;
+                                extractedVars[variableName] = (long)token;
                                 break;
                             case JTokenType.Float:
                                 extractedVars[variableName] = (double)token;
