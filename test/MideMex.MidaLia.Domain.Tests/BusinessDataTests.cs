@@ -167,6 +167,9 @@ public class BusinessDataTests : MidaLiaTestBase
 
         var window = await Manager.GetOpenWindowsAsync(control, [], [new SortingItem { Code = "CustName", SortNo = 1 }], 0, 10);
         Assert.Equal([("ACME", acme), ("Beta", beta)], window.Select(r => (r.GetValue<string>("CustName"), r.GetValue<Guid>("Id"))));
+        F.Controls["Customer"].SetDisplayFields([new DisplayField { Code = "CustName", Title = "客户名称" }]); // set in memory, as a designer does
+        Assert.Equal(["ACME", "Beta"], (await Manager.GetOpenWindowsAsync(control, [], [new SortingItem { Code = "CustName", SortNo = 1 }], 0, 10))
+            .Select(r => r.GetValue<string>("CustName")));
 
         Assert.Equal(["Beta", "ACME"], await Manager.GetDropDownDataAsync(control, [],
             [new SortingItem { Code = "CustName", SortType = SortType.DESC, SortNo = 1 }], 0, 10));

@@ -57,6 +57,13 @@ public class SchemaTests : MidaLiaTestBase
         Assert.Equal("decimal(10,2) YES NULL", (await Columns(f.MainTable))["Qty"]);
         Assert.Null(await GetRequiredService<DataTableSchemaManager>().CompareTables((await GetRequiredService<PageSchemaManager>().AnalysisPageSchema(f.Page.Id))[0]));
         Assert.Equal(TableFieldType.Decimal, (await tables.GetAsync(t => t.Code == f.MainTable)).DataTableFields.Single(a => a.Code == "Qty").TableFieldType);
+
+        // a removed control drops its column and its stored field, so a further publish still works
+        await GetRequiredService<IRepository<DataControl, Guid>>().DeleteAsync(f.Controls["Done"]);
+        await f.PublishAsync();
+        await f.PublishAsync();
+        Assert.DoesNotContain("Done", (await Columns(f.MainTable)).Keys);
+        Assert.DoesNotContain((await tables.GetAsync(t => t.Code == f.MainTable)).DataTableFields, a => a.Code == "Done");
     }
 
     [Fact]
@@ -109,6 +116,7 @@ public class SchemaTests : MidaLiaTestBase
         var price = main.DataTableFields.Single(a => a.Code == "Price");
         Assert.Equal((f.Controls["Price"].DataFieldId, 18, 2, false), (price.Id, price.FirstLength, price.SecondLength, price.IsSystemField));
         Assert.Equal(8 + 6, main.DataTableFields.Count); // system fields and the main view's controls, not the related object's child
+        Assert.Equal(["Id"], main.DataTableFields.Where(a => a.IsUniqueValue).Select(a => a.Code));
 
         f.SubView.IsDataSharedView = true;
         f.MainView.IsBusinessEntity = false;

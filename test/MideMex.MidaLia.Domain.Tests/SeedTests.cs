@@ -3,6 +3,7 @@ using MideMex.MidaLia.BusinessDefinitions.PageDefinitions.ControlDesigners;
 using MideMex.MidaLia.SystemDictionaries.BusinessMenus;
 using Volo.Abp.Data;
 using Volo.Abp.Domain.Repositories;
+using Volo.Abp.MultiTenancy;
 using Xunit;
 
 namespace MideMex.MidaLia;
@@ -12,7 +13,8 @@ public class SeedTests : MidaLiaTestBase
     [Fact]
     public async Task The_start_seeds_control_designers_and_business_menus_once_also_when_seeding_again()
     {
-        // The start already ran the seeder (the control designer seeder twice: itself and through its contributor).
+        // The start already ran the seeder (the control designer seeder through its contributor only).
+        Assert.Single(GetRequiredService<IEnumerable<IDataSeedContributor>>(), c => c.GetType().Namespace == typeof(ControlDesigner).Namespace);
         await GetRequiredService<IDataSeeder>().SeedAsync(new DataSeedContext());
 
         var designers = await GetRequiredService<IRepository<ControlDesigner, Guid>>().GetListAsync();
@@ -24,5 +26,11 @@ public class SeedTests : MidaLiaTestBase
         var menus = await GetRequiredService<IRepository<BusinessMenu, Guid>>().GetListAsync();
         Assert.Equal([(BusinessMenuType.PdaPage, "Pda页面"), (BusinessMenuType.MesPage, "Mes页面")],
             menus.OrderBy(m => m.SortNo).Select(m => (m.BusinessMenuType, m.Title)));
+
+        // a new tenant gets its own default menus although the host has them
+        var tenantId = Guid.NewGuid();
+        await GetRequiredService<IDataSeeder>().SeedAsync(new DataSeedContext(tenantId));
+        using (GetRequiredService<ICurrentTenant>().Change(tenantId))
+            Assert.Equal(2, (await GetRequiredService<IRepository<BusinessMenu, Guid>>().GetListAsync()).Count);
     }
 }

@@ -123,7 +123,7 @@ public class DataTableDefinition
                     Title = "最后修改人",
                     Code = "LastModifierId",
                     TableFieldType = TableFieldType.Guid,
-                    IsUniqueValue = true,
+                    IsUniqueValue = false,
                     ValueTakingType = ValueTakingType.Disable,
                     IsSystemField = true
                     ,SortNo=-995

@@ -114,7 +114,7 @@ public class DataTableSchemaManager : DomainService
     }
 
     /// <summary>
-    /// 字段比较（原始表与新表）（从新表中循环原始表查看是否存在，存在的话则根据是否有任意一种属性变更，判断是否重新生成）
+    /// 字段比较（原始表与新表）（从新表中循环原始表查看是否存在，存在的话则根据是否有任意一种属性变更，判断是否重新生成；新表中已没有的非系统字段删除）
     /// </summary>
     /// <param name="tableOperation">"表操作定义"</param>
     /// <param name="oldFields">原始表字段</param>
@@ -147,6 +147,8 @@ public class DataTableSchemaManager : DomainService
                 }
             }
         }
+        // 字段删除（系统字段不删除）
+        AddAllFieldsAsDrop(tableOperation, oldFields.Where(f => !newFieldDict.ContainsKey(f.Code)).ToList());
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Volo.Abp;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Domain.Services;
 using MideMex.MidaLia.BusinessDefinitions.DataSources.DataTable;
@@ -41,7 +42,7 @@ public class PageSchemaManager : DomainService
         var viewControl = await _viewRepository.FirstOrDefaultAsync(a => a.PageDefinitionId == pageId
                                                                          && a.ParentViewControlId == null);
 
-        return await AnalysisSubViewSchema(viewControl!, page.AppModuleId);
+        return await AnalysisSubViewSchema(viewControl ?? throw new BusinessException(message: "页面没有主视图！"), page.AppModuleId);
     }
 
     /// <summary>

@@ -54,10 +54,10 @@ namespace MideMex.MidaLia.BusinessDefinitions.BusinessMenus
             using (_dataFilter.Disable<IMultiTenant>())
             {
                 // 检查是否已经存在Pda页面菜单
-                var hasPdaPage = await _businessMenuRepository.AnyAsync(x => x.BusinessMenuType == BusinessMenuType.PdaPage);
+                var hasPdaPage = await _businessMenuRepository.AnyAsync(x => x.TenantId == _currentTenant.Id && x.BusinessMenuType == BusinessMenuType.PdaPage);
                 
                 // 检查是否已经存在Mes页面菜单
-                var hasMesPage = await _businessMenuRepository.AnyAsync(x => x.BusinessMenuType == BusinessMenuType.MesPage);
+                var hasMesPage = await _businessMenuRepository.AnyAsync(x => x.TenantId == _currentTenant.Id && x.BusinessMenuType == BusinessMenuType.MesPage);
 
                 _logger.LogInformation("菜单检查结果: PdaPage={HasPda}, MesPage={HasMes}",
                     hasPdaPage, hasMesPage);

@@ -12,7 +12,7 @@ using Volo.Abp.Guids;
 
 namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.ControlDesigners
 {
-    public class ControlDesignerDataSeeder : IDataSeedContributor, ITransientDependency
+    public class ControlDesignerDataSeeder : ITransientDependency
     {
         private readonly IRepository<ControlDesigner, Guid> _controlDesignerRepository;
         private readonly IGuidGenerator _guidGenerator;

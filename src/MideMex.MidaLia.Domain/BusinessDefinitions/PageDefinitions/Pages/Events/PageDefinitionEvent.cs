@@ -81,6 +81,10 @@ namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages.Events
         private async Task UpdateDataTable(DataTableDefinition oldTable, DataTableDefinition newTable)
         {
             oldTable.IsBusinessTable = newTable.IsBusinessTable;
+            foreach (var oldField in oldTable.DataTableFields.Where(a => !a.IsSystemField && newTable.DataTableFields.All(b => b.Code != a.Code)).ToList())
+            {
+                oldTable.DataTableFields.Remove(oldField);
+            }
             foreach (var newField in newTable.DataTableFields)
             {
                 if (oldTable.DataTableFields.Any(a => a.Code == newField.Code))

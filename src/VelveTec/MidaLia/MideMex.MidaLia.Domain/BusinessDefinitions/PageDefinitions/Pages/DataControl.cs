@@ -178,6 +178,8 @@ namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages
                     return new List<DisplayField>();
                 }
 
+                if (executor is List<DisplayField> displayFields)
+                    return displayFields;
                 var jsonElement = (JsonElement)executor;
                 var serializerOptions = new JsonSerializerOptions
                 {
