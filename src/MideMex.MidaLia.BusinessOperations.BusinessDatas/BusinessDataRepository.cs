@@ -71,6 +71,10 @@ public class BusinessDataRepository(DataSourceConnectionProvider connectionProvi
 
     public int Delete(string tableName, List<Guid> businessIds)
     {
+        if (businessIds.Count == 0)
+        {
+            return 0;
+        }
         var command = new MySqlCommand();
         command.CommandText = $"DELETE FROM {Quote(tableName)} WHERE {Quote(IdKey)} IN ({string.Join(", ", businessIds.Select(a => Parameter(command, a)))})";
         return Execute([command]);

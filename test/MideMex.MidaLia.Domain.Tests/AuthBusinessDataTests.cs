@@ -121,6 +121,18 @@ public class AuthBusinessDataTests : MidaLiaTestBase
     }
 
     [Fact]
+    public async Task Update_and_delete_builders_refuse_a_row_without_an_id()
+    {
+        await SetupAsync();
+        var (table, controls) = await MainAsync();
+        var row = new DynamicData { ["Name"] = "B" };
+
+        await Assert.ThrowsAsync<ArgumentException>(() => Builder.BuildDataUpdate(row, F.MainView, table, controls, Auth()));
+        await Assert.ThrowsAsync<ArgumentException>(() => Builder.BuildDataSoftDelete(row, F.MainView, table, Auth()));
+        await Assert.ThrowsAsync<ArgumentException>(() => Builder.BuildDataDelete(row, F.MainView, table, Auth()));
+    }
+
+    [Fact]
     public async Task Open_window_and_drop_down_queries_list_the_related_table()
     {
         await SetupAsync();

@@ -70,7 +70,7 @@ public class BusinessDataTests : MidaLiaTestBase
     }
 
     [Fact]
-    public async Task ViewSaveAsync_inserts_with_creator_updates_and_physically_deletes_business_rows()
+    public async Task ViewSaveAsync_inserts_with_creator_updates_and_soft_deletes_business_rows()
     {
         await SetupAsync();
         var user = Guid.NewGuid();
@@ -85,16 +85,16 @@ public class BusinessDataTests : MidaLiaTestBase
         await Manager.ViewSaveAsync(F.MainView.Id,
             [Row(DataStatus.Update, first, ("Name", "A2"), ("Qty", "5")), Row(DataStatus.Delete, second)]);
 
-        var rows = await Sql($"SELECT Id, Name, Qty FROM {F.MainTable}");
-        Assert.Equal([first, "A2", 5L], Assert.Single(rows));
+        Assert.Equal([first, "A2", 5L], (await Sql($"SELECT Id, Name, Qty FROM {F.MainTable} WHERE Id = '{first}'"))[0]);
+        var deleted = Assert.Single(await Sql($"SELECT IsDeleted, DeleterId, DeletionTime FROM {F.MainTable} WHERE Id = '{second}'"));
+        Assert.Equal((true, user), (deleted[0], deleted[1]));
+        Assert.NotNull(deleted[2]);
     }
 
     [Fact]
-    public async Task DeleteAsync_soft_deletes_the_rows_of_a_non_business_table()
+    public async Task DeleteAsync_physically_deletes_the_rows_of_a_non_business_table()
     {
         await SetupAsync();
-        var user = Guid.NewGuid();
-        using var _ = GetRequiredService<CurrentUser>().Change(user, "tester");
         var id = await AddAsync(F.MainView, ("Name", "A"));
         var tables = GetRequiredService<IRepository<DataTableDefinition, Guid>>();
         var table = await tables.GetAsync(F.MainView.DataTableDefinitionId);
@@ -103,10 +103,7 @@ public class BusinessDataTests : MidaLiaTestBase
 
         Assert.Equal(1, await Manager.DeleteAsync(F.MainView.Id, [id]));
 
-        var row = Assert.Single(await Sql($"SELECT IsDeleted, DeleterId, DeletionTime FROM {F.MainTable} WHERE Id = '{id}'"));
-        Assert.Equal(true, row[0]);
-        Assert.Equal(user, row[1]);
-        Assert.NotNull(row[2]);
+        Assert.Empty(await Sql($"SELECT Id FROM {F.MainTable}"));
     }
 
     [Fact]

@@ -47,7 +47,7 @@ public class DynamicDataTool : ITransientDependency
         var view = await _viewControlRepository.GetAsync(viewId);
         var allDataControls = await _dataControlRepository.GetListAsync(a => a.ViewControlId == view.Id);
         var dataTableDefinition = await _dataTableDefinitionRepository.GetAsync(view.DataTableDefinitionId);
-        return BindViewSource(view, allDataControls, dataTableDefinition);
+        return await BindViewSource(view, allDataControls, dataTableDefinition);
     }
 
     /// <summary>
@@ -146,7 +146,7 @@ public class DynamicDataTool : ITransientDependency
         {
             QueryType = QueryType.Normal,
             SelectItems = [],
-            FromSource = BindViewSource(view, allDataControls, dataTableDefinition),
+            FromSource = await BindViewSource(view, allDataControls, dataTableDefinition),
             Joins = await BindJoin(viewId),
             WhereConditions = [],
             GroupByItems = [],
@@ -180,11 +180,11 @@ public class DynamicDataTool : ITransientDependency
     /// <param name="allDataControls"></param>
     /// <param name="dataTableDefinition"></param>
     /// <returns></returns>
-    private TableSource BindViewSource(ViewControl viewControl, 
+    private async Task<TableSource> BindViewSource(ViewControl viewControl, 
         IEnumerable<DataControl> allDataControls, DataTableDefinition dataTableDefinition)
     {
         //视图字段
-        var viewFields = _viewControlManager.GetViewTitleMap(viewControl.Id).Result;
+        var viewFields = await _viewControlManager.GetViewTitleMap(viewControl.Id);
         return new TableSource()
         {
             Name = dataTableDefinition.Code,

@@ -434,9 +434,9 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
             var view = await _viewControlRepository.GetAsync(viewId);
             var dataTableDefinitionId = view.DataTableDefinitionId;
             var dataTableDefinition = await _dataTableDefinitionRepository.GetAsync(dataTableDefinitionId);
-            if (dataTableDefinition.IsBusinessTable)
+            if (!dataTableDefinition.IsBusinessTable)
             {
-               return _businessDataRepository.Delete(dataTableDefinition.Code, ids);//业务表物理删除
+               return _businessDataRepository.Delete(dataTableDefinition.Code, ids);//非业务表物理删除
             }
             else 
             {
@@ -449,7 +449,7 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
                     dynamicData.SetValue("DeletionTime", DateTime.Now);
                     return dynamicData;
                 }).ToList();
-                return _businessDataRepository.Update(deleteDataList, dataTableDefinition.Code); //非业务表采用软删除
+                return _businessDataRepository.Update(deleteDataList, dataTableDefinition.Code); //业务表采用软删除
             }
         }
 

@@ -202,12 +202,12 @@ public class AuthBusinessDataManager : DomainService
 
         if (!sortingItems.Any())
         {
-            sortingItems.Add(new SortingItem()
+            sortingItems = [new SortingItem()
             {
                 Code = "Id",
                 SortType = SortType.DESC,
                 SortNo = 1
-            });
+            }];
         }
 
         //添加排序表达式
@@ -337,6 +337,10 @@ public class AuthBusinessDataManager : DomainService
                 Operator = JudgmentMethod.Equal
             });
         }
+        else
+        {
+            throw new ArgumentException("缺少主键Id");
+        }
         //添加系统其他的修改信息比如修改时间等
         SetSystemFieldsForUpdate(dataUpdate, dataTableDefinition);
 
@@ -387,6 +391,10 @@ public class AuthBusinessDataManager : DomainService
                 Operator = JudgmentMethod.Equal
             });
         }
+        else
+        {
+            throw new ArgumentException("缺少主键Id");
+        }
         //添加系统其他的修改信息比如修改时间等
         SetSystemFieldsForSoftDelete(dataUpdate, dataTableDefinition);
 
@@ -434,6 +442,10 @@ public class AuthBusinessDataManager : DomainService
                 Right = new ValueExpression(id.Value, TableFieldType.Guid),
                 Operator = JudgmentMethod.Equal
             });
+        }
+        else
+        {
+            throw new ArgumentException("缺少主键Id");
         }
 
         return dataDelete;

@@ -65,7 +65,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages
             foreach (var openDataControl in dataControls.Where(a => a.ViewControlId.Equals(view.Id) && a.ControlType == ControlType.RelatedObject && a.ParentDataControlId == null))
             {
                 var joinDataTable = await _dataTableDefinitionRepository.GetAsync(openDataControl.DataSourceId.GetValueOrDefault());
-                var relatedDataControls = selDataControls.Where(a => a.ParentDataControlId == openDataControl.Id).ToList();
+                var relatedDataControls = selDataControls.Where(a => a.ParentDataControlId == openDataControl.Id && joinDataTable.DataTableFields.Any(b => b.Id == a.DataFieldId)).ToList();
                 viewFieldDic.AddRange(relatedDataControls.Select(a => new ViewFieldEto
                 {
                     ViewFieldTitle = "<" + a.Title + ">",
@@ -147,7 +147,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages
                 var joinDataTable = await _dataTableDefinitionRepository.FirstOrDefaultAsync(a => a.Id == openDataControl.DataSourceId.GetValueOrDefault());
                 if (joinDataTable is not null)
                 {
-                    var relatedDataControls = dataControls.Where(a => a.ParentDataControlId == openDataControl.Id).ToList();
+                    var relatedDataControls = dataControls.Where(a => a.ParentDataControlId == openDataControl.Id && joinDataTable.DataTableFields.Any(b => b.Id == a.DataFieldId)).ToList();
                     dataQueryable.JoinTables.Add(new JoinTable
                     {
                         ViewTitle = $"<{view.Title}>.<{openDataControl.Title}>",
