@@ -60,10 +60,10 @@ namespace MideMex.MidaLia.BusinessBase.ImageHelper
             int maxSize)
         {
             // 计算缩放比例（保证宽高都不超过maxSize）
-            double ratio = Math.Min(
+            double ratio = Math.Min(1, Math.Min(
                 (double)maxSize / origWidth, 
                 (double)maxSize / origHeight
-            );
+            ));
             
             return (
                 Width: (int)Math.Round(origWidth * ratio),

@@ -22,6 +22,7 @@ namespace MideMex.MidaLia.BusinessBase.PdfHelper
             }
             catch (Exception ex) 
             {
+                throw;
             }
         }
     }

@@ -2,8 +2,11 @@ using ClosedXML.Excel;
 using MideMex.MidaLia.AuthBusinessDatas;
 using MideMex.MidaLia.BusinessDatas;
 using MideMex.MidaLia.BusinessDefinitions.Authorizations;
+using MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages;
 using MideMex.MidaLia.BusinessOperations.ImportAndExportDatas;
 using MideMex.MidaLia.SystemDictionaries.Authorizations;
+using MideMex.MidaLia.SystemDictionaries.Controls;
+using MideMex.MidaLia.SystemDictionaries.DataSourceDefinitions;
 using Volo.Abp.Domain.Repositories;
 using Xunit;
 
@@ -151,5 +154,38 @@ public class ExcelTests : MidaLiaTestBase
         Assert.Equal("新弹簧", Single(rows, D).GetValue<List<DynamicData>>("sub")[0]["Item"]);
         Assert.Equal(Orders().Select(o => o.GetId()), rows.Select(r => r.GetId()));
         Assert.DoesNotContain(rows, r => r.ContainsKey("Price"));
+    }
+
+    [Fact]
+    public async Task A_participant_sub_view_which_the_import_leaves_out_is_left_out_of_both_exports()
+    {
+        var page = await PageFixture.CreateAsync(Application.ServiceProvider, createTables: false);
+        var people = await GetRequiredService<IRepository<ViewControl, Guid>>().InsertAsync(new ViewControl
+        {
+            Title = "参与者", Code = "people", SortNo = 0, PageDefinitionId = page.Page.Id, ParentViewControlId = page.MainView.Id,
+            IsParticipantView = true, IsHide = false
+        }, true);
+        await page.AddControl(people, "参与人", "Person", ControlType.Text, TableFieldType.String, 50);
+        await GetRequiredService<AuthorizationManager>().CreateSystemAuthorization(page.Page.Id);
+        var auth = await GetRequiredService<IRepository<AuthorizationDefinition, Guid>>().FindAsync(a => a.PageId == page.Page.Id);
+        var plain = GetRequiredService<ImportAndExportDataManger>();
+        var authorized = GetRequiredService<AuthImportAndExportDataManger>();
+
+        foreach (var (export, import) in new (Func<Task<XLWorkbook>>, Func<XLWorkbook, Task<List<DynamicData>>>)[]
+                 {
+                     (() => plain.ExportDataAsync(page.Page.Id, Orders()), b => plain.ImportDataAsync(page.Page.Id, b)),
+                     (() => authorized.ExportDataAsync(auth!, Orders()), b => authorized.ImportDataAsync(auth!, b))
+                 })
+        {
+            using var book = Reopen(await export());
+            var ws = book.Worksheet(page.Page.Title);
+            Assert.Equal(["Id", "订单Id", "品名"], Row(ws, 3)[8..]);
+            ws.Cell(8, 11).Value = "新弹簧"; // D's item
+
+            var rows = await import(book);
+
+            Assert.Equal([DataStatus.None, DataStatus.None, DataStatus.None, DataStatus.Update], rows.Select(r => r.GetDataStatus()));
+            Assert.Equal((D1, "新弹簧"), (Single(rows, D).GetValue<List<DynamicData>>("sub")[0].GetId(), Single(rows, D).GetValue<List<DynamicData>>("sub")[0]["Item"]));
+        }
     }
 }

@@ -6,6 +6,7 @@ using MideMex.MidaLia.BusinessBase.QrCodes;
 using MideMex.MidaLia.BusinessDatas;
 using MideMex.MidaLia.BusinessDefinitions.PrintDefinitions;
 using MideMex.MidaLia.BusinessOperations.PrintManagers;
+using Newtonsoft.Json;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Formats.Png;
 using SixLabors.ImageSharp.Formats.Webp;
@@ -21,12 +22,12 @@ public class PrintTests : MidaLiaTestBase
     // A Luckysheet sheet as the print designer saves it: a merged red-on-yellow title, order fields, an item line
     // of sub-view fields, a merged footer with the total and a QR-code cell; border-all over the item table.
     private const string Sheet = """
-    [{"name":"销售单","index":"s1","order":0,"status":1,"zoomRatio":1,"celldata":[],
+    [{"name":"销售单","index":"s1","order":0,"status":1,"zoomRatio":0.5,"celldata":[],
       "config":{"merge":{"0_0":{"r":0,"c":0,"rs":1,"cs":4},"4_0":{"r":4,"c":0,"rs":1,"cs":2}},
         "rowlen":{"0":40,"4":80},"columnlen":{"0":120,"3":90},
         "borderInfo":[{"rangeType":"range","borderType":"border-all","style":"8","color":"#0000ff","range":[{"row":[2,3],"column":[0,2]}]}]},
       "data":[
-        [{"v":"销售单","m":"销售单","ct":{"fa":"General","t":"g"},"bl":1,"ft":16,"ff":"宋体","fc":"#ff0000","bg":"#ffff00","ht":0,"vt":0,"mc":{"r":0,"c":0,"rs":1,"cs":4},"PrintDataType":"text"},
+        [{"v":"销售单","m":"销售单","ct":{"fa":"General","t":"g"},"bl":1,"fs":16,"ff":"宋体","fc":"#ff0000","bg":"#ffff00","ht":0,"vt":0,"mc":{"r":0,"c":0,"rs":1,"cs":4},"PrintDataType":"text"},
          {"mc":{"r":0,"c":0}},{"mc":{"r":0,"c":0}},{"mc":{"r":0,"c":0}}],
         [{"v":"单号","PrintDataType":"text"},{"v":"Order.Code","PrintDataType":"field","FieldId":"Order.Code"},
          {"v":"日期","ht":2,"PrintDataType":"text"},{"ct":{"fa":"yyyy-mm-dd","t":"d"},"PrintDataType":"field","FieldId":"Order.Date"}],
@@ -46,6 +47,7 @@ public class PrintTests : MidaLiaTestBase
     {
         var template = await GetRequiredService<IRepository<PrintDefinition, Guid>>().InsertAsync(
             new PrintDefinition { PageId = Guid.NewGuid(), Title = "销售单", SheetDefinitions = Sheet });
+        Assert.Equal(0.5, JsonConvert.DeserializeObject<List<SheetDefinition>>(Sheet, LuckysheetJson.Settings)![0].zoomRatio);
         var order = new DynamicData
         {
             ViewCode = "Order", ["Code"] = "SO-001", ["Date"] = new DateTime(2024, 5, 6), ["Total"] = 41.5m,
@@ -118,7 +120,7 @@ public class PrintTests : MidaLiaTestBase
     }
 
     [Fact]
-    public void GeneratePdf_converts_each_sheet_to_one_page()
+    public void GeneratePdf_converts_each_sheet_to_one_page_and_throws_when_the_pdf_cannot_be_written()
     {
         var dir = Directory.CreateTempSubdirectory("pdf-").FullName;
         try
@@ -131,11 +133,13 @@ public class PrintTests : MidaLiaTestBase
                 book.SaveAs(Path.Combine(dir, "in.xlsx"));
             }
 
-            GetRequiredService<PdfHelperManager>().GeneratePdf(Path.Combine(dir, "in.xlsx"), Path.Combine(dir, "out.pdf"));
+            var manager = GetRequiredService<PdfHelperManager>();
+            manager.GeneratePdf(Path.Combine(dir, "in.xlsx"), Path.Combine(dir, "out.pdf"));
 
             var pdf = File.ReadAllText(Path.Combine(dir, "out.pdf"), System.Text.Encoding.Latin1);
             Assert.StartsWith("%PDF-", pdf);
             Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(pdf, @"/Type\s*/Page\b").Count);
+            Assert.ThrowsAny<IOException>(() => manager.GeneratePdf(Path.Combine(dir, "in.xlsx"), Path.Combine(dir, "none", "out.pdf")));
         }
         finally
         {

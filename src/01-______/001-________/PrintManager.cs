@@ -235,8 +235,8 @@ public class PrintManager : DomainService
 
         if (cell.IsMerged())
         {
-            cellWidth = cell.AsRange().Columns().Sum(c => c.WorksheetColumn().Width) * 7.5;
-            cellHeight = cell.AsRange().Rows().Sum(r => r.WorksheetRow().Height) * 1.33;
+            cellWidth = cell.MergedRange().Columns().Sum(c => c.WorksheetColumn().Width) * 7.5;
+            cellHeight = cell.MergedRange().Rows().Sum(r => r.WorksheetRow().Height) * 1.33;
         }
 
         return Math.Min(
@@ -503,6 +503,11 @@ public class PrintManager : DomainService
                     range.Style.Border.RightBorder = style;
                     range.Style.Border.LeftBorderColor = color;
                     range.Style.Border.RightBorderColor = color;
+                    break;
+
+                case "none":
+                    range.Style.Border.SetOutsideBorder(XLBorderStyleValues.None);
+                    range.Style.Border.SetInsideBorder(XLBorderStyleValues.None);
                     break;
 
                 default:

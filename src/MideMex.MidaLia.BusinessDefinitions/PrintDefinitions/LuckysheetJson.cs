@@ -8,7 +8,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions;
 
 /// <summary>
 /// 读取 Luckysheet 表格 JSON 的 Newtonsoft 设置：打印模型用 [JsonPropertyName] 标注 Luckysheet 的短键（v、bl、ct、mc、rowlen 等），
-/// Newtonsoft 本身不认这个特性，这里让它按同样的名字绑定；Luckysheet 的尺寸、滚动位置、缩放比例可能带小数，读入整数属性时取整
+/// Newtonsoft 本身不认这个特性，这里让它按同样的名字绑定；Luckysheet 的尺寸、滚动位置可能带小数，读入整数属性时取整
 /// </summary>
 public static class LuckysheetJson
 {

@@ -622,7 +622,7 @@ namespace MideMex.MidaLia.AuthBusinessDatas
                 }
             }
             //5.获取子视图控件，按SortNo排序
-            var subViewControls = await this._viewControlRepository.GetListAsync(a => a.ParentViewControlId == viewControl.Id && !a.IsDataSharedView);
+            var subViewControls = await this._viewControlRepository.GetListAsync(a => a.ParentViewControlId == viewControl.Id && !a.IsParticipantView && !a.IsDataSharedView);
 
             // 处理子视图
             if (subViewControls.Any())

@@ -559,7 +559,7 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 			}
 
 			//查询子视图
-			var subViews = await _viewControlRepository.GetListAsync(a => a.ParentViewControlId == viewControl.Id && a.IsDataSharedView == false);
+			var subViews = await _viewControlRepository.GetListAsync(a => a.ParentViewControlId == viewControl.Id && a.IsParticipantView == false && a.IsDataSharedView == false);
 			if (subViews.Any())
 			{
 				foreach (var subView in subViews.OrderBy(a => a.SortNo))

@@ -147,7 +147,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         /// <summary>
         /// 0.5 - 2.5搁置（表格缩放比例：0.5 - 2.5）
         /// </summary>
-        public int zoomRatio { get; set; }
+        public double zoomRatio { get; set; }
         /// <summary>
         /// data格式 二维数组结构类型 不是必须的 因为配置横向生成使用 纵向生成无需要使用
         /// 搁置（业务内容：未设置： 以A1为起点，填充长度 * 宽度个空单元格 已设置： 一个长度 * 宽度的二维数组，要求长度>=data里的第一个一维数组长度，不足会报错）
@@ -358,7 +358,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         /// <summary>
         /// 字体大小
         /// </summary>
-        [JsonPropertyName("ft")]
+        [JsonPropertyName("fs")]
         public string FontSize { get; set; }
         /// <summary>
         /// 中划线
@@ -614,7 +614,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PrintDefinitions
         /// <summary>
         /// 0.5 - 2.5搁置（表格缩放比例：0.5 - 2.5）
         /// </summary>
-        public int zoomRatio { get; set; }
+        public double zoomRatio { get; set; }
         /// <summary>
         /// data格式 二维数组结构类型 不是必须的 因为配置横向生成使用 纵向生成无需要使用
         /// 搁置（业务内容：未设置： 以A1为起点，填充长度 * 宽度个空单元格 已设置： 一个长度 * 宽度的二维数组，要求长度>=data里的第一个一维数组长度，不足会报错）
