@@ -46,7 +46,7 @@ public class DataFactoryTests : MidaLiaTestBase, IAsyncLifetime
     }
 
     [Fact]
-    public void GenerateSql_writes_the_sql_of_an_aggregator_past_a_source()
+    public void GenerateSql_writes_the_sql_of_aggregators_past_a_source()
     {
         var orders = Node(DataSource, "o", "orders", F("CustomerId"), F("Amount"));
         orders.FilterConditions.Add(Filter(1, "Status", JudgmentMethod.Equal, "1", TableFieldType.Number, left: JoinConditionMethod.Field));
@@ -55,6 +55,30 @@ public class DataFactoryTests : MidaLiaTestBase, IAsyncLifetime
 
         Assert.Equal("SELECT CustomerId, SUM(Amount) AS Amount FROM (SELECT CustomerId, Amount FROM orders WHERE Status = 1) AS src GROUP BY CustomerId",
             Generate(output, [orders, sum, output], (orders, sum), (sum, output)));
+        var plain = Node(DataSource, "p", "orders", F("CustomerId"), F("Note"));
+        var notes = Node(Aggregator, "n", "orders", F("CustomerId"), F("Note", AggregateType.连接成字符));
+        Assert.Equal("SELECT CustomerId, STRING_AGG(Note, ',') AS Note FROM (SELECT CustomerId, Note FROM orders) AS src GROUP BY CustomerId",
+            Generate(notes, [plain, notes], (plain, notes)));
+        var joined = Node(DataSource, "j", "orders", F("Note", AggregateType.连接成字符));
+        Assert.Equal("SELECT STRING_AGG(Note, ',') AS Note FROM orders", Generate(joined, [joined]));
+    }
+
+    [Fact]
+    public async Task CreateOrUpdateView_replaces_the_view_when_only_its_filter_changes()
+    {
+        var (o, _, _) = await CreateTablesAsync();
+        var orders = Node(DataSource, "o", o, F("Amount"));
+        var output = Node(OutResult, "out", null, F("Amount"));
+        var factory = Factory([orders, output], (orders, output));
+        factory.Code = "v_" + o;
+        var manager = GetRequiredService<DataFactoryManager>();
+        await manager.CreateOrUpdateView(factory);
+
+        orders.FilterConditions.Add(Filter(1, "Status", JudgmentMethod.Equal, "0", TableFieldType.Number));
+        await manager.CreateOrUpdateView(factory);
+        var rows = await QueryAsync($"SELECT * FROM v_{o}");
+        await QueryAsync($"DROP VIEW v_{o}");
+        Assert.Equal(["100.00"], rows);
     }
 
     [Fact]
@@ -206,7 +230,7 @@ public class DataFactoryTests : MidaLiaTestBase, IAsyncLifetime
     }
 
     [Fact]
-    public void Unsupported_node_types_and_aggregates_fail_as_the_code_says()
+    public void Unsupported_node_types_aggregates_and_MySql_full_joins_fail_as_the_code_says()
     {
         var orders = Node(DataSource, "o", "orders", F("Amount"));
         var odd = Node((DataNodeType)99, "x", "orders");
@@ -217,6 +241,9 @@ public class DataFactoryTests : MidaLiaTestBase, IAsyncLifetime
         Assert.Equal("Unsupported aggregate type: 99", Assert.Throws<NotSupportedException>(() => Generate(sum, [orders, sum], (orders, sum))).Message);
         var query = new DataQuery { SelectItems = [Item(null, "Amount", (AggregateType)99)], FromSource = new TableSource { Name = "orders", Alias = "o" } };
         Assert.Equal("Unsupported aggregate type: 99", Assert.Throws<NotSupportedException>(() => GetRequiredService<ISqlQueryParser>().Parse(query)).Message);
+        var full = new DataQuery { FromSource = new TableSource { Name = "orders", Alias = "o" }, Joins = [new JoinClause { Type = JoinType.完全联接, Table = new TableSource { Name = "customers", Alias = "c" } }] };
+        Assert.Equal("MySQL does not support full joins", Assert.Throws<NotSupportedException>(() => GetRequiredService<ISqlQueryParser>().Parse(full)).Message);
+        Assert.Contains(" FULL JOIN ", GetRequiredService<ISqlQueryParser>().Parse(full, "MSSQL"));
     }
 
     private string Generate(DataNode output, DataNode[] nodes, params (DataNode From, DataNode To)[] maps)

@@ -108,7 +108,13 @@ public class DataFactoryManager : DomainService
         }
         else
         {
-            // 仅元数据更新（SortNo、Title）
+            // 字段结构未变：视图仍按新查询修改（筛选、联接条件可能已变），字段仅更新元数据（SortNo、Title）
+            await _schemaOperationRepository.ViewOperation(new ViewOperation()
+            {
+                Code = view.Code,
+                DataQuery = dataFactory.DataFactoryQuery,
+                SchemaOperationType = SystemDictionaries.BusinessFactories.SchemaOperationType.ViewModify
+            }, dataFactory.DataSourceId);
             UpdateFieldMetadata(view.DataTableFields, newSelectFields);
         }
 

@@ -71,6 +71,7 @@ public class SqlQueryParser(IEnumerable<ISqlDialect> dialects) : ISqlQueryParser
                 JudgmentMethod.And or JudgmentMethod.Or => $"({Text(binary.Left)} {dialect.GetOperator(binary.Operator.ToString())} {Text(binary.Right)})",
                 JudgmentMethod.Null => $"{Text(binary.Left)} IS NULL",
                 JudgmentMethod.NotNull => $"{Text(binary.Left)} IS NOT NULL",
+                JudgmentMethod.In or JudgmentMethod.NotIn when binary.Right is ValueExpression { Value: ICollection { Count: 0 } } => binary.Operator == JudgmentMethod.In ? "1 = 0" : "1 = 1",
                 JudgmentMethod.In => $"{Text(binary.Left)} IN ({Text(binary.Right)})",
                 JudgmentMethod.NotIn => $"{Text(binary.Left)} NOT IN ({Text(binary.Right)})",
                 JudgmentMethod.NotLike => $"{Text(binary.Left)} NOT LIKE {Text(binary.Right)}",

@@ -85,7 +85,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
             }
 
             // 默认返回字符串表示
-            return value.ToString();
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         /// <summary>

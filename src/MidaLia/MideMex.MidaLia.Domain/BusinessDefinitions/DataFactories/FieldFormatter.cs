@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Volo.Abp.Domain.Services;
 using MideMex.MidaLia.DataFactories;
@@ -76,8 +77,8 @@ public class FieldFormatter : DomainService
             case TableFieldType.Decimal:
                 if (value.IsNullOrEmpty())
                     return "NULL";
-                if (decimal.TryParse(value, out decimal numValue))
-                    return numValue.ToString();
+                if (decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal numValue))
+                    return numValue.ToString(CultureInfo.InvariantCulture);
                 return $"'{value.Replace("'", "''")}'";
 
             default:
@@ -98,7 +99,7 @@ public class FieldFormatter : DomainService
         if (field.AggregateType.HasValue)
         {
             var function = GetAggregateFunction(field.AggregateType.Value);
-            return $"{function}({EscapeFieldName(field.Title)}) AS {EscapeFieldName(field.Title)}";
+            return $"{function}({EscapeFieldName(field.Title)}{(function == "STRING_AGG" ? ", ','" : "")}) AS {EscapeFieldName(field.Title)}";
         }
 
         return EscapeFieldName(field.Title);

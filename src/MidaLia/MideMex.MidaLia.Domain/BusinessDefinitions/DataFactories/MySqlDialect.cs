@@ -35,7 +35,7 @@ public class MySqlDialect : ISqlDialect, ITransientDependency
             JoinType.内部联接 => "INNER JOIN",
             JoinType.左侧联接 => "LEFT JOIN",
             JoinType.右侧联接 => "RIGHT JOIN",
-            JoinType.完全联接 => "FULL JOIN",
+            JoinType.完全联接 => throw new NotSupportedException("MySQL does not support full joins"),
             _ => throw new NotSupportedException($"Unsupported join type: {joinType}")
         };
     }
@@ -57,7 +57,7 @@ public class MySqlDialect : ISqlDialect, ITransientDependency
         if (value is decimal decimalValue)
             return decimalValue.ToString(CultureInfo.InvariantCulture);
 
-        return value.ToString();
+        return Convert.ToString(value, CultureInfo.InvariantCulture);
     }
 
     public string GetOperator(string op)

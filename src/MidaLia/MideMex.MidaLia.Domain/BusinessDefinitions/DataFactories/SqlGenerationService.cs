@@ -150,7 +150,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
                             break;
                         case SelectFieldGroup.Aggregator:
                             var function = GetAggregateFunction(field.AggregateType.Value);
-                            aggregateFields.Add($"{function}({_fieldFormatter.EscapeFieldName(field.Title)}) AS {_fieldFormatter.EscapeFieldName(field.Title)}");
+                            aggregateFields.Add($"{function}({_fieldFormatter.EscapeFieldName(field.Title)}{(function == "STRING_AGG" ? ", ','" : "")}) AS {_fieldFormatter.EscapeFieldName(field.Title)}");
                             break;
                         case SelectFieldGroup.计算字段:
                             calculatedFields.Add(_fieldFormatter.EscapeFieldName(field.Title));
