@@ -50,6 +50,14 @@ public class CalendarTests : MidaLiaTestBase
             Assert.All(days, d => Assert.Equal(d.Date.Month == month && d.Date.Year == Year, d.IsCurrentMonth));
             Assert.True(days[0].Date <= new DateOnly(Year, month, 1) && days[^1].Date >= new DateOnly(Year, month, 1).AddMonths(1).AddDays(-1));
         }
+
+        // the first and last allowed months reach into years that are not generated
+        foreach (var (year, month) in new[] { (Year - 3, 1), (Year + 3, 12) })
+        {
+            var days = (await manager.GetCalendarWeeksForMonthAsync(year, month)).SelectMany(w => w.Days).ToList();
+            Assert.Equal(Enumerable.Range(0, days.Count).Select(days[0].Date.AddDays), days.Select(d => d.Date));
+            Assert.All(days, d => Assert.Equal(((d.Date.Year, d.Date.Month) == (year, month), Weekday(d.Date)), (d.IsCurrentMonth, d.IsWeekDay)));
+        }
     }
 
     [Fact]

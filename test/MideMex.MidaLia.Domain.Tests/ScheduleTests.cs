@@ -103,6 +103,20 @@ public class ScheduleTests : MidaLiaTestBase
     }
 
     [Fact]
+    public async Task This_and_later_leaves_a_schedule_that_ends_before_the_day()
+    {
+        var schedule = await CreateAsync();
+        await Manager.DeleteSingleDateAsync(schedule.Id, Day1.AddDays(1));
+        var first = (await BatchAsync(schedule.BatchId))[0];
+
+        await Manager.ModifySingleDateAndFutureAsync(first.Id, Day1.AddDays(1), "此后", null, null, true, new SysOperator(), "", null, null);
+        Assert.Equal("2-2:例会 4-6:此后", Spans(await BatchAsync(schedule.BatchId)));
+
+        await Manager.DeleteCurrentAndFutureAsync(first.Id, Day1.AddDays(1));
+        Assert.Equal("2-2:例会", Spans(await BatchAsync(schedule.BatchId)));
+    }
+
+    [Fact]
     public async Task Deleting_one_day_from_a_day_on_and_the_whole_batch()
     {
         var schedule = await CreateAsync();

@@ -178,8 +178,9 @@ public class CalendarManager : DomainService, ICalendarManager, ITransientDepend
                 }
                 else
                 {
-                    // 该日期不在查询结果中，从仓储获取
-                    var yearCalendar = _calendarRepo.GetAsync(a=>a.Date==currentDate).Result;
+                    // 该日期不在查询结果中，从仓储获取（允许范围外的年份未生成，按默认值补齐）
+                    var yearCalendar = _calendarRepo.FirstOrDefaultAsync(a=>a.Date==currentDate).Result
+                        ?? new Calendar(currentDate, currentDate.DayOfWeek, CalculateDefaultWeekDay(currentDate), false, false, true);
                     yearCalendar.IsCurrentMonth = isCurrentMonth;
                     week.Days.Add(yearCalendar);
                 }

@@ -138,7 +138,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.ScheduleCalendars
                     IsHoliday = false,
                     IsWorkOvertime = false
                 };
-                await _calendarRepo.InsertAsync(calendar, autoSave: false);
+                await _calendarRepo.InsertAsync(calendar, autoSave: true);
             }
 
             return calendar;

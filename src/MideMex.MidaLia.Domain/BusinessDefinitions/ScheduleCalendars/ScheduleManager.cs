@@ -227,10 +227,10 @@ namespace MideMex.MidaLia.BusinessDefinitions.ScheduleCalendars
             }
             await _scheduleRepository.UpdateManyAsync(futureSchedules);
 
+            // 原日程在目标日期之前已结束，保持不变
             if (originalSchedule.EndDate < targetDate)
             {
-                UpdateScheduleProperties(originalSchedule, title, startTime, endTime, isFullDay, participants, description, remindTime, beForeStartMinutes);
-                return await _scheduleRepository.UpdateAsync(originalSchedule);
+                return originalSchedule;
             }
 
             // 如果目标日期在日程范围内中间，需要分裂
@@ -387,9 +387,9 @@ namespace MideMex.MidaLia.BusinessDefinitions.ScheduleCalendars
             // 删除同批次中目标日期之后开始的日程
             await _scheduleRepository.DeleteAsync(s => s.BatchId == originalSchedule.BatchId && s.StartDate > targetDate);
 
+            // 原日程在目标日期之前已结束，保留
             if (originalSchedule.EndDate < targetDate)
             {
-                await _scheduleRepository.DeleteAsync(originalSchedule);
                 return;
             }
             // 如果目标日期在日程范围内中间，需要分裂
