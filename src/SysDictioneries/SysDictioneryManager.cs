@@ -25,7 +25,8 @@ public class SysDictioneryManager: DomainService
             Assembly
                 .GetAssembly(typeof(MidaLiaDomainSharedModule));
 
-        return Get(assembly.GetTypes().FirstOrDefault(a => a.Name == code));
+        var type = assembly.GetTypes().FirstOrDefault(a => a.IsEnum && a.Name == code);
+        return type == null ? null : Get(type);
     }
     private SysDictionary Get(Type type)
     {

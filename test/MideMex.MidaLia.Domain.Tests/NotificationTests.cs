@@ -1,5 +1,7 @@
 using System.Diagnostics;
+using System.Text.Json;
 using MideMex.MidaLia.BusinessDefinitions.Notifications;
+using MideMex.MidaLia.Operators;
 using MideMex.MidaLia.SystemDictionaries.Notifications;
 using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
@@ -54,6 +56,24 @@ public class NotificationTests : MidaLiaTestBase
 
         Assert.False((await GetRequiredService<IRepository<Notification, Guid>>().GetAsync(notification.Id)).IsSend);
         Assert.Empty(await LogsAsync(notification.Id));
+    }
+
+    [Fact]
+    public async Task A_template_whose_extra_properties_come_back_as_stored_json_still_sends_to_its_providers_and_receiver()
+    {
+        var templates = GetRequiredService<IRepository<NotificationTemplate, Guid>>();
+        var template = await templates.GetAsync(await TemplateAsync(true));
+        var receiver = new FullSysOperator { Users = { [Guid.NewGuid()] = "张三" } };
+        // As ABP's database store reads extra properties back: objects as JsonElement (or JSON text).
+        template.ExtraProperties[NotificationTemplateExtensions.EnabledProviderPropertyName] = JsonSerializer.SerializeToElement(template.GetEnabledProvider());
+        template.ExtraProperties["Receiver"] = JsonSerializer.Serialize(receiver);
+        await templates.UpdateAsync(template);
+        var notification = new Notification { Receivers = Guid.NewGuid().ToString(), TemplateId = template.Id };
+
+        await GetRequiredService<NotificationManager>().SendNotification(notification);
+
+        Assert.True(Assert.Single(await LogsAsync(notification.Id)).IsSuccess);
+        Assert.Equal(receiver.Users, template.GetReceiver().Users);
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.Json;
 using Volo.Abp.Data;
 using Volo.Abp.Domain.Entities.Auditing;
 using Volo.Abp.MultiTenancy;
@@ -36,7 +37,7 @@ public static class NotificationTemplateExtensions
 
     public static Dictionary<NotificationProviderType, bool> GetEnabledProvider(this NotificationTemplate notificationConfig)
     {
-        return notificationConfig.GetProperty(EnabledProviderPropertyName) as Dictionary<NotificationProviderType, bool> ?? [];
+        return Read<Dictionary<NotificationProviderType, bool>>(notificationConfig.GetProperty(EnabledProviderPropertyName)) ?? [];
     }
 
     const string ReceiverPropertyName = "Receiver";
@@ -47,6 +48,10 @@ public static class NotificationTemplateExtensions
 
     public static FullSysOperator GetReceiver(this NotificationTemplate notificationConfig)
     {
-        return notificationConfig.GetProperty<FullSysOperator>(ReceiverPropertyName) ?? new FullSysOperator();
+        return Read<FullSysOperator>(notificationConfig.GetProperty(ReceiverPropertyName)) ?? new FullSysOperator();
     }
+
+    // 从数据库读回的扩展属性是 JSON（JsonElement 或字符串），其 ToString() 即 JSON 文本
+    private static T Read<T>(object value) where T : class =>
+        value as T ?? (value == null ? null : JsonSerializer.Deserialize<T>(value.ToString()));
 }
