@@ -87,9 +87,10 @@ public class BusinessDataRepository(DataSourceConnectionProvider connectionProvi
         return Convert.ToInt64(Scalar(command));
     }
 
-    public T CalcBySQL<T>(BusinessDataQueryable dataQueryable, string expression, string table, Guid id)
+    public T CalcBySQL<T>(BusinessDataQueryable dataQueryable, string expression, string table, Guid id, List<object?>? values = null)
     {
         var command = new MySqlCommand();
+        values?.ForEach(a => Parameter(command, a));
         command.CommandText = $"SELECT {expression} {FromWhere(command, dataQueryable, table, id)} LIMIT 1";
         return DynamicValueConverter.To(Scalar(command), typeof(T)) is T value ? value : default!;
     }

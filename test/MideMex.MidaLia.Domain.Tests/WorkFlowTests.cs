@@ -83,7 +83,8 @@ public class WorkFlowTests : MidaLiaTestBase
         var flow = await FlowAsync(page.MainView, "S>A A>Big A>Small Big>E Small>E", N("A"), N("Big"), N("Small"));
         flow.TitleFormula = "CONCAT('订单:', <订单>.<名称>)";
         WorkFlowCondition Qty(JudgmentMethod judgment) => new() { Key = "<订单>.<数量>", JudgmentMethod = judgment, Value = "10" };
-        flow.WorkFlowLinks.Single(l => l.NextNodeId == Node(flow, "Big").Id).WorkFlowConditions = [Qty(JudgmentMethod.GreaterThan)];
+        flow.WorkFlowLinks.Single(l => l.NextNodeId == Node(flow, "Big").Id).WorkFlowConditions =
+            [Qty(JudgmentMethod.GreaterThan), new() { Key = "<订单>.<名称>", JudgmentMethod = JudgmentMethod.Equal, Value = "大单", SortNo = 1 }];
         flow.WorkFlowLinks.Single(l => l.NextNodeId == Node(flow, "Small").Id).WorkFlowConditions = [Qty(JudgmentMethod.LessThanOrEqual)];
         Node(flow, "E").InFlowMethod = InFlowMethod.AnyPassRequired;
         await GetRequiredService<IRepository<WorkFlowDefinition, Guid>>().UpdateAsync(flow);

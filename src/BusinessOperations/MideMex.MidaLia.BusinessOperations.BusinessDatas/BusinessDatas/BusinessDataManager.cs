@@ -168,7 +168,7 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
             return _businessDataRepository.CalcBySQL<string>(queryable, expression, table.Code, businessId);
         }
 
-        public async Task<bool> CalcBySQLAsync(Guid pageId, Guid businessId, string expression)
+        public async Task<bool> CalcBySQLAsync(Guid pageId, Guid businessId, string expression, List<object?>? values = null)
         {
             var view = await _viewControlRepository.FirstAsync(a => a.PageDefinitionId == pageId && a.ParentViewControlId == null);
             var viewId = view.Id;
@@ -178,7 +178,7 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
             expression = maps.Aggregate(expression, (current, map) => current.Replace(map.Key, map.Value));
 
             var queryable = await _viewControlManager.GetBusinessDataQueryable(viewId, new List<FilterCondition>());
-            return _businessDataRepository.CalcBySQL<bool>(queryable, expression, table.Code, businessId);
+            return _businessDataRepository.CalcBySQL<bool>(queryable, expression, table.Code, businessId, values);
         }
 
         /// <summary>

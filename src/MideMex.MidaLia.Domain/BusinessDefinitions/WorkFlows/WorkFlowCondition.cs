@@ -1,3 +1,4 @@
+using MideMex.MidaLia.BusinessDatas;
 using MideMex.MidaLia.SystemDictionaries.DataSourceDefinitions;
 using MideMex.MidaLia.SystemDictionaries.PageDefinitions;
 using MideMex.MidaLia.SystemDictionaries.WorkFlows;
@@ -59,15 +60,17 @@ public class WorkFlowCondition: Volo.Abp.Domain.Entities.Entity<Guid>
     /// 获取公式
     /// </summary>
     /// <param name="conditions"></param>
+    /// <param name="values">条件值，按公式中参数 @p0、@p1… 的顺序加入</param>
     /// <returns></returns>
-    public static string GetFormula(List<WorkFlowCondition> conditions)
+    public static string GetFormula(List<WorkFlowCondition> conditions, List<object?> values)
     {
         var str = string.Empty;
         var sortedConditions = conditions.OrderBy(a => a.SortNo).ToList();
         sortedConditions.ForEach(a =>
         {
             
-            str += $"{a.LeftBracket} {a.Key} {a.GetJudgmentMethod()} {a.Value} {a.RightBracket}";
+            str += $"{a.LeftBracket} {a.Key} {a.GetJudgmentMethod()} @p{values.Count} {a.RightBracket}";
+            values.Add(DynamicValueConverter.To(a.Value, DynamicValueConverter.ClrType(a.TableFieldType)));
             if (sortedConditions.IndexOf(a) != sortedConditions.Count - 1) //最后一个后面不拼接逻辑词
             {
                 str += a.LinkCondition.ToString(); //And 或 Or

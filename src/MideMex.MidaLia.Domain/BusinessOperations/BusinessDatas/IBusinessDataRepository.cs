@@ -83,8 +83,9 @@ public interface IBusinessDataRepository:IRepository
     /// <param name="expression"></param>
     /// <param name="table"></param>
     /// <param name="id"></param>
+    /// <param name="values">表达式中参数 @p0、@p1… 的值</param>
     /// <typeparam name="T"></typeparam>
     /// <returns></returns>
-    T CalcBySQL<T>(BusinessDataQueryable dataQueryable,string expression, string table, Guid id);
+    T CalcBySQL<T>(BusinessDataQueryable dataQueryable,string expression, string table, Guid id, List<object?>? values = null);
 
 }

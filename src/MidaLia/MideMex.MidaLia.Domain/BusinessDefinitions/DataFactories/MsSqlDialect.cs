@@ -57,7 +57,7 @@ public class MsSqlDialect : ISqlDialect, ITransientDependency
         if (value is decimal decimalValue)
             return decimalValue.ToString(CultureInfo.InvariantCulture);
 
-        return value.ToString();
+        return Convert.ToString(value, CultureInfo.InvariantCulture);
     }
 
     public string GetOperator(string op)

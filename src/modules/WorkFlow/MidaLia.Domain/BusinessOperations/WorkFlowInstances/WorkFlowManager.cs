@@ -122,12 +122,13 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
 
             if (!(link.WorkFlowConditions?.Count > 0)) return true;
 
-            var formula = WorkFlowCondition.GetFormula(link.WorkFlowConditions!.ToList());
+            var values = new List<object?>();
+            var formula = WorkFlowCondition.GetFormula(link.WorkFlowConditions!.ToList(), values);
 
             return await _businessDataManager.CalcBySQLAsync(
                 instance.BusinessPageId,
                 instance.BusinessDataId,
-                formula);
+                formula, values);
         }
 
         /// <summary>
