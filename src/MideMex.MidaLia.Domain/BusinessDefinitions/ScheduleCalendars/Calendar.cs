@@ -12,15 +12,15 @@ public class Calendar : Entity<Guid>
     {
     }
 
-    /// <param name="id">日期</param>
+    /// <param name="date">日期</param>
     /// <param name="day">星期</param>
     /// <param name="isWeekDay">是否工作日（周一至周五）</param>
     /// <param name="isWorkOvertime">是否调班上班</param>
     /// <param name="isHoliday">是否节假日</param>
     /// <param name="isWork">是否工作</param>
-    public Calendar(DateOnly id, DayOfWeek day, bool isWeekDay, bool isWorkOvertime, bool isHoliday, bool isWork)
+    public Calendar(DateOnly date, DayOfWeek day, bool isWeekDay, bool isWorkOvertime, bool isHoliday, bool isWork)
     {
-        Date = id;
+        Date = date;
         DayOfWeek = day;
         IsWeekDay = isWeekDay;
         IsWorkOvertime = isWorkOvertime;

@@ -68,7 +68,7 @@ public class CalendarManager : DomainService, ICalendarManager, ITransientDepend
             if (!existingDateSet.Contains(currentDate))
             {
                 calendarsToInsert.Add(new Calendar(
-                    id: currentDate,
+                    date: currentDate,
                     day: currentDate.DayOfWeek,
                     isWeekDay: CalculateDefaultWeekDay(currentDate),
                     isWorkOvertime: false,
@@ -389,7 +389,7 @@ public class CalendarManager : DomainService, ICalendarManager, ITransientDepend
         if (calendar == null)
         {
             calendar = new Calendar(
-                id: date,
+                date: date,
                 day: date.DayOfWeek,
                 isWeekDay: CalculateDefaultWeekDay(date),
                 isWorkOvertime: false,
