@@ -153,9 +153,8 @@ public class CalendarManager : DomainService, ICalendarManager, ITransientDepend
                 break;
             firstWeekSunday = firstWeekSunday.AddDays(-1);
         }
-        var maxDate = new DateOnly(9999, 12, 31);
         // 生成每周数据
-        while (firstWeekSunday <= maxDate)
+        while (firstWeekSunday <= DateOnly.MaxValue)
         {
             var week = new CalendarWeek();
             bool isWeekInCurrentMonth = false;
@@ -164,7 +163,7 @@ public class CalendarManager : DomainService, ICalendarManager, ITransientDepend
                 var currentDate = firstWeekSunday.AddDays(i);
 
                 // 防止无限循环
-                if (currentDate > maxDate)
+                if (currentDate > DateOnly.MaxValue)
                     break;
 
                 // 标记是否属于当前月
