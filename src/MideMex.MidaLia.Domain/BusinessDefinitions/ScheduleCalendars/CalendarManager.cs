@@ -68,7 +68,7 @@ public class CalendarManager : DomainService, ICalendarManager, ITransientDepend
             if (!existingDateSet.Contains(currentDate))
             {
                 calendarsToInsert.Add(new Calendar(
-                    id: currentDate,
+                    date: currentDate,
                     day: currentDate.DayOfWeek,
                     isWeekDay: CalculateDefaultWeekDay(currentDate),
                     isWorkOvertime: false,
@@ -153,9 +153,8 @@ public class CalendarManager : DomainService, ICalendarManager, ITransientDepend
                 break;
             firstWeekSunday = firstWeekSunday.AddDays(-1);
         }
-        var maxDate = new DateOnly(9999, 12, 31);
         // 生成每周数据
-        while (firstWeekSunday <= maxDate)
+        while (firstWeekSunday <= DateOnly.MaxValue)
         {
             var week = new CalendarWeek();
             bool isWeekInCurrentMonth = false;
@@ -164,7 +163,7 @@ public class CalendarManager : DomainService, ICalendarManager, ITransientDepend
                 var currentDate = firstWeekSunday.AddDays(i);
 
                 // 防止无限循环
-                if (currentDate > maxDate)
+                if (currentDate > DateOnly.MaxValue)
                     break;
 
                 // 标记是否属于当前月
@@ -389,7 +388,7 @@ public class CalendarManager : DomainService, ICalendarManager, ITransientDepend
         if (calendar == null)
         {
             calendar = new Calendar(
-                id: date,
+                date: date,
                 day: date.DayOfWeek,
                 isWeekDay: CalculateDefaultWeekDay(date),
                 isWorkOvertime: false,
