@@ -70,22 +70,22 @@ public class AuthenticationManager:Volo.Abp.Domain.Services.DomainService
         switch (authDefinition.AuthorizationType)
         {
             case AuthorizationType.Advance:
-                var authorization = await _authorizationRepository.GetListAsync(a => a.AuthorizationDefinitionId == authDefinition.Id); 
+                var authorizations = await _authorizationRepository.GetListAsync(a => a.AuthorizationDefinitionId == authDefinition.Id); 
 
-                if (!authorization.Any()) { return false; }
+                if (!authorizations.Any()) { return false; }
 
-                foreach (var auth in authorization)
+                foreach (var auth in authorizations)
                 {
-                    var p = await CheckSingleAuthorization(auth, userAuthData);
-                    if (p) { return p; }
+                    var isAuthorized = await CheckSingleAuthorization(auth, userAuthData);
+                    if (isAuthorized) { return isAuthorized; }
                 }
 
                 break;
 
             case AuthorizationType.WorkFlowDefinition:
-                var task = await _assignTaskRepository.GetListAsync(a=>a.WorkFlowNodeId == authDefinition.AuthorizationScope); //模块路径当成节点Id
+                var tasks = await _assignTaskRepository.GetListAsync(a=>a.WorkFlowNodeId == authDefinition.AuthorizationScope); //模块路径当成节点Id
                 var workflow = await _workFlowDefinitionRepository.GetAsync(authDefinition.WorkFlowId!.Value); 
-                return workflow.ManagerId == _currentUser.GetId() || task.Any(a=> a.ExecutorId==_currentUser.GetId() || a.OwnerId == _currentUser.GetId());
+                return workflow.ManagerId == _currentUser.GetId() || tasks.Any(a=> a.ExecutorId==_currentUser.GetId() || a.OwnerId == _currentUser.GetId());
                 
         }
 

@@ -51,8 +51,8 @@ public class SysOperatorManager : DomainService
         foreach (var organizationUnit in sysOperator.OrganizationUnits)
         {
             var organizationEntity = await OrganizationUnitRepository.GetAsync(organizationUnit.Key);
-            var roleUsers = await UserRepository.GetUsersInOrganizationUnitWithChildrenAsync(organizationEntity.Code);
-            users = users.Union(roleUsers.Select(a => a.Id)).ToList();
+            var organizationUnitUsers = await UserRepository.GetUsersInOrganizationUnitWithChildrenAsync(organizationEntity.Code);
+            users = users.Union(organizationUnitUsers.Select(a => a.Id)).ToList();
         }
 
         return users.Distinct().ToList();
