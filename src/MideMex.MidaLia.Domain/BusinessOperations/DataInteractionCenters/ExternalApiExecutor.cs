@@ -434,7 +434,7 @@ namespace MideMex.MidaLia.BusinessOperations.DataInteractionCenters
 
                     // 如果请求成功或不需要重试的错误，跳出循环
                     if (response.IsSuccessStatusCode ||
-                        (int)response.StatusCode < 500) // 5xx错误需要重试
+                        response.StatusCode < HttpStatusCode.InternalServerError) // 5xx错误需要重试
                     {
                         return response;
                     }

@@ -35,8 +35,7 @@ public class SysOperatorManager : DomainService
     public virtual async Task<List<IdentityUser>> GetSysOperatorUsersAsync(SysOperator sysOperator)
     {
         var ids = await GetSysOperatorUserIdsAsync(sysOperator);
-        var users = await UserRepository.GetListByIdsAsync(ids);
-        return users;
+        return await UserRepository.GetListByIdsAsync(ids);
     }
 
     public virtual async Task<List<Guid>> GetSysOperatorUserIdsAsync(SysOperator sysOperator)
