@@ -35,8 +35,7 @@ public class SysOperatorManager : DomainService
     public virtual async Task<List<IdentityUser>> GetSysOperatorUsersAsync(SysOperator sysOperator)
     {
         var ids = await GetSysOperatorUserIdsAsync(sysOperator);
-        var users = await UserRepository.GetListByIdsAsync(ids);
-        return users;
+        return await UserRepository.GetListByIdsAsync(ids);
     }
 
     public virtual async Task<List<Guid>> GetSysOperatorUserIdsAsync(SysOperator sysOperator)
@@ -51,8 +50,8 @@ public class SysOperatorManager : DomainService
         foreach (var organizationUnit in sysOperator.OrganizationUnits)
         {
             var organizationEntity = await OrganizationUnitRepository.GetAsync(organizationUnit.Key);
-            var roleUsers = await UserRepository.GetUsersInOrganizationUnitWithChildrenAsync(organizationEntity.Code);
-            users = users.Union(roleUsers.Select(a => a.Id)).ToList();
+            var organizationUnitUsers = await UserRepository.GetUsersInOrganizationUnitWithChildrenAsync(organizationEntity.Code);
+            users = users.Union(organizationUnitUsers.Select(a => a.Id)).ToList();
         }
 
         return users.Distinct().ToList();
