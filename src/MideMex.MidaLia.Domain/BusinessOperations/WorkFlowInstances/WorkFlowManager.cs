@@ -271,8 +271,8 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
                     users.RemoveAll(a => a != userId);
                     break;
                 case TaskAllocationMethod.AheadNode:
-                    var test = await _workFlowAssignTaskRepository.GetQueryableAsync();
-                    var lastTask = test.Where(a => a.WorkFlowNodeId == node.Id)
+                    var assignTasks = await _workFlowAssignTaskRepository.GetQueryableAsync();
+                    var lastTask = assignTasks.Where(a => a.WorkFlowNodeId == node.Id)
                         .OrderBy(a => a.TaskStartTime).LastOrDefault();
                     if (lastTask != null && users.Contains(lastTask.OwnerId))
                     {
