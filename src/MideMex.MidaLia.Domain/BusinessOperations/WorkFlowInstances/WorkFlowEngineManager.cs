@@ -158,10 +158,10 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
         /// </summary>
         private async Task CloseOpenTasksAsync(Guid nodeTaskId)
         {
-            var ws = await _workFlowAssignTaskRepository.GetListAsync(a => a.WorkFlowNodeTaskId == nodeTaskId && a.IsFinished == false);
-            foreach (var w in ws)
+            var openTasks = await _workFlowAssignTaskRepository.GetListAsync(a => a.WorkFlowNodeTaskId == nodeTaskId && a.IsFinished == false);
+            foreach (var openTask in openTasks)
             {
-                await _workFlowManager.FinishAssignTask(w.Id, TaskFinishType.Force, "", "");
+                await _workFlowManager.FinishAssignTask(openTask.Id, TaskFinishType.Force, "", "");
             }
         }
 
@@ -183,8 +183,8 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
                             await FinishNodeTaskAsync(assignTask.WorkFlowNodeTaskId);
                             break;
                         case OutFlowMethod.All:
-                            var ws = await _workFlowAssignTaskRepository.GetListAsync(a => a.WorkFlowNodeTaskId == assignTask.WorkFlowNodeTaskId && a.AssignTaskType != AssignTaskType.Circulate && !a.IsFinished);
-                            if (!ws.Any())
+                            var openTasks = await _workFlowAssignTaskRepository.GetListAsync(a => a.WorkFlowNodeTaskId == assignTask.WorkFlowNodeTaskId && a.AssignTaskType != AssignTaskType.Circulate && !a.IsFinished);
+                            if (!openTasks.Any())
                             {
                                 await FinishNodeTaskAsync(assignTask.WorkFlowNodeTaskId);
                             }
@@ -196,9 +196,9 @@ namespace MideMex.MidaLia.BusinessOperations.WorkFlowInstances
                             await FinishNodeTaskAsync(assignTask.WorkFlowNodeTaskId);
                             break;
                         case OutFlowMethod.Vote:
-                            var ws1 = await _workFlowAssignTaskRepository.GetListAsync(a => a.WorkFlowNodeTaskId == assignTask.WorkFlowNodeTaskId);
+                            var voteTasks = await _workFlowAssignTaskRepository.GetListAsync(a => a.WorkFlowNodeTaskId == assignTask.WorkFlowNodeTaskId);
                             var agreeItem = node.DecisionItems.FirstOrDefault(a => a.Value).Key;
-                            if (ws1.Where(a => a.DecisionOpinion == agreeItem).Count() * 100 / ws1.Count() > node.DecisionMakingRate)
+                            if (voteTasks.Where(a => a.DecisionOpinion == agreeItem).Count() * 100 / voteTasks.Count() > node.DecisionMakingRate)
                             {
                                 await FinishNodeTaskAsync(assignTask.WorkFlowNodeTaskId);
                             }
