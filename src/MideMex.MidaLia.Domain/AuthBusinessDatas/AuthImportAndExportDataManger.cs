@@ -94,12 +94,10 @@ namespace MideMex.MidaLia.AuthBusinessDatas
             var bakStructure = new ViewStructure(mainView);
             await this.ParseHeaderStructure(backupSheet, bakStructure, auth);
             var originalData = await this.ReadDataAsync(backupSheet, bakStructure, bakStructure.EndRow + 1, backupSheet.LastRowUsed().RowNumber());
-            var jsonorigin = Newtonsoft.Json.JsonConvert.SerializeObject(originalData);
             var dataSheet = workbook.Worksheet(page.Title);
             var dataStructure = new ViewStructure(mainView);
             await this.ParseHeaderStructure(backupSheet, dataStructure, auth);
             var importedData = await this.ReadDataAsync(dataSheet, dataStructure, dataStructure.EndRow + 1, dataSheet.LastRowUsed().RowNumber());
-            var json = Newtonsoft.Json.JsonConvert.SerializeObject(importedData);
 
             // 比较并标记数据状态
             var result = this.CompareAndMarkData(originalData, importedData);
@@ -328,7 +326,6 @@ namespace MideMex.MidaLia.AuthBusinessDatas
         private object GetCellValue(IXLRow row, KeyValuePair<int, DataControl> fieldPair)
         {
             var cellAddress = fieldPair.Key; // 从1开始
-            var fieldCode = fieldPair.Value.Code;
 
             // 直接通过行地址获取单元格
             var cellValue = row.Cell(cellAddress).Value;
