@@ -52,9 +52,8 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
         public async Task<DynamicData?> GetAsync(Guid pageId, Guid businessId)
         {
             var view = await _viewControlRepository.GetAsync(a => a.PageDefinitionId == pageId && a.ParentViewControlId == null);
-            var viewId = view.Id;
             var filters = new List<FilterCondition>();
-            var queryable = await _viewControlManager.GetBusinessDataQueryable(viewId, filters);
+            var queryable = await _viewControlManager.GetBusinessDataQueryable(view.Id, filters);
             var dynamicData = _businessDataRepository.Get(queryable, businessId);
             if (dynamicData != null)
             {
@@ -121,8 +120,7 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
         {
             var dataControl = await _dataControlRepository.GetAsync(dataControlId);
             var viewControl = await _viewControlRepository.GetAsync(dataControl.ViewControlId);
-            var dataTableDefinitionId = viewControl.DataTableDefinitionId;
-            var dataTableDefinition = await _dataTableDefinitionRepository.GetAsync(dataTableDefinitionId);
+            var dataTableDefinition = await _dataTableDefinitionRepository.GetAsync(viewControl.DataTableDefinitionId);
             var dataTableField = dataTableDefinition.DataTableFields.First(a => a.Id == dataControl.DataFieldId);
 
             var fields = new List<BusinessDataField>
@@ -160,8 +158,7 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
             var view = await _viewControlRepository.FirstAsync(a => a.PageDefinitionId == pageId && a.ParentViewControlId == null);
             var viewId = view.Id;
             var maps = await _viewControlManager.GetViewTitleMap(viewId);
-            var dataTableId = view.DataTableDefinitionId;
-            var table = await _dataTableDefinitionRepository.GetAsync(dataTableId);
+            var table = await _dataTableDefinitionRepository.GetAsync(view.DataTableDefinitionId);
             expression = maps.Aggregate(expression, (current, map) => current.Replace(map.Key, "CAST(" + map.Value + " AS VARCHAR(MAX))"));
 
             var queryable = await _viewControlManager.GetBusinessDataQueryable(viewId, new List<FilterCondition>());
@@ -173,8 +170,7 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
             var view = await _viewControlRepository.FirstAsync(a => a.PageDefinitionId == pageId && a.ParentViewControlId == null);
             var viewId = view.Id;
             var maps = await _viewControlManager.GetViewTitleMap(viewId);
-            var dataTableId = view.DataTableDefinitionId;
-            var table = await _dataTableDefinitionRepository.GetAsync(dataTableId);
+            var table = await _dataTableDefinitionRepository.GetAsync(view.DataTableDefinitionId);
             expression = maps.Aggregate(expression, (current, map) => current.Replace(map.Key, map.Value));
 
             var queryable = await _viewControlManager.GetBusinessDataQueryable(viewId, new List<FilterCondition>());
@@ -432,8 +428,7 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
                 return 0;
             }
             var view = await _viewControlRepository.GetAsync(viewId);
-            var dataTableDefinitionId = view.DataTableDefinitionId;
-            var dataTableDefinition = await _dataTableDefinitionRepository.GetAsync(dataTableDefinitionId);
+            var dataTableDefinition = await _dataTableDefinitionRepository.GetAsync(view.DataTableDefinitionId);
             if (!dataTableDefinition.IsBusinessTable)
             {
                return _businessDataRepository.Delete(dataTableDefinition.Code, ids);//非业务表物理删除
