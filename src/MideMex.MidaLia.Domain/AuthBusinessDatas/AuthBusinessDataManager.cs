@@ -115,10 +115,10 @@ public class AuthBusinessDataManager : DomainService
         }
 
 
-        IEnumerable<Guid> enumerable = dataControls.Where(a => a is { ControlType: ControlType.RelatedObject } && !a.ParentDataControlId.HasValue).Select(a=>a.Id).Distinct();
+        IEnumerable<Guid> joinControlIds = dataControls.Where(a => a is { ControlType: ControlType.RelatedObject } && !a.ParentDataControlId.HasValue).Select(a=>a.Id).Distinct();
         
         //添加关联外键具体显示的字段
-        foreach (var joinControlId in enumerable.OrderBy(a=>a))
+        foreach (var joinControlId in joinControlIds.OrderBy(a=>a))
         {
             //选择下拉列表框的标题字段
             DataControl? joinControl =
