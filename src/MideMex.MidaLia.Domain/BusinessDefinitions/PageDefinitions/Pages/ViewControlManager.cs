@@ -52,9 +52,9 @@ namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages
             var dataTable = await _dataTableDefinitionRepository.GetAsync(view.DataTableDefinitionId);
             var dataControls = await _dataControlRepository.GetQueryableAsync();
             var dataFields = await _dataTableFieldRepository.GetQueryableAsync();
-            var result = (from a in dataControls where a.ViewControlId.Equals(view.Id) && a.ParentDataControlId == null select a.DataFieldId).ToList();
+            var dataFieldIds = (from a in dataControls where a.ViewControlId.Equals(view.Id) && a.ParentDataControlId == null select a.DataFieldId).ToList();
             var selDataControls = await _dataControlRepository.GetListAsync(a => a.ViewControlId == view.Id);
-            List<ViewFieldEto> viewFieldDic = dataControls.Where(a => a.ViewControlId.Equals(view.Id) && a.ParentDataControlId == null).Join(dataFields, a => a.DataFieldId, b => b.Id, (a, b) => new ViewFieldEto
+            List<ViewFieldEto> viewFields = dataControls.Where(a => a.ViewControlId.Equals(view.Id) && a.ParentDataControlId == null).Join(dataFields, a => a.DataFieldId, b => b.Id, (a, b) => new ViewFieldEto
             {
                 ViewFieldTitle = a.Title,
                 ViewFieldFullTitle = $"<{view.Title}>.<{a.Title}>",
@@ -66,7 +66,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages
             {
                 var joinDataTable = await _dataTableDefinitionRepository.GetAsync(openDataControl.DataSourceId.GetValueOrDefault());
                 var relatedDataControls = selDataControls.Where(a => a.ParentDataControlId == openDataControl.Id && joinDataTable.DataTableFields.Any(b => b.Id == a.DataFieldId)).ToList();
-                viewFieldDic.AddRange(relatedDataControls.Select(a => new ViewFieldEto
+                viewFields.AddRange(relatedDataControls.Select(a => new ViewFieldEto
                 {
                     ViewFieldTitle = "<" + a.Title + ">",
                     ViewFieldFullTitle = $"<{view.Title}_{openDataControl.Title}>.<{a.Title}>",
@@ -80,9 +80,9 @@ namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages
             {
                 foreach (var field in dataTableDefinition.DataTableFields)
                 {
-                    if (result.All(a => a != field.Id))
+                    if (dataFieldIds.All(a => a != field.Id))
                     {
-                        viewFieldDic.Add(new ViewFieldEto
+                        viewFields.Add(new ViewFieldEto
                         {
                             ViewFieldTitle = field.Title,
                             ViewFieldFullTitle = $"<{view.Title}>.<{field.Title}>",
@@ -93,7 +93,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages
                     }
                 }
             }
-            return viewFieldDic;
+            return viewFields;
         }
         public async Task<BusinessDataQueryable> GetBusinessDataQueryable(Guid viewId, List<FilterCondition> filter)
         {
@@ -156,14 +156,14 @@ namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages
                         MainTableKey = dataField.Code,
                         BusinessDataFields = relatedDataControls.Select(a =>
                         {
-                            var relatedDataFiled = joinDataTable.DataTableFields.FirstOrDefault(b => b.Id == a.DataFieldId);
+                            var relatedDataField = joinDataTable.DataTableFields.FirstOrDefault(b => b.Id == a.DataFieldId);
                             return new BusinessDataField
                             {
                                 ControlTitle = a.Title,
-                                ControlCode = relatedDataFiled.Code,
+                                ControlCode = relatedDataField.Code,
                                 ControlAlias = a.Code,
                                 IsSelect = true,
-                                TableFieldType = relatedDataFiled.TableFieldType
+                                TableFieldType = relatedDataField.TableFieldType
                             };
                         }).ToList()
                     });
