@@ -165,22 +165,22 @@ namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages
 
     public static class DataControlExtensions
     {
-        private const string ExecutorPropertyName = "displayField";
+        private const string DisplayFieldPropertyName = "displayField";
 
         public static List<DisplayField> GetDisplayFields(this DataControl dataControl)
         {
             try
             {
-                var executor = dataControl.GetProperty(ExecutorPropertyName);
-                if (executor == null)
+                var displayFieldProperty = dataControl.GetProperty(DisplayFieldPropertyName);
+                if (displayFieldProperty == null)
                 {
-                    dataControl.SetProperty(ExecutorPropertyName, new List<DisplayField>());
+                    dataControl.SetProperty(DisplayFieldPropertyName, new List<DisplayField>());
                     return new List<DisplayField>();
                 }
 
-                if (executor is List<DisplayField> displayFields)
+                if (displayFieldProperty is List<DisplayField> displayFields)
                     return displayFields;
-                var jsonElement = (JsonElement)executor;
+                var jsonElement = (JsonElement)displayFieldProperty;
                 var serializerOptions = new JsonSerializerOptions
                 {
                     PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
@@ -200,7 +200,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages
 
         public static void SetDisplayFields(this DataControl dataControl, List<DisplayField> displayFields)
         {
-            dataControl.SetProperty(ExecutorPropertyName, displayFields);
+            dataControl.SetProperty(DisplayFieldPropertyName, displayFields);
         }
     }
 
