@@ -34,8 +34,8 @@ namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.ControlDesigners
                     var json = await reader.ReadToEndAsync();
                     var controlDesigners = JsonConvert.DeserializeObject<List<ControlDesigner>>(json);
 
-                    var allResult = await _controlDesignerRepository.GetQueryableAsync();
-                    var newControlDesigners = controlDesigners.Where(controlDesigner => allResult.All(a => a.Code != controlDesigner.Code));
+                    var existingControlDesigners = await _controlDesignerRepository.GetQueryableAsync();
+                    var newControlDesigners = controlDesigners.Where(controlDesigner => existingControlDesigners.All(a => a.Code != controlDesigner.Code));
 
                     foreach (var controlDesigner in newControlDesigners)
                     {
