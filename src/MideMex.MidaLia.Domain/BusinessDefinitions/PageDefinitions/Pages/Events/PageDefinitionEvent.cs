@@ -58,20 +58,20 @@ namespace MideMex.MidaLia.BusinessDefinitions.PageDefinitions.Pages.Events
                 var dataTables = await _pageSchemaManager.AnalysisPageSchema(eventData.PageId);
                 foreach (var dataTable in dataTables)
                 {
-                    var unitedTable = await _tableSchemaManager.CompareTables(dataTable);
-                    if (unitedTable != null)
+                    var tableOperation = await _tableSchemaManager.CompareTables(dataTable);
+                    if (tableOperation != null)
                     {
-                        await _schemaOperationFactory.TableOperation(unitedTable, dataTable.DataSourceId);
+                        await _schemaOperationFactory.TableOperation(tableOperation, dataTable.DataSourceId);
                     }
 
-                    var queryResult = await _dataTableRepository.FirstOrDefaultAsync(a => a.Code == dataTable.Code);
-                    if (queryResult == null)
+                    var oldTable = await _dataTableRepository.FirstOrDefaultAsync(a => a.Code == dataTable.Code);
+                    if (oldTable == null)
                     {
                         await _dataTableRepository.InsertAsync(dataTable, true);
                     }
                     else
                     {
-                        await UpdateDataTable(queryResult, dataTable);
+                        await UpdateDataTable(oldTable, dataTable);
                     }
                 }
                 await _authorizationManager.CreateSystemAuthorization(eventData.PageId);
