@@ -29,7 +29,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
             List<DataNode> dataNodes;
             if (outPutNode.DataNodeType != DataNodeType.DataSource)
             {
-                dataNodes = GetDataSouthNode(outPutNode);
+                dataNodes = GetDataSourceNodes(outPutNode);
             }
             else
             {
@@ -115,13 +115,13 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
         {
             //取主表相同的父节点作为合并的主体
             var mainNode = _factory.GetParentNodes(dataNode.Id).FirstOrDefault(a => a.MainTableCode == dataNode.MainTableCode);
-            var mianQuery = _registered.GetValueOrDefault(mainNode.Id);
+            var mainQuery = _registered.GetValueOrDefault(mainNode.Id);
 
             _registered.GetOrAdd(dataNode.Id, a =>
             {
-                if (mianQuery.QueryType == QueryType.Normal)
+                if (mainQuery.QueryType == QueryType.Normal)
                 {
-                    var combineQuery = mianQuery.Clone();
+                    var combineQuery = mainQuery.Clone();
                     combineQuery.QueryType = QueryType.Combine;
                     combineQuery.SelectItems.Clear();
                     combineQuery.OrderByItems.Clear();
@@ -142,9 +142,9 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
                     QueryType = QueryType.Normal,
                     FromSource = new TableSource()
                     {
-                        Name = mianQuery.FromSource.Name,
-                        Alias = mianQuery.FromSource.Alias,
-                        SubQuery = mianQuery.Clone()
+                        Name = mainQuery.FromSource.Name,
+                        Alias = mainQuery.FromSource.Alias,
+                        SubQuery = mainQuery.Clone()
                     }
                 };
                 old.FromSource.SubQuery.SelectItems.RemoveAll(a => dataNode.SelectFields.All(b => a.Alias != b.Code));
@@ -154,19 +154,19 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
                 {
                     Expression = new ColumnExpression
                     {
-                        TableAlias = mianQuery.FromSource.Alias,
+                        TableAlias = mainQuery.FromSource.Alias,
                         ColumnName = a.Code,
                     },
                     TableFieldType = a.TableFieldType,
                     Alias = a.Code
                 }));
                 old.FromSource.SubQuery.QueryType = QueryType.Combine;
-                foreach (var parentNodeId in dataNode.MergeDatas)
+                foreach (var mergeData in dataNode.MergeDatas)
                 {
-                    var parentStructure = _registered.GetValueOrDefault(parentNodeId.ParentNodeId).Clone();
+                    var parentStructure = _registered.GetValueOrDefault(mergeData.ParentNodeId).Clone();
                     parentStructure.OrderByItems.Clear();
                     parentStructure.SelectItems.Clear();
-                    parentStructure.SelectItems.AddRange(parentNodeId.SelectFields.Select(a => SelectFieldConverter.ConvertToSelectItem(a)));
+                    parentStructure.SelectItems.AddRange(mergeData.SelectFields.Select(a => SelectFieldConverter.ConvertToSelectItem(a)));
 
                     old.FromSource.SubQuery.CombinedQueries.Add(parentStructure);
                 }
@@ -182,20 +182,20 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
         private void ResolveConnector(DataNode dataNode)
         {
             var parentNodes = _factory.GetParentNodes(dataNode.Id);
-            var mianQuery = _registered.FirstOrDefault(a => parentNodes.Any(b => b.Id == a.Key) && a.Value.FromSource.Name == dataNode.MainTableCode);
+            var mainQuery = _registered.FirstOrDefault(a => parentNodes.Any(b => b.Id == a.Key) && a.Value.FromSource.Name == dataNode.MainTableCode);
             var dataQuery = _registered.GetOrAdd(dataNode.Id, a =>
             {
-                if (mianQuery.Value.QueryType == QueryType.Normal)
+                if (mainQuery.Value.QueryType == QueryType.Normal)
                 {
-                    return mianQuery.Value.Clone();
+                    return mainQuery.Value.Clone();
                 }
                 return new DataQuery
                 {
                     FromSource = new TableSource()
                     {
-                        Name = mianQuery.Value.FromSource.Name,
-                        Alias = mianQuery.Value.FromSource.Alias,
-                        SubQuery = mianQuery.Value.Clone()
+                        Name = mainQuery.Value.FromSource.Name,
+                        Alias = mainQuery.Value.FromSource.Alias,
+                        SubQuery = mainQuery.Value.Clone()
                     }
                 };
             });
@@ -300,7 +300,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
             }
         }
 
-        private List<DataNode> GetDataSouthNode(DataNode outPutNode)
+        private List<DataNode> GetDataSourceNodes(DataNode outPutNode)
         {
             List<DataNode> dataNodes = new List<DataNode>();
             var subNodeMaps = _factory.DataNodeMaps.Where(a => a.ToNode == outPutNode.Id);
@@ -312,7 +312,7 @@ namespace MideMex.MidaLia.BusinessDefinitions.DataFactories
                 }
                 else
                 {
-                    var subDataList = GetDataSouthNode(dataNode);
+                    var subDataList = GetDataSourceNodes(dataNode);
                     if (subDataList.Any())
                     {
                         dataNodes.AddRange(subDataList);
