@@ -17,13 +17,13 @@ public class DataFactoryManager : DomainService
 {
     private readonly IRepository<DataTableDefinition, Guid> _dataTableRepository;
     private readonly IDynamicDataRepository _dynamicDataRepository;
-    private readonly ISchemaOperationFactory _schemaOperationRepository;
+    private readonly ISchemaOperationFactory _schemaOperationFactory;
 
-    public DataFactoryManager(IRepository<DataTableDefinition, Guid> dataTableRepository, IDynamicDataRepository dynamicDataRepository, ISchemaOperationFactory schemaOperationRepository)
+    public DataFactoryManager(IRepository<DataTableDefinition, Guid> dataTableRepository, IDynamicDataRepository dynamicDataRepository, ISchemaOperationFactory schemaOperationFactory)
     {
         _dataTableRepository = dataTableRepository;
         _dynamicDataRepository = dynamicDataRepository;
-        _schemaOperationRepository = schemaOperationRepository;
+        _schemaOperationFactory = schemaOperationFactory;
     }
 
     
@@ -60,7 +60,7 @@ public class DataFactoryManager : DomainService
             };
 
             // 调用 ViewOperation 创建数据库视图
-            await _schemaOperationRepository.ViewOperation(new ViewOperation()
+            await _schemaOperationFactory.ViewOperation(new ViewOperation()
             {
                 Code = dataFactory.Code,
                 DataQuery = dataFactory.DataFactoryQuery,
@@ -88,7 +88,7 @@ public class DataFactoryManager : DomainService
             try
             {
                 // 先修改视图
-                await _schemaOperationRepository.ViewOperation(new ViewOperation()
+                await _schemaOperationFactory.ViewOperation(new ViewOperation()
                 {
                     Code = view.Code,
                     DataQuery = dataFactory.DataFactoryQuery,
@@ -109,7 +109,7 @@ public class DataFactoryManager : DomainService
         else
         {
             // 字段结构未变：视图仍按新查询修改（筛选、联接条件可能已变），字段仅更新元数据（SortNo、Title）
-            await _schemaOperationRepository.ViewOperation(new ViewOperation()
+            await _schemaOperationFactory.ViewOperation(new ViewOperation()
             {
                 Code = view.Code,
                 DataQuery = dataFactory.DataFactoryQuery,
