@@ -40,8 +40,8 @@ namespace MideMex.MidaLia.SystemBase.Data;
 
         public async Task HandleEventAsync(TenantCreatedEto eventData)
         {
-            var adminEmail = eventData.Properties.GetOrDefault("AdminEmail") ?? "admin@abp.io";
-            var adminPassword = eventData.Properties.GetOrDefault("AdminPassword") ?? "1q2w3E*";
+            var adminEmail = eventData.Properties.GetOrDefault("AdminEmail") ?? MidaLiaConsts.AdminEmailDefaultValue;
+            var adminPassword = eventData.Properties.GetOrDefault("AdminPassword") ?? MidaLiaConsts.AdminPasswordDefaultValue;
             await MigrateAndSeedForTenantAsync(
                 eventData.Id,
                 adminEmail: adminEmail,
@@ -50,13 +50,13 @@ namespace MideMex.MidaLia.SystemBase.Data;
 
         public async Task HandleEventAsync(TenantConnectionStringUpdatedEto eventData)
         {
-            if (eventData.ConnectionStringName != "Default" ||
+            if (eventData.ConnectionStringName != ConnectionStrings.DefaultConnectionStringName ||
                 eventData.NewValue.IsNullOrWhiteSpace())
             {
                 return;
             }
 
-            await MigrateAndSeedForTenantAsync(eventData.Id, adminEmail: "admin@abp.io", adminPassword: "1q2w3E*");
+            await MigrateAndSeedForTenantAsync(eventData.Id, adminEmail: MidaLiaConsts.AdminEmailDefaultValue, adminPassword: MidaLiaConsts.AdminPasswordDefaultValue);
         }
 
         public async Task HandleEventAsync(ApplyDatabaseMigrationsEto eventData)
@@ -65,7 +65,7 @@ namespace MideMex.MidaLia.SystemBase.Data;
             {
                 return;
             }
-            await MigrateAndSeedForTenantAsync(eventData.TenantId.Value, adminEmail: "admin@abp.io", adminPassword: "1q2w3E*");
+            await MigrateAndSeedForTenantAsync(eventData.TenantId.Value, adminEmail: MidaLiaConsts.AdminEmailDefaultValue, adminPassword: MidaLiaConsts.AdminPasswordDefaultValue);
         }
 
         private async Task MigrateAndSeedForTenantAsync(Guid tenantId,string adminEmail,string adminPassword)
