@@ -78,9 +78,9 @@ public class FunctionManager : DomainService
     public Dictionary<string, object> GetSystemFunctionData()
     {
         Dictionary<string, object> valuePairs = new Dictionary<string, object>();
-        foreach (var name in GetFunctions(FunctionType.SystemFunction))
+        foreach (var function in GetFunctions(FunctionType.SystemFunction))
         {
-            valuePairs[name.FunctionName] = GetFunctionValue(name.FunctionName);
+            valuePairs[function.FunctionName] = GetFunctionValue(function.FunctionName);
         }
 
         return valuePairs;
@@ -89,20 +89,20 @@ public class FunctionManager : DomainService
     public Dictionary<string, string> GetSystemFunctionDataToString()
     {
         Dictionary<string, string> valuePairs = new Dictionary<string, string>();
-        foreach (var name in GetFunctions(FunctionType.SystemFunction))
+        foreach (var function in GetFunctions(FunctionType.SystemFunction))
         {
-            var vavlue = GetFunctionValue(name.FunctionName);
+            var value = GetFunctionValue(function.FunctionName);
             // 处理不同类型的值
-            var formattedValue = vavlue switch
+            var formattedValue = value switch
             {
                 DateTime date => $"'{date:yyyy-MM-dd HH:mm:ss.fff}'", // ISO 8601格式
                 Guid guid => $"'{guid}'",
                 int i => i.ToString(),
                 decimal d => d.ToString(),
                 string s => $"'{s}'",
-                _ => $"'{vavlue}'" // 其他类型转为字符串
+                _ => $"'{value}'" // 其他类型转为字符串
             };
-            valuePairs[name.FunctionName] = formattedValue;
+            valuePairs[function.FunctionName] = formattedValue;
         }
 
         return valuePairs;
