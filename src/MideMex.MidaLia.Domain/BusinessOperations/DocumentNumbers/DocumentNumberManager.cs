@@ -45,19 +45,19 @@ public class DocumentNumberManager : DomainService
         await _documentNumberRepository.UpdateAsync(doc);
         var docNo = doc.Prefix;
         docNo += currentDate;
-        var nexNum = string.Empty;
+        var nextNum = string.Empty;
         if (doc.CurrentNumber.ToString().Length <= doc.SerialNumberLength)
         {
-            nexNum = doc.CurrentNumber.ToString().PadLeft(doc.SerialNumberLength, '0');
+            nextNum = doc.CurrentNumber.ToString().PadLeft(doc.SerialNumberLength, '0');
         }
         else
         {
             var str = doc.CurrentNumber.ToString();
             var maxLength = doc.SerialNumberLength;
             var startIndex = str.Length - maxLength;
-            nexNum = str.Substring(startIndex, str.Length - startIndex);
+            nextNum = str.Substring(startIndex, str.Length - startIndex);
         }
-        docNo += nexNum;
+        docNo += nextNum;
         docNo += doc.Suffix;
         return docNo;
     }
