@@ -53,8 +53,7 @@ public class DocumentNumberManager : DomainService
         else
         {
             var str = doc.CurrentNumber.ToString();
-            var maxLength = doc.SerialNumberLength;
-            var startIndex = str.Length - maxLength;
+            var startIndex = str.Length - doc.SerialNumberLength;
             nextNum = str.Substring(startIndex, str.Length - startIndex);
         }
         docNo += nextNum;
