@@ -33,13 +33,13 @@ public class SysDictioneryManager: DomainService
         var title = type.GetCustomAttribute<DescriptionAttribute>()?.Description ?? type.Name;
         var code = type.Name;
         var nameSpace = type.Namespace.Replace(typeof(MidaLiaDomainSharedModule).Namespace, "");
-        var sys = new SysDictionary(title, code, nameSpace);
+        var sysDictionary = new SysDictionary(title, code, nameSpace);
         
         var fields = type.GetFields(BindingFlags.Static | BindingFlags.Public);
         foreach (var field in fields)
         {
             var desc = field.GetCustomAttribute<DescriptionAttribute>();
-            sys.SysDictionaryItems.Add(new SysDictionaryItem()
+            sysDictionary.SysDictionaryItems.Add(new SysDictionaryItem()
             {
                 ItemTitle = desc?.Description ?? field.Name,
                 ItemCode =field.Name,
@@ -47,6 +47,6 @@ public class SysDictioneryManager: DomainService
             });
         }
 
-        return sys;
+        return sysDictionary;
     }
 }
