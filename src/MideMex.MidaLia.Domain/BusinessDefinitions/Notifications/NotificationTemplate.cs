@@ -30,9 +30,9 @@ public static class NotificationTemplateExtensions
 {
     public const string EnabledProviderPropertyName = "EnabledProvider";
 
-    public static void SetEnabledProvider(this NotificationTemplate notificationConfig, Dictionary<NotificationProviderType, bool> notificationTypes)
+    public static void SetEnabledProvider(this NotificationTemplate notificationConfig, Dictionary<NotificationProviderType, bool> enabledProviders)
     {
-        notificationConfig.SetProperty(EnabledProviderPropertyName, notificationTypes);
+        notificationConfig.SetProperty(EnabledProviderPropertyName, enabledProviders);
     }
 
     public static Dictionary<NotificationProviderType, bool> GetEnabledProvider(this NotificationTemplate notificationConfig)
