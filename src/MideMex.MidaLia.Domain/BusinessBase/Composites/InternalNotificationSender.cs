@@ -1,20 +1,21 @@
 using System;
 using System.Threading.Tasks;
 using MideMex.MidaLia.BusinessDefinitions.Notifications;
-using MideMex.MidaLia.SystemDictionaries.Notifications;
-using Volo.Abp.Domain.Repositories;
 using Volo.Abp.DependencyInjection;
+using Volo.Abp.Domain.Repositories;
 
 namespace MideMex.MidaLia.BusinessBase.Composites;
 
 /// <summary>
-/// 内部通知发送器接口
+/// 内部通知发送器：站内消息的接收人已随通知保存，发送即把已保存的通知标记为已发送
 /// </summary>
-public interface IInternalNotificationSender
+public class InternalNotificationSender(IRepository<Notification, Guid> notificationRepository)
+    : IInternalNotificationSender, ITransientDependency
 {
-    /// <summary>
-    /// 发送通知
-    /// </summary>
-    /// <param name="notificationId">通知ID</param>
-    Task SendAsync(Guid notificationId);
+    public async Task SendAsync(Guid notificationId)
+    {
+        var notification = await notificationRepository.GetAsync(notificationId);
+        notification.IsSend = true;
+        await notificationRepository.UpdateAsync(notification, autoSave: true);
+    }
 }
