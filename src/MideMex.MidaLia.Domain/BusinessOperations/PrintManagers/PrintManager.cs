@@ -72,11 +72,11 @@ public class PrintManager : DomainService
              // 获取第一个不属于data.ViewCode的字段的前缀
                 var prefix = fieldCells
                     .FirstOrDefault(a => a.FieldId.Split(".")[0] != data.ViewCode).FieldId.Split(".")[0];
-                var bb = data.GetValue<List<DynamicData>>(prefix);
-                foreach (var identifiesInfo in bb)
+                var subDataList = data.GetValue<List<DynamicData>>(prefix);
+                foreach (var subData in subDataList)
                 {
-                    if (bb.IndexOf(identifiesInfo) > 0) CopyRowAndInsert(workSheet, rowIndex + 1, ++rowIndex + 1);
-                    WriteRowData(workSheet, identifiesInfo, row, rowIndex);
+                    if (subDataList.IndexOf(subData) > 0) CopyRowAndInsert(workSheet, rowIndex + 1, ++rowIndex + 1);
+                    WriteRowData(workSheet, subData, row, rowIndex);
                 }
             }
             else
