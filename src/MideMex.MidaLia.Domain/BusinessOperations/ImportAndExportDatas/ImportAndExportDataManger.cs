@@ -153,9 +153,9 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 			var originalData = await ReadDataAsync(backupSheet, backupViewStructure, backupViewStructure.EndRow + 1, backupSheet.LastRowUsed().RowNumber());
 
 			var dataSheet = workbook.Worksheet(page.Title);
-			var datarViewStructure = new ViewStructure(mainView);
-			await ParseHeaderStructure(backupSheet, datarViewStructure);
-			var importedData = await ReadDataAsync(dataSheet, datarViewStructure, datarViewStructure.EndRow + 1, dataSheet.LastRowUsed().RowNumber());
+			var dataViewStructure = new ViewStructure(mainView);
+			await ParseHeaderStructure(backupSheet, dataViewStructure);
+			var importedData = await ReadDataAsync(dataSheet, dataViewStructure, dataViewStructure.EndRow + 1, dataSheet.LastRowUsed().RowNumber());
 			return CompareAndMarkData(originalData, importedData)
 				?? throw new ArgumentNullException("CompareAndMarkData(originalData, importedData)");
 		}
@@ -306,9 +306,9 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 				if (viewStructure.FieldPairs.Count < 2) { rowNum++; continue; }
 				//跳过主键列
 				var cellStartIndex = viewStructure.FieldPairs.Min(a => a.Key) + 1;
-				var cellEdnIndex = viewStructure.FieldPairs.Max(a => a.Key);
+				var cellEndIndex = viewStructure.FieldPairs.Max(a => a.Key);
 				//检查当前行是否全部为空
-				bool isEmptyRow = row.Cells(cellStartIndex, cellEdnIndex).All(a => a.IsEmpty());
+				bool isEmptyRow = row.Cells(cellStartIndex, cellEndIndex).All(a => a.IsEmpty());
 				if (isEmptyRow) { rowNum++; continue; }
 
 				var mergeRow = rowNum;
