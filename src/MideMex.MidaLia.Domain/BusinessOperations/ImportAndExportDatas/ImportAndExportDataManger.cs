@@ -92,9 +92,9 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 		/// 数据导出
 		/// </summary>
 		/// <param name="pageId"></param>
-		/// <param name="dates"></param>
+		/// <param name="dataList"></param>
 		/// <returns></returns>
-		public async Task<XLWorkbook> ExportDataAsync(Guid pageId, List<DynamicData> dates)
+		public async Task<XLWorkbook> ExportDataAsync(Guid pageId, List<DynamicData> dataList)
 		{
 			var page = await _pageDefinitionRepository.GetAsync(pageId);
 			var views = await _viewControlRepository.GetListAsync(a => a.PageDefinitionId == pageId);
@@ -106,7 +106,7 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 			var mainViewScope = await CreateHeader(workSheet, theMain);
 
 			//数据行填充
-			await WriteBodyAsync(workSheet, dates, mainViewScope);
+			await WriteBodyAsync(workSheet, dataList, mainViewScope);
 
 			var backupSheet = workSheet.CopyTo(page.Title + "备份");
 			backupSheet.Hide();//隐藏备份表
@@ -443,16 +443,16 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 		/// 填充EXCEL文件主体 
 		/// </summary>
 		/// <param name="worksheet"></param>
-		/// <param name="dates"></param>
+		/// <param name="dataList"></param>
 		/// <param name="viewStructure"></param>
 		/// <returns></returns>
-		private async Task WriteBodyAsync(IXLWorksheet worksheet, List<DynamicData> dates, ViewStructure viewStructure)
+		private async Task WriteBodyAsync(IXLWorksheet worksheet, List<DynamicData> dataList, ViewStructure viewStructure)
 		{
-			if (!dates.Any()) return;
+			if (!dataList.Any()) return;
 			//开始行,业务数据开始行=视图结束行+1
 			var startRow = viewStructure.EndRow + 1;
 			//填充数据
-			foreach (var date in dates) await WriteDataRowAsync(worksheet, date, viewStructure);
+			foreach (var data in dataList) await WriteDataRowAsync(worksheet, data, viewStructure);
 
 			//设置居中，设置细线边框
 			var allRange = worksheet.Range(startRow, 1, viewStructure.EndRow, viewStructure.EndCell);
