@@ -346,7 +346,6 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 		private object? GetCellValue(IXLRow row, KeyValuePair<int, DataControl> fieldPair)
 		{
 			var index = fieldPair.Key;
-			var field = fieldPair.Value.Code;
 			var value = row.Cell(index).Value;
 
 			if (row.Cell(index).IsEmpty()) return null;
@@ -607,8 +606,7 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 		/// <returns></returns>
 		private IXLRange Merge(IXLWorksheet worksheet, int startRow, int startCell, int endRow, int endCell, XLColor? backgroundColor = null)
 		{
-			var range = worksheet.Range(startRow, startCell, endRow, endCell).Merge();
-			return range;
+			return worksheet.Range(startRow, startCell, endRow, endCell).Merge();
 		}
 	}
 }
