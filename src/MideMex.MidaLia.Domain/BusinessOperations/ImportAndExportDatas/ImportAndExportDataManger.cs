@@ -92,9 +92,9 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 		/// 数据导出
 		/// </summary>
 		/// <param name="pageId"></param>
-		/// <param name="dates"></param>
+		/// <param name="dataList"></param>
 		/// <returns></returns>
-		public async Task<XLWorkbook> ExportDataAsync(Guid pageId, List<DynamicData> dates)
+		public async Task<XLWorkbook> ExportDataAsync(Guid pageId, List<DynamicData> dataList)
 		{
 			var page = await _pageDefinitionRepository.GetAsync(pageId);
 			var views = await _viewControlRepository.GetListAsync(a => a.PageDefinitionId == pageId);
@@ -106,7 +106,7 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 			var mainViewScope = await CreateHeader(workSheet, theMain);
 
 			//数据行填充
-			await WriteBodyAsync(workSheet, dates, mainViewScope);
+			await WriteBodyAsync(workSheet, dataList, mainViewScope);
 
 			var backupSheet = workSheet.CopyTo(page.Title + "备份");
 			backupSheet.Hide();//隐藏备份表
@@ -153,9 +153,9 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 			var originalData = await ReadDataAsync(backupSheet, backupViewStructure, backupViewStructure.EndRow + 1, backupSheet.LastRowUsed().RowNumber());
 
 			var dataSheet = workbook.Worksheet(page.Title);
-			var datarViewStructure = new ViewStructure(mainView);
-			await ParseHeaderStructure(backupSheet, datarViewStructure);
-			var importedData = await ReadDataAsync(dataSheet, datarViewStructure, datarViewStructure.EndRow + 1, dataSheet.LastRowUsed().RowNumber());
+			var dataViewStructure = new ViewStructure(mainView);
+			await ParseHeaderStructure(backupSheet, dataViewStructure);
+			var importedData = await ReadDataAsync(dataSheet, dataViewStructure, dataViewStructure.EndRow + 1, dataSheet.LastRowUsed().RowNumber());
 			return CompareAndMarkData(originalData, importedData)
 				?? throw new ArgumentNullException("CompareAndMarkData(originalData, importedData)");
 		}
@@ -306,9 +306,9 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 				if (viewStructure.FieldPairs.Count < 2) { rowNum++; continue; }
 				//跳过主键列
 				var cellStartIndex = viewStructure.FieldPairs.Min(a => a.Key) + 1;
-				var cellEdnIndex = viewStructure.FieldPairs.Max(a => a.Key);
+				var cellEndIndex = viewStructure.FieldPairs.Max(a => a.Key);
 				//检查当前行是否全部为空
-				bool isEmptyRow = row.Cells(cellStartIndex, cellEdnIndex).All(a => a.IsEmpty());
+				bool isEmptyRow = row.Cells(cellStartIndex, cellEndIndex).All(a => a.IsEmpty());
 				if (isEmptyRow) { rowNum++; continue; }
 
 				var mergeRow = rowNum;
@@ -346,7 +346,6 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 		private object? GetCellValue(IXLRow row, KeyValuePair<int, DataControl> fieldPair)
 		{
 			var index = fieldPair.Key;
-			var field = fieldPair.Value.Code;
 			var value = row.Cell(index).Value;
 
 			if (row.Cell(index).IsEmpty()) return null;
@@ -443,16 +442,16 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 		/// 填充EXCEL文件主体 
 		/// </summary>
 		/// <param name="worksheet"></param>
-		/// <param name="dates"></param>
+		/// <param name="dataList"></param>
 		/// <param name="viewStructure"></param>
 		/// <returns></returns>
-		private async Task WriteBodyAsync(IXLWorksheet worksheet, List<DynamicData> dates, ViewStructure viewStructure)
+		private async Task WriteBodyAsync(IXLWorksheet worksheet, List<DynamicData> dataList, ViewStructure viewStructure)
 		{
-			if (!dates.Any()) return;
+			if (!dataList.Any()) return;
 			//开始行,业务数据开始行=视图结束行+1
 			var startRow = viewStructure.EndRow + 1;
 			//填充数据
-			foreach (var date in dates) await WriteDataRowAsync(worksheet, date, viewStructure);
+			foreach (var data in dataList) await WriteDataRowAsync(worksheet, data, viewStructure);
 
 			//设置居中，设置细线边框
 			var allRange = worksheet.Range(startRow, 1, viewStructure.EndRow, viewStructure.EndCell);
@@ -607,8 +606,7 @@ namespace MideMex.MidaLia.BusinessOperations.ImportAndExportDatas
 		/// <returns></returns>
 		private IXLRange Merge(IXLWorksheet worksheet, int startRow, int startCell, int endRow, int endCell, XLColor? backgroundColor = null)
 		{
-			var range = worksheet.Range(startRow, startCell, endRow, endCell).Merge();
-			return range;
+			return worksheet.Range(startRow, startCell, endRow, endCell).Merge();
 		}
 	}
 }
