@@ -35,9 +35,9 @@ namespace MideMex.MidaLia.AuthBusinessDatas
         /// 导出数据
         /// </summary>
         /// <param name="auth"></param>
-        /// <param name="dates"></param>
+        /// <param name="dataList"></param>
         /// <returns></returns>
-        public async Task<XLWorkbook> ExportDataAsync(AuthorizationDefinition auth, List<DynamicData> dates)
+        public async Task<XLWorkbook> ExportDataAsync(AuthorizationDefinition auth, List<DynamicData> dataList)
         {
             //1. 获取页面定义
             var page = await _pageDefinitionRepository.GetAsync(auth.PageId, true);
@@ -48,7 +48,7 @@ namespace MideMex.MidaLia.AuthBusinessDatas
             var workSheet = workBook.AddWorksheet(page.Title);
             var mainView = viewControls.First(a => a.ParentViewControlId == null && !a.IsParticipantView);
             var viewStructure = await this.CreateHeader(workSheet, mainView, auth);
-            await this.WriteBodyAsync(workSheet, dates, viewStructure);
+            await this.WriteBodyAsync(workSheet, dataList, viewStructure);
             // 添加备份用的sheet，原表名称后加“备份”，导入的时候通过备份数据判断是否修改
             // 复制整个sheet并命名为备份
             var backupSheet = workSheet.CopyTo(page.Title + "备份");
@@ -476,19 +476,19 @@ namespace MideMex.MidaLia.AuthBusinessDatas
         /// 写入页面数据
         /// </summary>
         /// <param name="worksheet"></param>
-        /// <param name="dates"></param>
+        /// <param name="dataList"></param>
         /// <param name="viewStructure"></param>
         /// <returns></returns>
-        private async Task WriteBodyAsync(IXLWorksheet worksheet, List<DynamicData> dates, ViewStructure viewStructure)
+        private async Task WriteBodyAsync(IXLWorksheet worksheet, List<DynamicData> dataList, ViewStructure viewStructure)
         {
-            if (!dates.Any())
+            if (!dataList.Any())
             {
                 return;
             }
             var startRow = viewStructure.EndRow + 1;
             //1. 遍历所有数据行
 
-            foreach (var a in dates)
+            foreach (var a in dataList)
             {
                 await this.WriteDataRowAsync(worksheet, a, viewStructure);
             }

@@ -17,13 +17,13 @@ public class DynamicRepository(
     /// <summary>
     /// 批量新增：一条 INSERT 写入全部行，列为表中任一行出现过的字段，值按字段类型转换
     /// </summary>
-    public async Task BatchInsertAsync(Guid dataTableId, List<DynamicData> dynamicDates)
+    public async Task BatchInsertAsync(Guid dataTableId, List<DynamicData> dataList)
     {
         var table = await dataTableRepository.GetAsync(dataTableId);
-        var fields = table.DataTableFields.Where(f => dynamicDates.Any(d => d.ContainsKey(f.Code))).ToList();
+        var fields = table.DataTableFields.Where(f => dataList.Any(d => d.ContainsKey(f.Code))).ToList();
         await using var connection = await connectionProvider.OpenAsync(table.DataSourceId);
         await using var command = connection.CreateCommand();
-        var rows = dynamicDates.Select((data, i) => "(" + string.Join(", ", fields.Select((field, j) =>
+        var rows = dataList.Select((data, i) => "(" + string.Join(", ", fields.Select((field, j) =>
             command.Parameters.AddWithValue($"@p{i}_{j}", data.GetObjectValue(field.Code, field.TableFieldType)).ParameterName)) + ")");
         command.CommandText = $"INSERT INTO `{table.Code}` ({string.Join(", ", fields.Select(f => $"`{f.Code}`"))}) VALUES {string.Join(", ", rows)}";
         await command.ExecuteNonQueryAsync();
@@ -47,7 +47,7 @@ public class DynamicRepository(
 
     public Task DeleteAsync(Guid dataTableId, Guid id) => throw NotCalled(nameof(DeleteAsync));
 
-    public Task BatchUpdateAsync(Guid dataTableId, List<DynamicData> dynamicDates) => throw NotCalled(nameof(BatchUpdateAsync));
+    public Task BatchUpdateAsync(Guid dataTableId, List<DynamicData> dataList) => throw NotCalled(nameof(BatchUpdateAsync));
 
     public Task BatchDeleteAsync(Guid dataTableId, List<Guid> ids) => throw NotCalled(nameof(BatchDeleteAsync));
 

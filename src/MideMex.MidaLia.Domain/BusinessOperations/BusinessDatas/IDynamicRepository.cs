@@ -50,13 +50,13 @@ public interface IDynamicRepository
     );
 
     //批量修改业务数据
-    public Task BatchUpdateAsync(Guid dataTableId, List<DynamicData> dynamicDates);
+    public Task BatchUpdateAsync(Guid dataTableId, List<DynamicData> dataList);
 
     //批量删除业务数据
     public Task BatchDeleteAsync(Guid dataTableId, List<Guid> ids);
 
     //批量新增业务数据
-    public Task BatchInsertAsync(Guid dataTableId, List<DynamicData> dynamicDates);
+    public Task BatchInsertAsync(Guid dataTableId, List<DynamicData> dataList);
    
     #endregion
 
