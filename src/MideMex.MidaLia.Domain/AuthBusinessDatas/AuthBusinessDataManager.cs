@@ -144,19 +144,19 @@ public class AuthBusinessDataManager : DomainService
                         {
                             if (auth.IsDataControlReadAuth(dataControl.Id,dataControl.ViewControlId))
                             {
-                                var dataTableFieldSon =
+                                var joinDataTableField =
                                     joinDataTableDefinition.DataTableFields.FirstOrDefault(a =>
                                         a.Id == dataControl.DataFieldId);
-                                if (dataTableFieldSon != null)
+                                if (joinDataTableField != null)
                                 {
                                     dataQuery.SelectItems.Add(new SelectItem()
                                     {
                                         Expression = new ColumnExpression()
                                         {
                                             TableAlias = aliasName,
-                                            ColumnName = dataTableFieldSon.Code
+                                            ColumnName = joinDataTableField.Code
                                         },
-                                        TableFieldType = dataTableFieldSon.TableFieldType,
+                                        TableFieldType = joinDataTableField.TableFieldType,
                                         Alias = dataControl.Code
                                     });
                                 }

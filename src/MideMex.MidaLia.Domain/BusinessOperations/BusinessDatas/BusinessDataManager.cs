@@ -458,7 +458,7 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
         {
             var view = await _viewControlRepository.GetAsync(viewId);
             var joinConditions = await _joinConditionRepository.GetListAsync(a => a.JoinConditionType == SystemDictionaries.JoinConditions.JoinConditionType.View && a.JoinConditionId == viewId);
-            var condtions = new List<FilterCondition>
+            var conditions = new List<FilterCondition>
             {
                 new FilterCondition
                 {
@@ -488,9 +488,9 @@ namespace MideMex.MidaLia.BusinessOperations.BusinessDatas
                     SortNo = joinCondition.SortNo,
                     LeftConditionMethod = SystemDictionaries.JoinConditions.JoinConditionMethod.FilterCondition
                 };
-                condtions.Add(condition);
+                conditions.Add(condition);
             }
-            return condtions;
+            return conditions;
         }
 
     }
